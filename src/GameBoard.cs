@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class GameBoard : MonoBehaviour {
+
+    public void onPointerUp()
+    {
+        Debug.Log("on Pointer up");
+    }
+}

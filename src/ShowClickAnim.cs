@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Shows and hides the click highlight object.
+/// </summary>
+public class ShowClickAnim : MonoBehaviour {
+
+    public GameObject click;
+
+    public void ShowClicAnim()
+    {
+        click.SetActive(true);
+    }
+
+    public void HideClickAnim()
+    {
+        click.SetActive(false);
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public class Timer : MonoBehaviour
+{
+    public Text timerLabel;
+
+    [HideInInspector]
+    public double finalTime;
+    private double curTime;
+
+    [HideInInspector]
+    public bool forBotMove=false;
+
+    private void OnEnable()
+    {
+        curTime = finalTime = Convert.ToDouble(Util.GetCurrentTimestamp());
+    }
+
+    void Update()
+    {
+        curTime += Time.deltaTime;
+        if (finalTime > curTime)
+        {
+            long hours = (long)(finalTime - curTime) / 60;            
+            long mins = (long)(finalTime - curTime) % 60;            
+            string text = "Next move in ";
+            if (hours > 0)
+                text += hours + "min ";
+
+            text += mins + " sec";
+
+            timerLabel.text = text;
+        }
+        else
+        {
+            timerLabel.text = "Next move in 0 sec";
+            if (forBotMove)
+            {
+                forBotMove = false;
+                Debug.Log("Iterating over move");
+                LocalNotifHandler.instance.TriggerLocalNotif();
+                GameController.data.DismissBotMoveUI();
+            }
+        }
+    }
+
+    private void OnApplicationPause(bool pause)
+    {
+        if (!pause)
+        {
+            curTime = Util.GetCurrentTimestamp();
+        }
+    }
+
+
+    
+}
