@@ -6,6 +6,9 @@ public class Runtime
 {
     private const string FILENAME = "runtime.dat";
 
+    // Cells per board side.
+    public const int TileCount = 15;
+
     private static long lastUpdate = 0;
     private static long lastSyncStart = 0;
     private static JSONObject runtimeJson = new JSONObject();

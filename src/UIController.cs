@@ -865,7 +865,7 @@ public class UIController : MonoBehaviour
             // than the results list.
             obj.GameOver = true;
             obj.Results = true;
-            obj.SyncCurrentGame(forceState: true, refreshLocal: false);
+            obj.SyncCurrentGame(true, false);
         }
     }
 
@@ -1354,7 +1354,7 @@ public class UIController : MonoBehaviour
             // tracked as completed-game views.
             if(!obj.Results){
                 obj.Results = true;
-                obj.SyncCurrentGame(refreshLocal:false);
+                obj.SyncCurrentGame(false, false);
             }
             else{
                 if (User.RefId == obj.Player1RefId) {
@@ -1728,7 +1728,7 @@ public class UIController : MonoBehaviour
         {
             if(!mpGameObj.Results) {
                 mpGameObj.Results = true;
-                mpGameObj.SyncCurrentGame(refreshLocal:false);
+                mpGameObj.SyncCurrentGame(false, false);
             }
         }
         if (mpGameObj.Results) 
@@ -2752,7 +2752,7 @@ public class UIController : MonoBehaviour
                 // Tapping the notification opens this game.
                 instance.notifCanvas.GetComponent<Button>().onClick.AddListener(() => instance.ContinueGame(tempGame));
             }
-            tempGame.SyncCurrentGame(forceState: true, refreshLocal: false);
+            tempGame.SyncCurrentGame(true, false);
         }
     }
 

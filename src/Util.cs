@@ -20,6 +20,43 @@ public class Util
 
     public static int curScreen = 0;
 
+    // Screen ids kept in curScreen (0 before any screen is shown).
+    public const int SCREEN_MULTIPLAYER_FB_LOGIN_SCREEN = 1;
+    public const int SCREEN_MULTIPLAYER_HOME = 2;
+    public const int SCREEN_BOARD = 3;
+    public const int SCREEN_MULTIPLAYER_CREATE = 4;
+    public const int SCREEN_MULTIPLAYER_PROFILE = 5;
+    public const int SCREEN_MULTIPLAYER_MFS = 6;
+    public const int SCREEN_MULTIPLAYER_FRIENDS3 = 7;
+    public const int SCREEN_MULTIPLAYER_START_GAME = 8;   // versus screen; 9 is a challenge
+    public const int SCREEN_MULTIPLAYER_GAMEOVER = 10;
+    public const int SCREEN_MULTIPLAYER_ANONYMOUS_LOGIN = 11;
+    public const int SCREEN_MULTIPLAYER_EXIT_PROMPT = 13;
+    public const int SCREEN_MULTIPLAYER_FLOATING = 15;    // 12 is chat, 16 the splash
+    public const int GAME = SCREEN_BOARD;
+    public const int MPGAMELIST = SCREEN_MULTIPLAYER_HOME;
+    public const int POSSIBLEWORDS = 14;
+
+    // Game states (gs), from player 1's side.
+    public const int NOT_INITIALIZED_STATE_1 = -1;   // player 1 declined
+    public const int NOT_INITIALIZED_STATE_2 = -2;   // player 2 declined
+    public const int WIN_STATE = 1;
+    public const int LOSS_STATE = 2;
+    public const int RESIGN_STATE_1 = -3;
+    public const int RESIGN_STATE_2 = -4;
+    public const int DRAW_STATE = 4;
+    public const int LOSS_FORFEIT = -5;              // player 1 timed out
+    public const int WIN_FORFEIT = -6;               // player 2 timed out
+
+    // Word-list codes of a pass and a swap turn, and the tags shown for them.
+    public const int PASS_MOVE_CODE = -1;
+    public const int SWAP_MOVE_CODE = -2;
+    public const string PASS_WORD_TAG = "%PASS%";
+    public const string SWAP_WORD_TAG = "%SWAP%";
+
+    public const string BOT_MOVE_NOTIF = "BOT_MOVE_NOTIF";
+    public const int ONE_DAY = 86400;                // seconds
+
     public static int getRandomIntInRange(int min, int max)
     {
         return randomObj.Next(min, max);

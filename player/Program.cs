@@ -1,0 +1,155 @@
+// Stand-in for Unity's player on the phone: starts the game at the splash scene, runs frames, and
+// turns one command a line from stdin into what touch, keys and the OS would do (see Commands).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace StartProgram
+{
+    public static class Program
+    {
+        public static int Main()
+        {
+            Commands.Boot();
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string output = Commands.Run(line);
+                if (output.Length > 0) Console.WriteLine(output);
+                EngineHost.Run(1f);   // the game moves on between commands
+            }
+            return 0;
+        }
+    }
+
+    public static class Commands
+    {
+        static readonly string[] Screens = { "FbLogin", "AnonymousLogin", "MpGameList", "CreateScreen", "GameStartScreen",
+            "GameOverScreen", "ProfileScreen", "FbFriendList", "MFS", "QuitScreen", "RatePopup", "ReturningPlayer",
+            "GameController", "ChatScreen", "FbLoginPopup", "BotAnim", "BotWaitAnim" };
+
+        // The phone starts the app: the splash scene, which loads LoginScene within a few frames.
+        public static void Boot()
+        {
+            EngineHost.Reset();
+            Scenes.Register();
+            EngineHost.LoadScene("Splash");
+            for (int i = 0; i < 10; i++) EngineHost.Frame();
+        }
+
+        // Runs one command and returns what it prints ("" if nothing).
+        public static string Run(string line)
+        {
+            string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) return "";
+            string rest = words.Length > 1 ? words[1].Trim() : "";
+            switch (words[0])
+            {
+                case "tap": return Tap(rest);
+                case "click":
+                {
+                    GameObject go = Find(rest);
+                    if (go == null) return "no object " + rest;
+                    go.GetComponent<Button>().onClick.Invoke();
+                    return "";
+                }
+                case "type":
+                {
+                    string[] parts = rest.Split(' ', 2);
+                    GameObject go = Find(parts[0]);
+                    if (go == null) return "no object " + parts[0];
+                    go.GetComponent<InputField>().text = parts.Length > 1 ? parts[1] : "";
+                    return "";
+                }
+                case "key":
+                    EngineHost.PressKey(Enum.Parse<KeyCode>(rest, true));
+                    EngineHost.Frame();
+                    return "";
+                case "pause": EngineHost.SendApplicationPause(true); return "";
+                case "resume": EngineHost.SendApplicationPause(false); return "";
+                case "wait": EngineHost.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return "";
+                case "look": return Look();
+                default: return "unknown command: " + words[0];
+            }
+        }
+
+        // tap Class.Method [arg]: calls the public method on the first active component of that
+        // class, as a scene button's persistent listener does.
+        static string Tap(string rest)
+        {
+            string[] parts = rest.Split(' ', 2);
+            int dot = parts[0].LastIndexOf('.');
+            if (dot < 0) return "usage: tap Class.Method [arg]";
+            string typeName = parts[0].Substring(0, dot), methodName = parts[0].Substring(dot + 1);
+            Type type = new[] { typeof(UIController).Assembly, typeof(AdNetwork).Assembly }
+                .SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
+            if (type == null) return "no class " + typeName;
+            string[] args = parts.Length > 1 ? new[] { parts[1] } : new string[0];
+            MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+                .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length >= args.Length
+                    && m.GetParameters().Skip(args.Length).All(p => p.HasDefaultValue));
+            if (method == null) return "no method " + parts[0] + " taking " + args.Length + " argument(s)";
+            Component target = method.IsStatic ? null : ActiveComponents().FirstOrDefault(type.IsInstanceOfType);
+            if (!method.IsStatic && target == null) return "no active " + typeName;
+            ParameterInfo[] ps = method.GetParameters();
+            object[] values = new object[ps.Length];
+            for (int i = 0; i < ps.Length; i++)
+                values[i] = i >= args.Length ? ps[i].DefaultValue
+                    : ps[i].ParameterType == typeof(GameObject) ? Find(args[i])
+                    : Convert.ChangeType(args[i], ps[i].ParameterType, CultureInfo.InvariantCulture);
+            try
+            {
+                object result = method.Invoke(target, values);
+                return method.ReturnType == typeof(void) || result == null ? "" : result.ToString();
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogException(e.InnerException ?? e);
+                return "";
+            }
+        }
+
+        // look: the active screens, then every active text on them (the stand-in for the screen).
+        static string Look()
+        {
+            List<string> screens = new List<string>();
+            StringBuilder texts = new StringBuilder();
+            // Clones the code left at the root (rows not yet placed in a list) are not on screen.
+            foreach (Component c in ActiveComponents().Where(c => !PathOf(c.gameObject).Split('/')[0].EndsWith("(Clone)")))
+            {
+                if (Array.IndexOf(Screens, c.GetType().Name) >= 0) screens.Add(c.GetType().Name);
+                string text = c is Text t ? t.text : c is TextMesh m ? m.text : c is InputField f ? f.text : null;
+                if (!string.IsNullOrEmpty(text)) texts.Append(PathOf(c.gameObject) + ": " + text.Replace("\n", "\\n") + "\n");
+            }
+            return "screens: " + string.Join(", ", screens) + "\n" + texts.ToString().TrimEnd('\n');
+        }
+
+        // Components on active objects, in hierarchy order.
+        static IEnumerable<Component> ActiveComponents() =>
+            EngineHost.AllObjects.Where(go => go.transform.parent == null && go.activeInHierarchy)
+                .SelectMany(go => go.GetComponentsInChildren<Component>());
+
+        public static string PathOf(GameObject go) =>
+            go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+
+        // An object by its path from the root ('/'-separated names) or a unique end of it (e.g.
+        // its own name); active objects first.
+        public static GameObject Find(string path)
+        {
+            GameObject inactive = null;
+            foreach (GameObject go in EngineHost.AllObjects)
+            {
+                string p = PathOf(go);
+                if (p != path && !p.EndsWith("/" + path)) continue;
+                if (go.activeInHierarchy) return go;
+                if (inactive == null) inactive = go;
+            }
+            return inactive;
+        }
+    }
+}
