@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -117,16 +116,16 @@ namespace StartProgram
         // look: the active screens, then every active text on them (the stand-in for the screen).
         static string Look()
         {
-            List<string> screens = new List<string>();
-            StringBuilder texts = new StringBuilder();
+            List<string> screens = new List<string>(), texts = new List<string>();
             // Clones the code left at the root (rows not yet placed in a list) are not on screen.
             foreach (Component c in ActiveComponents().Where(c => !PathOf(c.gameObject).Split('/')[0].EndsWith("(Clone)")))
             {
                 if (Array.IndexOf(Screens, c.GetType().Name) >= 0) screens.Add(c.GetType().Name);
                 string text = c is Text t ? t.text : c is TextMesh m ? m.text : c is InputField f ? f.text : null;
-                if (!string.IsNullOrEmpty(text)) texts.Append(PathOf(c.gameObject) + ": " + text.Replace("\n", "\\n") + "\n");
+                if (!string.IsNullOrEmpty(text)) texts.Add(PathOf(c.gameObject) + ": " + text.Replace("\n", "\\n"));
             }
-            return "screens: " + string.Join(", ", screens) + "\n" + texts.ToString().TrimEnd('\n');
+            texts.Insert(0, "screens: " + string.Join(", ", screens));
+            return string.Join("\n", texts);
         }
 
         // Components on active objects, in hierarchy order.

@@ -74,16 +74,22 @@ namespace StartProgram
         static Component Own(GameObject go, Type type)
         {
             Component c = go.AddComponent(type);
-            for (Type t = type; t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+            for (Type t = type; t.Namespace == null || !t.Namespace.StartsWith("UnityEngine"); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(c) != null) continue;
+                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
                     if (ft == typeof(string)) f.SetValue(c, "");
                     else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                     else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
                 }
             return c;
+        }
+
+        // Moves the objects of these fields under parent, in this order.
+        static void Under(GameObject parent, Component c, string fields)
+        {
+            foreach (string f in fields.Split(' ')) Obj(c, f).transform.SetParent(parent.transform, false);
         }
 
         static void Off(Component c, string fields)
@@ -192,9 +198,8 @@ namespace StartProgram
 
             GameObject home = At(canvas, "MpGameList", false);
             MpGameList mp = Own<MpGameList>(home);
-            GameObject panels = At(home, "scrollView/Viewport/panelContainer");
-            Set(mp, "scrollView", At(home, "scrollView").AddComponent<ScrollRect>(), "panelContainer", panels,
-                "playerListPrefab", row, "bestMatchListPrefab", bestMatch, "tileImage", tile);
+            GameObject panels = At(mp.scrollView.gameObject, "Viewport/panelContainer");
+            Set(mp, "panelContainer", panels, "playerListPrefab", row, "bestMatchListPrefab", bestMatch, "tileImage", tile);
             // The list's sections are children of panelContainer, reordered as rows are added.
             foreach (string f in "gameResultType yourMoveType bestMatchType bestMatchCanvas bestMatchContainer buttonPanel theirMoveType completedGameType lastPanel".Split(' '))
                 Set(mp, f, At(panels, f, f == "bestMatchCanvas"));
@@ -221,7 +226,10 @@ namespace StartProgram
             Set(friends, "friendListPrefab", friendRow, "emptyPanel", At(friends.friendListContainer, "emptyPanel"),
                 "friendListCollection", new[] { friends.friendListContainer });
 
-            Set(Own<MFS>(At(canvas, "MFS", false)), "inviteFriendPrefab", inviteRow);
+            MFS mfs = Own<MFS>(At(canvas, "MFS", false));
+            Set(mfs, "inviteFriendPrefab", inviteRow);
+            At(mfs.gameObject, "SendButton").AddComponent<Button>();
+            Under(At(mfs.gameObject, "SendButton"), mfs, "sendButtonText");
             Own<QuitScreen>(At(canvas, "QuitScreen", false));
             GameOverLayout(Own<GameOverScreen>(At(canvas, "GameOverScreen", false)).gameObject);
 
@@ -240,9 +248,9 @@ namespace StartProgram
             Set(ui, "conn", m[typeof(Connection)], "mainCamera", menuCamera, "mainCanvas", canvas, "homeCanvas", canvas,
                 "fbLoginScreen", fbLogin.gameObject, "anonymousLoginScreen", anonymous.gameObject, "multiplayerScreen", home,
                 "createScreen", At(canvas, "CreateScreen"), "gameStartScreen", start.gameObject, "profileScreen", profile.gameObject,
-                "facebookList", friends.gameObject, "mfsScreen", At(canvas, "MFS"), "quitScreen", At(canvas, "QuitScreen"),
+                "facebookList", friends.gameObject, "mfsScreen", mfs.gameObject, "quitScreen", At(canvas, "QuitScreen"),
                 "gameOverScreen", At(canvas, "GameOverScreen"), "bottomPanel", bottom,
-                "ftueBottomPanel", At(canvas, "FtueBottomPanel", false), "loadingScreen", At(canvas, "LoadingScreen", false),
+                "ftueBottomPanel", At(bottom, "FtueBottomPanel", false), "loadingScreen", At(canvas, "LoadingScreen", false),
                 "loadingAnimationPanel", At(canvas, "LoadingAnimation", false), "playerListPrefab", row,
                 "notifCanvas", notif, "notifCanvasProfileImage", Picture(notif, "Picture"), "notifCanvasText", At(notif, "Text"),
                 "botSpriteSheet", new Texture2D(1, 1, TextureFormat.RGBA32, false) { name = "botSprites" },
@@ -253,12 +261,12 @@ namespace StartProgram
                 if (f.FieldType == typeof(GameObject) && f.GetValue(ftue) is GameObject g && g.transform.parent == ftue.transform) g.SetActive(false);
             for (int i = 0; i < 16; i++) ftue.screens.Add(At(ftue.gameObject, "Screen" + i, false));
 
-            BuildBoard(ui, ftue, boardTile, chatBubble);
+            BuildBoard(ui, boardTile, chatBubble);
         }
 
         // The board container (UIController.scrabblePrefabContainer): GameController, its camera,
         // the 225 slots, the rack and the board's panels. Inactive until a game is shown.
-        static void BuildBoard(UIController ui, FTUE ftue, GameObject boardTile, GameObject chatBubble)
+        static void BuildBoard(UIController ui, GameObject boardTile, GameObject chatBubble)
         {
             GameObject board = new GameObject("Board");
             board.SetActive(false);
@@ -315,13 +323,19 @@ namespace StartProgram
             At(gc.playButton, "Label");
             Kids(gc.newGameButton, "Icon Label");
             At(gc.restartMatchButton, "Icon");
-            Kids(gc.player1, "Name Score Turn");
+            // Score headers: the simple one (player1, player2) and the flipped one; the dialog's
+            // texts and the last word sit inside their panels.
+            Under(gc.simplePlayerScorePanel, gc, "player1 player2");
+            Under(gc.player1, gc, "currentPlayerTxt currentPlayerScore");
+            At(gc.player1, "Turn");
             Picture(gc.player1, "Picture/Frame");
-            Kids(gc.player2, "Name Score");
+            Under(gc.player2, gc, "opponentTxt opponentScore");
             Picture(gc.player2, "Picture/Frame");
-            Set(gc, "flipP1Image", Picture(gc.flipPlayerScorePanel, "P1Picture"), "flipP2Image", Picture(gc.flipPlayerScorePanel, "P2Picture"),
-                "LastWordPlayed", At(board, "LastWordBox/LastWordPlayed").AddComponent<Text>());
+            Under(gc.flipPlayerScorePanel, gc, "flipP1Name flipP1Text flipP2Name flipP2Text");
+            Set(gc, "flipP1Image", Picture(gc.flipPlayerScorePanel, "P1Picture"), "flipP2Image", Picture(gc.flipPlayerScorePanel, "P2Picture"));
+            Under(gc.confirmationDialog, gc, "confirmationDialogTxt confirmationDialogButtonText");
             At(board, "LastWordBox").AddComponent<Image>();
+            Under(At(board, "LastWordBox"), gc, "LastWordPlayed");
             GameOverLayout(At(gc.gameOverScreen, "Panel"));
 
             // Letter bag viewer: one tile per letter and the blank, each with its count.

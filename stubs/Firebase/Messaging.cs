@@ -1,6 +1,6 @@
 // Stand-in for Firebase Cloud Messaging (Firebase.Messaging): each player gets a token kept in
-// StandIns.Settings.PlayerDataDir (fcm-token.txt); TokenReceived reaches each new handler on the
-// first frame after it subscribed; about once per game second the pushes that the game-server
+// StandIns.Settings.PlayerDataDir (fcm-token.txt); TokenReceived is raised once a run, on the
+// first frame after the first handler subscribed, as the token arrives once; about once per game second the pushes that the game-server
 // stand-in queued for that token (GameServer.RestServer.TakePushes) are raised as MessageReceived.
 using System;
 using System.Collections.Generic;
@@ -29,15 +29,15 @@ namespace Firebase.Messaging
 
     public static class FirebaseMessaging
     {
-        static readonly List<EventHandler<TokenReceivedEventArgs>> newTokenHandlers = new List<EventHandler<TokenReceivedEventArgs>>();
+        static bool tokenSent;
         static EventHandler<TokenReceivedEventArgs> tokenHandlers;
         static EventHandler<MessageReceivedEventArgs> messageHandlers;
         static float sincePoll;
 
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived
         {
-            add { tokenHandlers += value; newTokenHandlers.Add(value); Hook(); }
-            remove { tokenHandlers -= value; newTokenHandlers.Remove(value); }
+            add { tokenHandlers += value; Hook(); }
+            remove { tokenHandlers -= value; }
         }
 
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived
@@ -62,13 +62,10 @@ namespace Firebase.Messaging
 
         static void OnFrame()
         {
-            if (newTokenHandlers.Count > 0)
+            if (!tokenSent && tokenHandlers != null)
             {
-                var handlers = newTokenHandlers.ToArray();
-                newTokenHandlers.Clear();
-                string token = Token();
-                foreach (var handler in handlers)
-                    handler(null, new TokenReceivedEventArgs(token));
+                tokenSent = true;
+                tokenHandlers(null, new TokenReceivedEventArgs(Token()));
             }
             sincePoll += EngineHost.FrameStep;
             if (sincePoll < 1f || messageHandlers == null)

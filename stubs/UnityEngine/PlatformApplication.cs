@@ -18,7 +18,7 @@ namespace UnityEngine
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string persistentDataPath => StandIns.Settings.PlayerDataDir;
         public static string version => "1.0";
-        public static string identifier => "com.eldavex.wordpal";
+        public static string identifier => "com.example.wordgame";
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
         public static void Quit() { Debug.Log("Application.Quit"); }
     }
