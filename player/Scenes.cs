@@ -195,6 +195,7 @@ namespace StartProgram
             AnonymousLogin anonymous = Own<AnonymousLogin>(At(canvas, "AnonymousLogin", false));
             Set(anonymous, "firebaseAuth", m[typeof(FirebaseAuth)], "eventSystem", events);
             Off(anonymous, "warningText");
+            anonymous.inputfield.onValueChanged.AddListener(anonymous.SetProfile);
 
             GameObject home = At(canvas, "MpGameList", false);
             MpGameList mp = Own<MpGameList>(home);
@@ -272,7 +273,7 @@ namespace StartProgram
             board.SetActive(false);
             GameController gc = Own<GameController>(board);
             Set(ui, "scrabblePrefabContainer", board);
-            Set(gc, "boardTilePrefab", boardTile);
+            Set(gc, "boardTilePrefab", boardTile, "dictChecking", true);   // words are checked against the dictionary
 
             GameObject cam = gc.cameraScale;
             cam.tag = "MainCamera";
@@ -351,6 +352,8 @@ namespace StartProgram
             Own<Timer>(gc.botMoveUI);
             Own<BotAnim>(gc.botAnimationPanel);
             Own<BotAnim>(gc.wordenAnimationPanel);
+            gc.botAnimationPanel.AddComponent<ThinkingAnimation>();
+            gc.wordenAnimationPanel.AddComponent<ThinkingAnimation>();
             Own<FbLoginPopup>(gc.fbPopupScreen);
             ChatScreen chat = Own<ChatScreen>(gc.chatPanel);
             Set(chat, "chatPrefab", chatBubble, "chatOpponentImage", Picture(gc.chatPanel, "Picture/Frame").GetComponent<Image>());
@@ -404,5 +407,14 @@ namespace StartProgram
                 EngineHost.AddResource("botSprites", sprite);
             }
         }
+    }
+
+    // The bot panels' "thinking" animation: its clip ends with an animation event that calls
+    // BotAnim.OnFinish on the panel.
+    public class ThinkingAnimation : MonoBehaviour
+    {
+        void OnEnable() => Invoke("End", 3f);
+        void OnDisable() => CancelInvoke("End");
+        void End() => GetComponent<BotAnim>().OnFinish();
     }
 }

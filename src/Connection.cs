@@ -213,6 +213,9 @@ public class Connection : MonoBehaviour {
             case "analytics":
                 AnalyticsUser.ResponseHandler(data);
                 break;
+            case "quests":
+                Quests.respHandler(data);
+                break;
         }
     }
 

@@ -61,7 +61,7 @@ public static class Constants
     };
 
     // Bots 0 .. TOTAL_MP_BOTS - 1 are the named multiplayer bots ("%BOT%<name>"); Worden, the
-    // tutorial's bot, is the last of them. TRAINER_BOT is the local practice bot "%BOT%".
+    // tutorial's bot, is the last of them but plays locally as "%BOT%", like the practice bot TRAINER_BOT.
     public const int TOTAL_MP_BOTS = 8;
     public const int WORDEN_INDEX = 7;
     public const int TRAINER_BOT = 8;
@@ -77,7 +77,7 @@ public static class Constants
     {
         string name = BOT_NAMES[index];
         Dictionary<string, string> info = new Dictionary<string, string>();
-        info["refid"] = index == TRAINER_BOT ? "%BOT%" : "%BOT%" + name.ToLower();
+        info["refid"] = index == TRAINER_BOT || index == WORDEN_INDEX ? "%BOT%" : "%BOT%" + name.ToLower();
         info["pic"] = "botProfiles/" + name.ToLower();
         info["name"] = name;
         return info;

@@ -458,9 +458,11 @@ public class FTUE : MonoBehaviour
                 screens[FTUE.screenIndex - 1].SetActive(false);
                 HideFTUEScreen();
                 // Step 6 closes the practice overlay, then shows the home-screen hints for variant
-                // 1 and re-enables New Game, which case 5 disabled.
+                // 1 and re-enables New Game, which case 5 disabled (a resumed tutorial comes here
+                // from home, where the board may never have been opened).
                 CheckAndShowHomeFtue();
-                GameController.data.EnableNewGame();
+                if (GameController.data != null)
+                    GameController.data.EnableNewGame();
                 break;
             case 7:
                 Debug.Log("screen 7");

@@ -77,7 +77,7 @@ public class ProfileData
     // load the profile data from game prefs
     this.fbId = Game.Fbid;
     this.totalWordScore = Game.TotalWordScore;
-    this.totalWordsPlayed = Game.TotalWordScore;
+    this.totalWordsPlayed = Game.TotalWordsPlayed;
     this.highestScore = Game.HighestScore;
 
     this.drawValue = Game.DrawValue;

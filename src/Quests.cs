@@ -172,13 +172,13 @@ public class Quests
   public void downloadCurQuestsInfo(int version)
   {
     string url = QUESTS_BASE_URL + "staging/v" + version + "/cur_quests.json";
-    Util.downloadNormalFile(url, version, downloadCurQuestsComplete);
+    Connection.Conn.StartCoroutine(Util.downloadNormalFile(url, version, downloadCurQuestsComplete));
   }
 
   public void downloadAllQuestsInfo(int version)
   {
     string url = QUESTS_BASE_URL + "staging/v" + version + "/all_quests.json";
-    Util.downloadNormalFile(url, version, downloadAllQuestsComplete);
+    Connection.Conn.StartCoroutine(Util.downloadNormalFile(url, version, downloadAllQuestsComplete));
   }
 
   public void downloadCurQuestsComplete(string questsData, int version)

@@ -96,7 +96,6 @@ public class Runtime
                     continue;
                 string[] keyValuePair = runtimeStrings[i].Split(',');
                 runtimeJson.SetField(keyValuePair[0], keyValuePair[1]);
-                runtimeJson.AddField(keyValuePair[0], keyValuePair[1]);
             }
 
             Save();

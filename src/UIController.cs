@@ -209,6 +209,7 @@ public class UIController : MonoBehaviour
     public void InitialSyncs(){
         ExperimentWrapper.syncToServer(false);
         Runtime.syncToServer();        
+        Quests.Get().syncToServer();
     }
 
     public void InitialLoad()

@@ -40,7 +40,7 @@ namespace Tests
             PlayerDir = playerDir ?? NewDir();
             Environment.SetEnvironmentVariable("SERVERS_DIR", ServersDir);
             Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", PlayerDir);
-            Environment.SetEnvironmentVariable("FB_USER_ID", fbUser == null ? null : "fb-" + fbUser.ToLowerInvariant());
+            Environment.SetEnvironmentVariable("FB_USER_ID", fbUser == null ? null : FbId(fbUser));
             Environment.SetEnvironmentVariable("FB_USER_NAME", fbUser);
             context = new Context();
             reflectionScope = context.EnterContextualReflection();
@@ -48,6 +48,9 @@ namespace Tests
             run = commands.GetMethod("Run");
             commands.GetMethod("Boot").Invoke(null, null);
         }
+
+        /// <summary>The numeric Facebook id the session gives a user name.</summary>
+        public static string FbId(string user) => string.Concat(user.Select(c => (int)c));
 
         public Assembly Load(string name) => context.LoadFromAssemblyName(new AssemblyName(name));
 

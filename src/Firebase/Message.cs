@@ -72,7 +72,7 @@ namespace Firebase
             Message newMessage = new Message(splits[2], splits[1], System.Convert.ToInt64(splits[3]), splits[0]);
             if (newMessage.refId != User.RefId)
             {
-                newMessage.Ts = Util.GetCurrentTimestamp();
+                newMessage.Ts = Util.GetCurrentTimestampInMs();
             }
 
             return newMessage;

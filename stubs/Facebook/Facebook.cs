@@ -2,7 +2,7 @@
 // user named by StandIns.Settings.FbUserId / FbUserName (cancelled when unset); the session is kept
 // in PlayerDataDir/facebook-session.json (restored by Init, as the SDK restores its token) and the
 // user is recorded in ServersDir/facebook-users.json, so "/me/friends" lists the other users who
-// have logged in. App requests, shares and invites answer as sent. Everything asked is logged.
+// have logged in; "/me/invitable_friends" lists those of ServersDir/facebook-invitable.json. App requests, shares and invites answer as sent. Everything asked is logged.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,6 +70,7 @@ namespace Facebook.Unity
 
         static string SessionFile => Path.Combine(StandIns.Settings.PlayerDataDir, "facebook-session.json");
         static string UsersFile => Path.Combine(StandIns.Settings.ServersDir, "facebook-users.json");
+        static string InvitableFile => Path.Combine(StandIns.Settings.ServersDir, "facebook-invitable.json");
 
         static void Log(string text) => Debug.Log("[Facebook] " + text);
 
@@ -104,7 +105,7 @@ namespace Facebook.Unity
             Log("LogInWithReadPermissions " + string.Join(",", permissions ?? new string[0]) + (string.IsNullOrEmpty(id) ? ": cancelled" : ": as " + id));
             if (string.IsNullOrEmpty(id))
             {
-                callback?.Invoke(new FbResult { Cancelled = true, RawResult = "{\"cancelled\":true}" });
+                NextFrame(() => callback?.Invoke(new FbResult { Cancelled = true, RawResult = "{\"cancelled\":true}" }));
                 return;
             }
             string name = StandIns.Settings.FbUserName ?? id;
@@ -113,11 +114,20 @@ namespace Facebook.Unity
             Dictionary<string, string> users = Users();
             users[id] = name;
             File.WriteAllText(UsersFile, JsonSerializer.Serialize(users, json));
-            callback?.Invoke(new FbResult { RawResult = JsonSerializer.Serialize(new Dictionary<string, string> { { "user_id", id }, { "access_token", AccessToken.CurrentAccessToken.TokenString } }, json) });
+            string raw = JsonSerializer.Serialize(new Dictionary<string, string> { { "user_id", id }, { "access_token", AccessToken.CurrentAccessToken.TokenString } }, json);
+            NextFrame(() => callback?.Invoke(new FbResult { RawResult = raw }));
         }
 
-        static Dictionary<string, string> Users() => File.Exists(UsersFile)
-            ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(UsersFile))
+        // The login dialog answers on a later frame, after the code that follows the login call has run.
+        static void NextFrame(Action answer)
+        {
+            Action once = null;
+            once = () => { EngineHost.FrameStarted -= once; answer(); };
+            EngineHost.FrameStarted += once;
+        }
+
+        static Dictionary<string, string> Users(string file = null) => File.Exists(file ??= UsersFile)
+            ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file))
             : new Dictionary<string, string>();
 
         public static void LogOut()
@@ -146,8 +156,8 @@ namespace Facebook.Unity
                     data = Users().Where(u => u.Key != me.UserId).Select(u => new { name = u.Value, id = u.Key }),
                     paging = new { cursors = new { after = "" } }
                 };
-            else if (path.StartsWith("me/invitable_friends"))
-                answer = new { data = new object[0] };
+            else if (path.StartsWith("me/invitable_friends"))   // friends not in the game: ServersDir/facebook-invitable.json, id -> first name
+                answer = new { data = Users(InvitableFile).Select(u => new { first_name = u.Value, id = u.Key, picture = new { data = new { url = "https://graph.facebook.com/" + u.Key + "/picture" } } }) };
             else if (path == "me" || path.StartsWith("me?"))
                 answer = new { id = me.UserId, name = me.UserName, email = "", gender = "" };
             if (answer == null)

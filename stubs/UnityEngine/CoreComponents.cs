@@ -32,8 +32,19 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        // Nothing is under the pointer: the hit has no collider.
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) => default;
+        // A point cast (as the game does it, direction zero): the first enabled box collider on an
+        // active object of a layer in the mask whose box holds the point.
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
+        {
+            foreach (GameObject go in EngineHost.AllObjects)
+            {
+                BoxCollider2D box = go.activeInHierarchy && (layerMask & (1 << go.layer)) != 0 ? go.GetComponent<BoxCollider2D>() : null;
+                Vector3 p = go.transform.position;
+                if (box != null && box.enabled && System.Math.Abs(origin.x - p.x) <= box.size.x / 2 && System.Math.Abs(origin.y - p.y) <= box.size.y / 2)
+                    return new RaycastHit2D { collider = box };
+            }
+            return default;
+        }
     }
 
     public abstract class Collider2D : Behaviour { }

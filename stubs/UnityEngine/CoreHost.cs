@@ -534,7 +534,7 @@ namespace UnityEngine
         public static int touchCount => 0;
         public static Touch GetTouch(int index) => default;
         public static bool GetMouseButtonUp(int button) => false;
-        public static Vector3 mousePosition => default;
+        public static Vector3 mousePosition { get; set; }   // the pointer; set by whoever stands in for touch
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }

@@ -78,7 +78,10 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public string text { get; set; } = "";
+        string value = "";
+        // The scene's On Value Changed listeners: run when the text changes.
+        public UnityEvent onValueChanged { get; set; } = new UnityEvent();
+        public string text { get => value; set { bool changed = this.value != value; this.value = value; if (changed) onValueChanged.Invoke(); } }
     }
 
     public class ScrollRect : UIBehaviour

@@ -1,0 +1,270 @@
+// Start, sign-in and the home list, run through the start program's scene (issue 10; with the
+// checks of issues 5 and 6). Time-dependent jobs age the saved data or the server's games between runs.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.Json;
+using Xunit;
+
+namespace Tests
+{
+    public class HomeTests
+    {
+        static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+        // A new player who signs in as a guest with this name and reaches the home list.
+        static Session Guest(string name, string servers = null, string player = null)
+        {
+            var s = new Session(servers, player);
+            s.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield " + name, "tap AnonymousLogin.Login", "wait 5");
+            return s;
+        }
+
+        static void SignUp(string servers, params string[] names)
+        {
+            foreach (string n in names) Guest(n, servers).Dispose();
+        }
+
+        // Instance member (field or property, any visibility) of an object from the session.
+        static object F(object o, string name)
+        {
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, all | BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(o);
+                PropertyInfo p = t.GetProperty(name, all | BindingFlags.DeclaredOnly);
+                if (p != null) return p.GetValue(o);
+            }
+            throw new MissingMemberException(o.GetType().Name, name);
+        }
+
+        static object Child(object go, int i) => F(Call(F(go, "transform"), "GetChild", i), "gameObject");
+
+        static object Call(object o, string method, params object[] args) =>
+            o.GetType().GetMethods().First(m => m.Name == method && m.GetParameters().Length == args.Length && !m.IsGenericMethod).Invoke(o, args);
+
+        // A tap on an object's Button (rows whose listeners the code adds).
+        static void Press(Session s, object go)
+        {
+            Type button = s.Load("Stubs").GetType("UnityEngine.UI.Button", true);
+            object b = go.GetType().GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(button).Invoke(go, null);
+            Call(F(b, "onClick"), "Invoke");
+        }
+
+        static string Screens(string look) => look.Split('\n').First(l => l.StartsWith("screens:"));
+
+        static object Row(Session s, string gameId) =>
+            ((System.Collections.IDictionary)F(s.Get("MpGameList", "instance"), "HomePanelMap"))[gameId];
+
+        // Rewrites keys of the saved game data (gameInfo.dat) between runs.
+        static void AgeGameInfo(string playerDir, params string[] keyValues)
+        {
+            string path = Path.Combine(playerDir, "gameInfo.dat");
+#pragma warning disable SYSLIB0011
+            var bf = new BinaryFormatter();
+            Dictionary<string, string> d;
+            using (FileStream f = File.OpenRead(path)) d = (Dictionary<string, string>)bf.Deserialize(f);
+            for (int i = 0; i < keyValues.Length; i += 2) d[keyValues[i]] = keyValues[i + 1];
+            using (FileStream f = File.Create(path)) bf.Serialize(f, d);
+#pragma warning restore SYSLIB0011
+        }
+
+        // Stores games of player u1 (Ann) on the server: (id, opponent refid, name, seconds since
+        // the last move, who moved last, over, results seen).
+        static void StoreGames(string servers, params (string id, string oid, string name, long ago, string lpb, bool over, bool seen)[] games)
+        {
+            string Rec(string nm, int sc, bool seen) => $"{{\"nm\":\"{nm}\",\"fid\":\"\",\"sc\":{sc},\"wl\":\"\",\"sl\":\"\",\"rc\":\"ABCDEFG\",\"rs\":{(seen ? "true" : "false")}}}";
+            string json = "{" + string.Join(",", games.Select(g =>
+                $"\"{g.id}\":{{\"id\":\"{g.id}\",\"b\":false,\"go\":{(g.over ? "true" : "false")},\"gr\":\"$$$$$$$$$$$$$$$\",\"lp\":{Now - g.ago},\"lpb\":\"{g.lpb}\"," +
+                $"\"pid\":\"u1\",\"oid\":\"{g.oid}\",\"pm\":{Rec("Ann", 10, g.seen)},\"opm\":{Rec(g.name, 20, g.seen)}," +
+                "\"lb\":\"8,1,2,4,9,1,3,2,7,1,1,3,2,6,8,2,1,5,3,4,4,2,2,0,2,1,2\",\"gs\":3,\"ni\":\"\",\"tc\":2,\"ver\":\"2\"}")) + "}";
+            File.WriteAllText(Path.Combine(servers, "server-games.json"), json);
+        }
+
+        // 1. Start: the first launch goes from the splash to the login screen; a later launch
+        // loads the saved user and game data and shows the home list (issue 5: second start).
+        [Fact]
+        public void FirstLaunchShowsLoginAndLaterLaunchLoadsSavedDataToHome()
+        {
+            string servers = Session.Servers(), player = Session.NewDir();
+            using (var first = new Session(servers, player))
+            {
+                Assert.Equal("screens: FbLogin", Screens(first.Run("wait 5", "look")));
+                first.Run("tap FbLogin.GuestLogin", "wait 2", "type inputfield Ann", "tap AnonymousLogin.Login", "wait 5");
+            }
+            using var later = new Session(servers, player);
+            string home = later.Run("wait 5", "look");
+            Assert.Contains("screens: MpGameList", home);
+            Assert.DoesNotContain("FbLogin", home);
+            Assert.Equal("u1", later.Get("User", "RefId"));
+            Assert.Equal("Ann", later.Get("Game", "Name"));
+        }
+
+        // 2. Play as guest: the field is prefilled with the server's guest id; a good name is
+        // stored, the server gives the refid, and the home list shows (issue 5).
+        [Fact]
+        public void GuestLoginSetsNameGetsRefidAndShowsHome()
+        {
+            using var s = new Session();
+            Assert.Contains("inputfield: Guest1", s.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "look"));
+            string home = s.Run("type inputfield Ann", "tap AnonymousLogin.Login", "wait 5", "look");
+            Assert.Contains("screens: MpGameList", home);
+            Assert.Equal("Ann", s.Get("Game", "Name"));
+            Assert.Equal("u1", s.Get("User", "RefId"));
+            Assert.Contains("\"FIRST_LAUNCH\":1", File.ReadAllText(Path.Combine(s.PlayerDir, "playerprefs.json")));
+            Assert.Contains("\"Ann\"", s.File("server-users.json"));
+        }
+
+        // An empty name turns the submit button off as it is typed; a swear word is refused.
+        [Fact]
+        public void GuestLoginRefusesEmptyNameAndSwearWord()
+        {
+            using var s = new Session();
+            string empty = s.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield ", "look");
+            Assert.Contains("warningText: Name cannot be left empty", empty);
+            Assert.False((bool)F(F(s.Get("AnonymousLogin", "instance"), "submitButton"), "enabled"));
+            string refused = s.Run("type inputfield Shit", "tap AnonymousLogin.Login", "wait 2", "look");
+            Assert.Contains("warningText: Invalid Word", refused);
+            Assert.Contains("screens: AnonymousLogin", refused);
+            Assert.NotEqual("Shit", s.Get("Game", "Name"));
+        }
+
+        // 3. Facebook: login, /me, the user sync and the next syncs lead to the home list with
+        // the friends button.
+        [Fact]
+        public void FacebookLoginSyncsUserAndShowsHome()
+        {
+            using var s = new Session(fbUser: "Carol");
+            string home = s.Run("wait 5", "tap FbLogin.FbConnect", "wait 8", "look");
+            Assert.Contains("MpGameList", home);
+            Assert.Contains("fbButton: Play With Friends", home);
+            Assert.Equal(Session.FbId("Carol"), s.Get("User", "FbId"));
+            Assert.Contains("\"Carol\"", s.File("server-users.json"));
+        }
+
+        // With no Facebook user the login is cancelled and the login buttons come back on.
+        [Fact]
+        public void CancelledFacebookLoginTurnsButtonsBackOn()
+        {
+            using var s = new Session();
+            string screen = s.Run("wait 5", "tap FbLogin.FbConnect", "wait 3", "look");
+            Assert.Equal("screens: FbLogin", Screens(screen));
+            object login = s.Get("FbLogin", "instance");
+            Assert.True((bool)F(F(login, "fbLoginButton"), "enabled"));
+            Assert.True((bool)F(F(login, "guestLoginButton"), "enabled"));
+        }
+
+        // 4. Home list: the sections from the stored games, the best-match row with another
+        // player (issue 6), and a row that opens its game.
+        [Fact]
+        public void HomeListShowsSectionsAndBestMatchAndOpensGame()
+        {
+            string servers = Session.Servers(), ann = Session.NewDir();
+            using (Guest("Ann", servers, ann)) { }
+            using (Guest("Bob", servers)) { }
+            StoreGames(servers, ("g1", "u9", "Ian", 600, "u9", false, false), ("g2", "u8", "Hal", 7200, "u1", false, false),
+                ("g3", "u7", "Gus", 86400, "u7", true, true), ("g4", "u6", "Fay", 3600, "u6", true, false));
+            // Ann's random players were fetched before Bob joined; her next start asks again.
+            AgeGameInfo(ann, "lastPlayersSync", "0");
+            using var s = new Session(servers, ann);
+            string home = s.Run("wait 5", "look");
+            Assert.Contains("screens: MpGameList", home);
+            object mp = s.Get("MpGameList", "instance");
+            foreach (string section in new[] { "gameResultType", "yourMoveType", "theirMoveType", "completedGameType", "bestMatchContainer" })
+                Assert.True((bool)F(F(mp, section), "activeSelf"), section);
+            string[] names = home.Split('\n').Where(l => l.EndsWith("/Name: Ian") || l.EndsWith("/Name: Hal") || l.EndsWith("/Name: Gus") || l.EndsWith("/Name: Fay"))
+                .Select(l => l.Substring(l.LastIndexOf(' ') + 1)).ToArray();
+            Assert.Equal(new[] { "Fay", "Ian", "Hal", "Gus" }, names);   // results, your move, their move, completed
+            Assert.True((bool)F(Child(Row(s, "g2"), 4), "activeSelf"));   // nudge on their move
+            Assert.False((bool)F(Child(Row(s, "g1"), 4), "activeSelf"));
+            Assert.Contains("bestMatchContainer/Viewport/Content/BestMatchPanel(Clone)/Name: Bob", home);
+            Press(s, Row(s, "g1"));
+            string game = s.Run("wait 3", "look");
+            Assert.Contains("GameController", game);
+            Assert.Contains("opponentTxt: Ian", game);
+        }
+
+        // 5. Automatic forfeit: a game idle past the days-to-forfeit (14 here) is closed when the
+        // lists are made, counted as a loss and synced; one idle for 13 days stays open.
+        [Fact]
+        public void IdleGameIsForfeitedCountedAndSynced()
+        {
+            string servers = Session.Servers(), ann = Session.NewDir();
+            using (Guest("Ann", servers, ann)) { }
+            StoreGames(servers, ("g1", "u9", "Ian", 15 * 86400, "u9", false, false), ("g2", "u8", "Hal", 13 * 86400, "u8", false, false));
+            using var s = new Session(servers, ann);
+            Assert.Contains("Status: YOU TIMED OUT", s.Run("wait 5", "look"));
+            Assert.Equal(1, s.Get("Game", "LossValue"));
+            s.Run("pause");
+            JsonElement games = JsonDocument.Parse(s.File("server-games.json")).RootElement;
+            Assert.True(games.GetProperty("g1").GetProperty("go").GetBoolean());
+            Assert.Equal(-5, games.GetProperty("g1").GetProperty("gs").GetInt32());
+            Assert.False(games.GetProperty("g2").GetProperty("go").GetBoolean());
+            Assert.Equal(1, JsonDocument.Parse(s.File("server-users.json")).RootElement.GetProperty("u1").GetProperty("game").GetProperty("lgc").GetInt32());
+        }
+
+        // 6. Returning player: after four days away the popup offers three of the players the
+        // server gave; with one unticked, start opens the first game and starts the other on the server.
+        [Fact]
+        public void ReturningPlayerPopupStartsChosenGames()
+        {
+            string servers = Session.Servers(), ann = Session.NewDir();
+            SignUp(servers, "Bob", "Cal", "Dan", "Eve");
+            using (Guest("Ann", servers, ann)) { }
+            AgeGameInfo(ann, "lastTime", (Now - 4 * 86400).ToString());
+            using var s = new Session(servers, ann);
+            string popup = s.Run("wait 5", "look");
+            Assert.Contains("ReturningPlayer", Screens(popup));
+            var rows = ((System.Collections.IList)F(s.Get("ReturningPlayer", "instance"), "selectedList")).Cast<object>().ToList();
+            Assert.Equal(3, rows.Count);
+            foreach (object row in rows) Assert.Contains("ReturningRow(Clone)/Name: " + F(F(row, "Key"), "name"), popup);
+            Press(s, F(rows[0], "Value"));                             // untick the first
+            string[] started = { (string)F(F(rows[1], "Key"), "name"), (string)F(F(rows[2], "Key"), "name") };
+            string board = s.Run("tap ReturningPlayer.StartGameButtonClicked", "wait 5", "look");
+            Assert.DoesNotContain("ReturningPlayer", Screens(board));
+            Assert.Contains(started[0], board);
+            string stored = s.File("server-games.json");
+            Assert.Contains("\"nm\":\"" + started[1] + "\"", stored);
+            Assert.DoesNotContain("\"nm\":\"" + (string)F(F(rows[0], "Key"), "name") + "\"", stored);
+        }
+
+        // 7. Rate popup: shown on the second home view of an even session; Later puts it on
+        // cool-down, Rate marks the game rated; both close it.
+        [Theory]
+        [InlineData("LaterButtonPressed", false, true)]
+        [InlineData("OpenRateStore", true, false)]
+        public void RatePopupShowsOnEvenSessionAndButtonsClose(string button, bool rated, bool coolDown)
+        {
+            string servers = Session.Servers(), ann = Session.NewDir();
+            using (Guest("Ann", servers, ann)) { }
+            AgeGameInfo(ann, "sc", "1", "rateTimer", "0");             // the last session began long ago
+            using var s = new Session(servers, ann);
+            Assert.DoesNotContain("RatePopup", Screens(s.Run("wait 5", "look")));
+            string again = s.Run("tap UIController.ProfileButtonClicked", "wait 1", "tap UIController.GamesButtonClicked", "wait 1", "look");
+            Assert.Contains("RatePopup", Screens(again));
+            Assert.DoesNotContain("RatePopup", Screens(s.Run("tap RatePopup." + button, "wait 1", "look")));
+            Assert.Equal(rated, s.Get("Game", "Rated"));
+            Assert.Equal(coolDown, s.Get("Game", "RateCoolDown"));
+        }
+
+        // 8. Quit prompt: Escape on the home list shows it, Back closes it and returns to the
+        // home screen, Quit saves the game data.
+        [Fact]
+        public void EscapeShowsQuitScreenBackClosesQuitSaves()
+        {
+            using var s = Guest("Ann");
+            Assert.Contains("QuitScreen", Screens(s.Run("key Escape", "wait 1", "look")));
+            Assert.DoesNotContain("QuitScreen", Screens(s.Run("tap QuitScreen.Back", "wait 1", "look")));
+            Assert.Equal(2, s.Get("Util", "curScreen"));
+            string saved = Path.Combine(s.PlayerDir, "gameInfo.dat");
+            s.Run("key Escape", "wait 1");
+            File.Delete(saved);
+            s.Run("tap QuitScreen.Quit");
+            Assert.True(File.Exists(saved));
+        }
+    }
+}

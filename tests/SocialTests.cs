@@ -1,0 +1,293 @@
+// Two Facebook players (Ann, Bob) sharing one servers folder: the opponent's move, chat, nudge,
+// friends, invites and shares.
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    public class SocialTests
+    {
+        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        static object F(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, All);
+                if (f != null) return f.GetValue(o);
+                PropertyInfo p = t.GetProperty(name, All);
+                if (p != null) return p.GetValue(o);
+            }
+            throw new MissingMemberException(o.GetType().Name, name);
+        }
+
+        static void SetF(object o, string name, object value)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, All);
+                if (f != null) { f.SetValue(o, value); return; }
+            }
+            throw new MissingMemberException(o.GetType().Name, name);
+        }
+
+        static object Call(object o, string name, params object[] args) =>
+            o.GetType().GetMethods(All).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+
+        static object Comp(Session s, object gameObject, string type) =>
+            gameObject.GetType().GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(s.Load("Game").GetType(type, true))
+                .Invoke(gameObject, null);
+
+        // A Facebook user's first start: sign in with Facebook and reach the home list.
+        static Session FbPlayer(string servers, string playerDir, string name)
+        {
+            var s = new Session(servers, playerDir, name);
+            s.Run("wait 5", "tap FbLogin.FbConnect", "wait 5");
+            return s;
+        }
+
+        // Ann challenges her friend Bob from the friends list; the board opens on her turn.
+        static void AnnChallengesBob(Session ann)
+        {
+            ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "click FriendRow(Clone)/Play", "wait 5");
+        }
+
+        // Plays a word from the rack across the centre, through the rack tiles' own drop code
+        // and the Play confirmation; returns the word.
+        static string PlayWord(Session s)
+        {
+            object gc = s.Get("GameController", "data");
+            var tiles = ((Array)F(gc, "uiTiles")).Cast<object>().ToList();
+            string Letter(object tile) => (string)F(F(Comp(s, tile, "UITile"), "letterString"), "text");
+            string rack = string.Concat(tiles.Select(Letter)).ToLowerInvariant();
+            int jokers = rack.Count(c => c == '*');
+            int Missing(string w) => w.GroupBy(c => c).Sum(g => Math.Max(0, g.Count() - rack.Count(c => c == g.Key)));
+            string word = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Data", "words.txt"))
+                .Select(l => l.Split(' ')[0].ToLowerInvariant())
+                .Where(w => w.Length >= 2 && w.Length <= 7 && Missing(w) <= jokers)
+                .OrderBy(Missing).ThenBy(w => w.Length).First();
+            var slots = (IList)F(gc, "BoardSlots");
+            var used = new System.Collections.Generic.HashSet<object>();
+            for (int i = 0; i < word.Length; i++)
+            {
+                string letter = word[i].ToString().ToUpperInvariant();
+                object tile = tiles.FirstOrDefault(t => !used.Contains(t) && Letter(t) == letter)
+                    ?? tiles.First(t => !used.Contains(t) && Letter(t) == "*");
+                used.Add(tile);
+                object ui = Comp(s, tile, "UITile");
+                bool joker = Letter(tile) == "*";
+                Call(ui, "OnMouseDown");
+                SetF(gc, "targetBoardSlot", slots[112 + i]);
+                SetF(gc, "canBePlant", true);
+                Call(ui, "OnMouseUp");
+                if (joker) Call(gc, "ApplyJokerTile", letter);   // the blank's letter picker
+            }
+            s.Run("tap GameController.ShowApplyConfirmDialog", "wait 3");
+            return word.ToUpperInvariant();
+        }
+
+        [Fact]
+        public void OpponentsWordReachesTheOtherPlayer()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
+            using (FbPlayer(servers, bobDir, "Bob")) { }
+            string word, score;
+            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            {
+                AnnChallengesBob(ann);
+                word = PlayWord(ann);
+                string look = ann.Look();
+                Assert.Contains("You played " + word + " for ", look);
+                score = Regex.Match(look, "You played \\w+ for (\\d+) points").Groups[1].Value;
+            }
+            using var bob = new Session(servers, bobDir, "Bob");
+            string home = bob.Run("wait 8", "look");
+            Assert.Contains("PlayerRow(Clone)/Name: Ann", home);
+            Assert.Contains("PlayerRow(Clone)/Score: 0 vs " + score, home);
+            Assert.Contains("New Challenger", bob.Run("click PlayerRow(Clone)", "wait 3", "look"));
+            string board = bob.Run("tap GameStartScreen.Accept", "wait 5", "look");
+            Assert.Matches("screens: .*GameController", board);
+            Assert.Contains("LastWordPlayed: Ann played " + word + " for " + score + " points", board);
+            Assert.Contains("opponentScore: " + score, board);
+            Assert.Contains("Slot112/BoardTile(Clone)/Letter: " + word[0], board);
+        }
+
+        [Fact]
+        public void ChatMessageReachesTheOtherPlayerAndIsKept()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
+            using (FbPlayer(servers, bobDir, "Bob")) { }
+            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            {
+                AnnChallengesBob(ann);
+                PlayWord(ann);
+                ann.Run("tap GameController.ShowChatScreen", "wait 1", "type chatInputfield Hello Bob",
+                    "tap ChatScreen.SendChatMessage", "wait 2");
+                System.Threading.Thread.Sleep(1100);   // messages are keyed by their time in whole seconds
+                string chat = ann.Run("type chatInputfield Your turn", "tap ChatScreen.SendChatMessage", "wait 2", "look");
+                Assert.Contains("chatPanelContainer/ChatBubble(Clone)/Message: Hello Bob", chat);
+                Assert.Contains("chatPanelContainer/ChatBubble(Clone)/Message: Your turn", chat);
+                // One push per opponent in ten minutes: the second message sends none.
+                Assert.Single(Regex.Matches(ann.File("server-pushes.json"), "Ann : "));
+            }
+            string db = File.ReadAllText(Path.Combine(servers, "firebase-db.json"));
+            Assert.Equal(2, Regex.Matches(db, "%Hello Bob%").Count);   // chats/chat_st/<each player>
+            using (var ann = new Session(servers, annDir, "Ann"))
+                Assert.Contains("ChatBubble(Clone)/Message: Hello Bob",
+                    ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "look"));
+            using var bob = new Session(servers, bobDir, "Bob");
+            // Bob's open games and players are not loaded yet when the message comes in: "Someone".
+            Assert.Contains("NotifCanvas/Text: Someone messaged you", bob.Run("wait 1", "look"));
+            string bobChat = bob.Run("wait 5", "click PlayerRow(Clone)", "wait 3", "tap GameStartScreen.Accept", "wait 5",
+                "tap GameController.ShowChatScreen", "wait 1", "look");
+            Assert.Contains("chatOpponentName: Ann", bobChat);
+            Assert.Contains("ChatBubble(Clone)/Message: Hello Bob", bobChat);
+        }
+
+        [Fact]
+        public void NudgeReachesTheOtherPlayerOncePerHalfMinute()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
+            using (FbPlayer(servers, bobDir, "Bob")) { }
+            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            {
+                AnnChallengesBob(ann);
+                PlayWord(ann);
+            }
+            using (var ann = new Session(servers, annDir, "Ann"))
+            {
+                Assert.DoesNotContain("recently sent", ann.Run("wait 5", "click PlayerRow(Clone)/Nudge", "wait 1", "look"));
+                Assert.Contains("NotifCanvas/Text: A nudge was recently sent, please try after some time",
+                    ann.Run("wait 5", "click PlayerRow(Clone)/Nudge", "wait 1", "look"));
+                Assert.Single(Regex.Matches(ann.File("server-pushes.json"), "nudgeData"));
+            }
+            using var bob = new Session(servers, bobDir, "Bob");
+            Assert.Contains("NotifCanvas/Text: Ann nudged you! Play your turn", bob.Run("wait 2", "look"));
+        }
+
+        // What the game and the stand-ins print while these commands run.
+        static string Printed(Session s, params string[] lines)
+        {
+            TextWriter old = Console.Out;
+            var w = new StringWriter();
+            Console.SetOut(w);
+            try { s.Run(lines); } finally { Console.SetOut(old); }
+            return w.ToString();
+        }
+
+        [Fact]
+        public void FriendsListInvitesAndShare()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir();
+            File.WriteAllText(Path.Combine(servers, "facebook-invitable.json"), "{ \"9001\": \"Cara\" }");
+            using (FbPlayer(servers, Session.NewDir(), "Bob")) { }
+            using var ann = FbPlayer(servers, annDir, "Ann");
+            string friends = ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "look");
+            Assert.Matches("screens: .*FbFriendList", friends);
+            Assert.Contains("FriendRow(Clone)/Name: Bob", friends);
+            Assert.Contains("FriendRow(Clone)/Play: Play", friends);
+
+            string mfs = ann.Run("tap UIController.ShowMFSScreen", "wait 1", "look");
+            Assert.Matches("screens: .*MFS", mfs);
+            Assert.Contains("InviteRow(Clone)/Name: Cara", mfs);
+            string sent = Printed(ann, "tap MFS.SendButtonClicked", "wait 1");
+            Assert.Contains("AppRequest \"Word Wars\": \"I just challenged you", sent);
+            Assert.Contains("to [9001]", sent);
+            string after = ann.Look();
+            Assert.Contains("NotifCanvas/Text: Message Sent", after);
+            Assert.Contains("sendButtonText: Send More", after);
+            Assert.DoesNotContain("Cara", after);   // invited today: off the list
+            Assert.Contains("AppRequest \"Word Wars\": \"install\"", Printed(ann, "tap FaceBookInitializer.InviteButtonClicked", "wait 1"));
+
+            ann.Run("tap MFS.Back", "wait 1", "tap UIController.ProfileButtonClicked", "wait 2");
+            string shared = Printed(ann, "tap ProfileScreen.ShareScoreButtonClicked", "wait 1");
+            Assert.Contains("ShareLink https://share.example/", shared);
+            Assert.Contains("\"Let's Play\"", shared);
+
+            string versus = ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "click FriendRow(Clone)/Play", "wait 0.5", "look");
+            Assert.Matches("screens: .*GameStartScreen", versus);
+            Assert.Contains("p2Name: Bob", versus);
+        }
+
+        // Makes a live session's player the one the settings name again (the phone in hand).
+        static void Back(Session s, string fbUser)
+        {
+            Environment.SetEnvironmentVariable("SERVERS_DIR", s.ServersDir);
+            Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", s.PlayerDir);
+            Environment.SetEnvironmentVariable("FB_USER_ID", Session.FbId(fbUser));
+            Environment.SetEnvironmentVariable("FB_USER_NAME", fbUser);
+        }
+
+        [Fact]
+        public void OpponentsWordReachesAPlayerWhoResumes()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
+            using (FbPlayer(servers, bobDir, "Bob")) { }
+            using (var ann = FbPlayer(servers, annDir, "Ann"))
+                AnnChallengesBob(ann);
+            using var bob = new Session(servers, bobDir, "Bob");
+            Assert.Contains("PlayerRow(Clone)/Score: 0 vs 0", bob.Run("wait 5", "look", "pause"));
+            string word, score;
+            using (var ann = new Session(servers, annDir, "Ann"))
+            {
+                ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5");
+                word = PlayWord(ann);
+                score = Regex.Match(ann.Look(), "You played \\w+ for (\\d+) points").Groups[1].Value;
+            }
+            Back(bob, "Bob");
+            string home = bob.Run("resume", "wait 5", "look");
+            Assert.Contains("PlayerRow(Clone)/Score: 0 vs " + score, home);
+            Assert.Contains("PlayerRow(Clone)/Words/TileImage(Clone)/Letter: " + word[0], home);
+        }
+
+        [Fact]
+        public void ChatMessageShowsInTheOpenChat()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
+            using (FbPlayer(servers, bobDir, "Bob")) { }
+            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            {
+                AnnChallengesBob(ann);
+                PlayWord(ann);
+            }
+            using var bob = new Session(servers, bobDir, "Bob");
+            bob.Run("wait 5", "click PlayerRow(Clone)", "wait 3", "tap GameStartScreen.Accept", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "pause");
+            using (var ann = new Session(servers, annDir, "Ann"))
+                ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "type chatInputfield Hi there", "tap ChatScreen.SendChatMessage", "wait 2");
+            Back(bob, "Bob");
+            string chat = bob.Run("resume", "wait 2", "look");
+            Assert.Single(Regex.Matches(chat, "ChatBubble\\(Clone\\)/Message: Hi there"));
+            Assert.DoesNotContain("messaged you", chat);
+        }
+
+        [Fact]
+        public void ChatShowsBothPlayersMessagesInTheOrderSent()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
+            using (FbPlayer(servers, bobDir, "Bob")) { }
+            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            {
+                AnnChallengesBob(ann);
+                PlayWord(ann);
+            }
+            string chat = "tap GameController.ShowChatScreen";
+            using (var bob = new Session(servers, bobDir, "Bob"))
+                bob.Run("wait 5", "click PlayerRow(Clone)", "wait 3", "tap GameStartScreen.Accept", "wait 5", chat, "wait 1",
+                    "type chatInputfield Hi Ann", "tap ChatScreen.SendChatMessage", "wait 2");
+            System.Threading.Thread.Sleep(1100);
+            using (var ann = new Session(servers, annDir, "Ann"))
+                ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5", chat, "wait 1", "type chatInputfield Hi Bob", "tap ChatScreen.SendChatMessage", "wait 2");
+            using (var bob = new Session(servers, bobDir, "Bob"))
+            {
+                string shown = bob.Run("wait 5", "click PlayerRow(Clone)", "wait 5", chat, "wait 1", "look");
+                Assert.Contains("Message: Hi Bob", shown);
+                Assert.True(shown.IndexOf("Message: Hi Ann") < shown.IndexOf("Message: Hi Bob"));   // oldest first
+            }
+        }
+    }
+}
