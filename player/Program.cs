@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,13 +15,14 @@ namespace StartProgram
     {
         public static int Main()
         {
+            Commands.RealTime = true;
             Commands.Boot();
             string line;
             while ((line = Console.ReadLine()) != null)
             {
                 string output = Commands.Run(line);
                 if (output.Length > 0) Console.WriteLine(output);
-                EngineHost.Run(1f);   // the game moves on between commands
+                Commands.Pass(1f);   // the game moves on between commands
             }
             return 0;
         }
@@ -31,6 +33,23 @@ namespace StartProgram
         static readonly string[] Screens = { "FbLogin", "AnonymousLogin", "MpGameList", "CreateScreen", "GameStartScreen",
             "GameOverScreen", "ProfileScreen", "FbFriendList", "MFS", "QuitScreen", "RatePopup", "ReturningPlayer",
             "GameController", "ChatScreen", "FbLoginPopup", "BotAnim", "BotWaitAnim" };
+
+        // On the phone, frames run with the clock, and the game mixes game time with the clock's
+        // time (a bot's delayed move: Timer counts Time.deltaTime to a time set from the clock).
+        // Tests run frames as fast as they can.
+        public static bool RealTime;
+
+        public static void Pass(float seconds)
+        {
+            if (!RealTime) { EngineHost.Run(seconds); return; }
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            for (float t = 0; t < seconds; t += EngineHost.FrameStep)
+            {
+                EngineHost.Frame();
+                int ahead = (int)(t * 1000 - clock.ElapsedMilliseconds);
+                if (ahead > 0) Thread.Sleep(ahead);
+            }
+        }
 
         // The phone starts the app: the splash scene, which loads LoginScene within a few frames.
         public static void Boot()
@@ -71,7 +90,7 @@ namespace StartProgram
                     return "";
                 case "pause": EngineHost.SendApplicationPause(true); return "";
                 case "resume": EngineHost.SendApplicationPause(false); return "";
-                case "wait": EngineHost.Run(float.Parse(rest, CultureInfo.InvariantCulture)); return "";
+                case "wait": Pass(float.Parse(rest, CultureInfo.InvariantCulture)); return "";
                 case "look": return Look();
                 default: return "unknown command: " + words[0];
             }

@@ -2,21 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
     public class BotTests
     {
-        static readonly string[] Guest = { "wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield Ann", "tap AnonymousLogin.Login", "wait 5" };
-
         static Session Start(string opponentClick)
         {
-            var s = new Session();
-            s.Run(Guest);
+            var s = Session.Guest("Ann");
             s.Run("tap MpGameList." + opponentClick, "wait 3");
+            // Worden, one of the random opponents, plays at once on the device like the trainer.
+            while (opponentClick == "RandomOpponentClick" && s.Look().Contains("opponentTxt: Worden"))
+                s.Run("tap GameController.BackButtonClicked", "wait 3", "tap MpGameList.RandomOpponentClick", "wait 3");
+            SetF(Current(s), "BotRack", "RETAINS");   // a random rack may hold no word (no vowel): the bot would pass
             return s;
         }
 
@@ -25,25 +26,10 @@ namespace Tests
         static string Pass(Session s, string until)
         {
             s.Run("tap GameController.PassButtonClicked", "tap GameController.ConfirmDialog");
-            return WaitFor(s, () => s.Look().Contains(until));
-        }
-
-        static string WaitFor(Session s, Func<bool> done)
-        {
-            for (int i = 0; i < 60 && !done(); i++) { System.Threading.Thread.Sleep(50); s.Run("wait 1"); }
-            return s.Look();
+            return s.WaitFor(() => s.Look().Contains(until));
         }
 
         static object Current(Session s) => s.Get("GameController", "currentGame");
-
-        static void SetMember(object o, string name, object value) =>
-            o.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance).SetValue(o, value);
-
-        static List<KeyValuePair<string, string>> StoredNotifs(Session s)
-        {
-            object handler = s.Get("LocalNotifHandler", "instance");
-            return (List<KeyValuePair<string, string>>)handler.GetType().GetProperty("LocalNotifInfo").GetValue(handler);
-        }
 
         static bool InWordList(string word) =>
             File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Data", "words.txt")).Any(l => l.Split(' ')[0] == word.ToLowerInvariant());
@@ -67,18 +53,18 @@ namespace Tests
             using var s = Start("RandomOpponentClick");
             string opponent = Regex.Match(s.Look(), @"opponentTxt: (\w+)").Groups[1].Value;
             Assert.Contains("LastWordPlayed: You Passed your turn", Pass(s, "You Passed"));
-            WaitFor(s, () => StoredNotifs(s).Any(n => n.Value.Contains("BOT_MOVE_NOTIF")));
-            var notif = Assert.Single(StoredNotifs(s), n => n.Value.Contains("BOT_MOVE_NOTIF"));
+            s.WaitFor(() => s.Notifs().Any(n => n.Value.Contains("BOT_MOVE_NOTIF")));
+            var notif = Assert.Single(s.Notifs(), n => n.Value.Contains("BOT_MOVE_NOTIF"));
             long delay = long.Parse(notif.Key) - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            Assert.InRange(delay, 100, 360);   // 2 to 6 minutes
+            Assert.InRange(delay, 100, 361);   // 2 to 6 minutes (the game rounds the clock to the nearest second)
 
-            int at = StoredNotifs(s).IndexOf(notif);
-            StoredNotifs(s)[at] = new KeyValuePair<string, string>("0", notif.Value);   // its time has come
+            int at = s.Notifs().IndexOf(notif);
+            s.Notifs()[at] = new KeyValuePair<string, string>("0", notif.Value);   // its time has come
             string look = s.Run("pause", "resume", "wait 3", "look");
             Match m = Regex.Match(look, "LastWordPlayed: " + opponent + @" played (\w+) for \d+ points");
             Assert.True(m.Success, look);
             Assert.True(InWordList(m.Groups[1].Value));
-            Assert.DoesNotContain(StoredNotifs(s), n => n.Value.Contains("BOT_MOVE_NOTIF"));
+            Assert.DoesNotContain(s.Notifs(), n => n.Value.Contains("BOT_MOVE_NOTIF"));
         }
 
         [Fact]
@@ -86,7 +72,7 @@ namespace Tests
         {
             using var s = Start("SoloPlayClick");
             Pass(s, "Trainer played");                      // the trainer plays a word
-            SetMember(Current(s), "BotRack", "");           // and then has no move left: it passes
+            SetF(Current(s), "BotRack", "");                // and then has no move left: it passes
             string look = Pass(s, "Status:");
             Assert.Contains("gameOverScreen/Panel/Status: YOU LOST", look);
             Assert.Contains("gameOverScreen/Panel/P1Score: 0", look);
@@ -99,11 +85,11 @@ namespace Tests
             Assert.Equal(1, s.Get("Game", "LossValue"));
             Assert.Equal(0, s.Get("Game", "WinValue"));
 
-            string oldId = (string)Current(s).GetType().GetProperty("GameId").GetValue(Current(s));
+            string oldId = (string)F(Current(s), "GameId");
             look = s.Run("click GameOverScreen/Main", "wait 5", "look");
             Assert.Contains("screens: GameController", look);
             Assert.Contains("opponentTxt: Trainer", look);
-            Assert.NotEqual(oldId, Current(s).GetType().GetProperty("GameId").GetValue(Current(s)));
+            Assert.NotEqual(oldId, F(Current(s), "GameId"));
         }
 
         [Fact]
@@ -111,12 +97,45 @@ namespace Tests
         {
             using var s = Start("SoloPlayClick");
             Pass(s, "Trainer played");
-            SetMember(Current(s), "BotRack", "");
+            SetF(Current(s), "BotRack", "");
             object alphabet = s.Get("Alphabet", "data");   // the bag: the letters still to draw
-            ((System.Collections.IList)alphabet.GetType().GetField("LettersFeed").GetValue(alphabet)).Clear();
+            ((System.Collections.IList)F(alphabet, "LettersFeed")).Clear();
             string look = s.Run("tap GameController.PassButtonClicked", "tap GameController.ConfirmDialog", "wait 1", "look");
             Assert.Contains("gameOverScreen/Panel/Status: YOU LOST", look);
             Assert.DoesNotContain("screens: GameController, BotAnim", look);
+        }
+
+        [Fact]
+        public void NextGameFromAFinishedGameOpensTheGameWaitingOnTheUser()
+        {
+            using var s = Start("SoloPlayClick");
+            Pass(s, "Trainer played");                      // the trainer game waits on the user
+            s.Run("tap GameController.BackButtonClicked", "wait 3", "tap MpGameList.RandomOpponentClick", "wait 3",
+                "tap GameController.MoreButtonClicked", "tap GameController.ResignButtonClicked", "tap GameController.ConfirmDialog", "wait 1");
+            Assert.Contains("gameOverScreen/Panel/Status: YOU RESIGNED", s.Look());
+            string look = s.Run("tap GameController.NextGameButtonClicked", "wait 3", "look");
+            Assert.Contains("opponentTxt: Trainer", look);
+            Assert.Contains("LastWordPlayed: Trainer played", look);
+        }
+
+        [Fact]
+        public void WinningWordOnAnEmptyBagEndsTheGameAndCountsInTheProfile()
+        {
+            using var b = new Board();
+            b.SetRack("CATSDOG");
+            SetF(b.Gc.CurrentGame, "BotRack", "");          // the trainer has no move left
+            b.BagLetters().Clear();                         // and the bag is empty
+            b.Place("C112 A113 T114");
+            string look = b.S.Run("tap GameController.ShowApplyConfirmDialog", "wait 1", "look");
+            Assert.Contains("gameOverScreen/Panel/Status: YOU WON", look);
+            Assert.Contains("gameOverScreen/Panel/P1Score: 10", look);
+            // the win counts once its result is seen from the list (SEE WHO WON)
+            look = b.S.Run("tap GameController.BackButtonClicked", "wait 3", "click PlayerRow(Clone)", "wait 3", "tap UIController.ProfileButtonClicked", "wait 2", "look");
+            Assert.Contains("ProfileScreen/winValue: 1\n", look);
+            Assert.Contains("ProfileScreen/highestScore: 10\n", look);
+            Assert.Equal("CAT", string.Concat(Regex.Matches(look, @"wordContainer/TileImage\(Clone\)/Letter: (\w)").Select(m => m.Groups[1].Value)));
+            b.S.Run("pause");
+            Assert.Contains("\"hs\":10,\"dgc\":0,\"lgc\":0,\"wgc\":1,\"bw\":" + b.WordId("cat") + ",\"bws\":10", b.S.File("server-users.json"));
         }
     }
 }

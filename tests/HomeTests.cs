@@ -4,10 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.Json;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
@@ -15,45 +15,13 @@ namespace Tests
     {
         static long Now => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
-        // A new player who signs in as a guest with this name and reaches the home list.
-        static Session Guest(string name, string servers = null, string player = null)
-        {
-            var s = new Session(servers, player);
-            s.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield " + name, "tap AnonymousLogin.Login", "wait 5");
-            return s;
-        }
-
         static void SignUp(string servers, params string[] names)
         {
-            foreach (string n in names) Guest(n, servers).Dispose();
+            foreach (string n in names) Session.Guest(n, servers).Dispose();
         }
-
-        // Instance member (field or property, any visibility) of an object from the session.
-        static object F(object o, string name)
-        {
-            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, all | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(o);
-                PropertyInfo p = t.GetProperty(name, all | BindingFlags.DeclaredOnly);
-                if (p != null) return p.GetValue(o);
-            }
-            throw new MissingMemberException(o.GetType().Name, name);
-        }
-
-        static object Child(object go, int i) => F(Call(F(go, "transform"), "GetChild", i), "gameObject");
-
-        static object Call(object o, string method, params object[] args) =>
-            o.GetType().GetMethods().First(m => m.Name == method && m.GetParameters().Length == args.Length && !m.IsGenericMethod).Invoke(o, args);
 
         // A tap on an object's Button (rows whose listeners the code adds).
-        static void Press(Session s, object go)
-        {
-            Type button = s.Load("Stubs").GetType("UnityEngine.UI.Button", true);
-            object b = go.GetType().GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(button).Invoke(go, null);
-            Call(F(b, "onClick"), "Invoke");
-        }
+        static void Press(Session s, object go) => Call(F(s.Comp(go, "UnityEngine.UI.Button"), "onClick"), "Invoke");
 
         static string Screens(string look) => look.Split('\n').First(l => l.StartsWith("screens:"));
 
@@ -138,8 +106,8 @@ namespace Tests
         [Fact]
         public void FacebookLoginSyncsUserAndShowsHome()
         {
-            using var s = new Session(fbUser: "Carol");
-            string home = s.Run("wait 5", "tap FbLogin.FbConnect", "wait 8", "look");
+            using var s = Session.FbPlayer("Carol");
+            string home = s.Look();
             Assert.Contains("MpGameList", home);
             Assert.Contains("fbButton: Play With Friends", home);
             Assert.Equal(Session.FbId("Carol"), s.Get("User", "FbId"));
@@ -164,8 +132,8 @@ namespace Tests
         public void HomeListShowsSectionsAndBestMatchAndOpensGame()
         {
             string servers = Session.Servers(), ann = Session.NewDir();
-            using (Guest("Ann", servers, ann)) { }
-            using (Guest("Bob", servers)) { }
+            using (Session.Guest("Ann", servers, ann)) { }
+            using (Session.Guest("Bob", servers)) { }
             StoreGames(servers, ("g1", "u9", "Ian", 600, "u9", false, false), ("g2", "u8", "Hal", 7200, "u1", false, false),
                 ("g3", "u7", "Gus", 86400, "u7", true, true), ("g4", "u6", "Fay", 3600, "u6", true, false));
             // Ann's random players were fetched before Bob joined; her next start asks again.
@@ -194,13 +162,13 @@ namespace Tests
         public void IdleGameIsForfeitedCountedAndSynced()
         {
             string servers = Session.Servers(), ann = Session.NewDir();
-            using (Guest("Ann", servers, ann)) { }
+            using (Session.Guest("Ann", servers, ann)) { }
             StoreGames(servers, ("g1", "u9", "Ian", 15 * 86400, "u9", false, false), ("g2", "u8", "Hal", 13 * 86400, "u8", false, false));
             using var s = new Session(servers, ann);
             Assert.Contains("Status: YOU TIMED OUT", s.Run("wait 5", "look"));
             Assert.Equal(1, s.Get("Game", "LossValue"));
             s.Run("pause");
-            JsonElement games = JsonDocument.Parse(s.File("server-games.json")).RootElement;
+            JsonElement games = s.Games();
             Assert.True(games.GetProperty("g1").GetProperty("go").GetBoolean());
             Assert.Equal(-5, games.GetProperty("g1").GetProperty("gs").GetInt32());
             Assert.False(games.GetProperty("g2").GetProperty("go").GetBoolean());
@@ -214,7 +182,7 @@ namespace Tests
         {
             string servers = Session.Servers(), ann = Session.NewDir();
             SignUp(servers, "Bob", "Cal", "Dan", "Eve");
-            using (Guest("Ann", servers, ann)) { }
+            using (Session.Guest("Ann", servers, ann)) { }
             AgeGameInfo(ann, "lastTime", (Now - 4 * 86400).ToString());
             using var s = new Session(servers, ann);
             string popup = s.Run("wait 5", "look");
@@ -240,7 +208,7 @@ namespace Tests
         public void RatePopupShowsOnEvenSessionAndButtonsClose(string button, bool rated, bool coolDown)
         {
             string servers = Session.Servers(), ann = Session.NewDir();
-            using (Guest("Ann", servers, ann)) { }
+            using (Session.Guest("Ann", servers, ann)) { }
             AgeGameInfo(ann, "sc", "1", "rateTimer", "0");             // the last session began long ago
             using var s = new Session(servers, ann);
             Assert.DoesNotContain("RatePopup", Screens(s.Run("wait 5", "look")));
@@ -256,7 +224,7 @@ namespace Tests
         [Fact]
         public void EscapeShowsQuitScreenBackClosesQuitSaves()
         {
-            using var s = Guest("Ann");
+            using var s = Session.Guest("Ann");
             Assert.Contains("QuitScreen", Screens(s.Run("key Escape", "wait 1", "look")));
             Assert.DoesNotContain("QuitScreen", Screens(s.Run("tap QuitScreen.Back", "wait 1", "look")));
             Assert.Equal(2, s.Get("Util", "curScreen"));

@@ -1,7 +1,6 @@
 // Pushes (FirebaseNotificationInitializer) and local notifications (LocalNotifHandler,
 // LocalNotification) for two guests, Ann and Bob, sharing one servers folder.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -11,14 +10,6 @@ namespace Tests
 {
     public class NotificationTests
     {
-        // A guest's first start: log in under that name and reach the home list.
-        internal static Session Guest(string servers, string playerDir, string name)
-        {
-            var s = new Session(servers, playerDir);
-            s.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield " + name, "tap AnonymousLogin.Login", "wait 5");
-            return s;
-        }
-
         internal static string RefId(Session s) => (string)s.Get("User", "RefId");
 
         // Queues an FCM data push for the player, as the game server does for a recipient.
@@ -49,14 +40,11 @@ namespace Tests
         {
             string bobDir = Session.NewDir();
             string bobId, annId;
-            using (var bob = Guest(servers, bobDir, "Bob")) bobId = RefId(bob);
-            using (var ann = Guest(servers, Session.NewDir(), "Ann")) annId = RefId(ann);
+            using (var bob = Session.Guest("Bob", servers, bobDir)) bobId = RefId(bob);
+            using (var ann = Session.Guest("Ann", servers)) annId = RefId(ann);
             Push(servers, bobDir, "gameData", Game("g1", annId, bobId));
             return (bobDir, annId, bobId);
         }
-
-        static List<KeyValuePair<string, string>> Stored(Session s) =>
-            (List<KeyValuePair<string, string>>)s.Get("LocalNotifHandler", "instance").GetType().GetProperty("LocalNotifInfo").GetValue(s.Get("LocalNotifHandler", "instance"));
 
         [Fact]
         public void TokenGoesWithSaveAndAMovePushShowsTheMove()
@@ -96,7 +84,7 @@ namespace Tests
             using (var s = new Session(servers, bobDir))
             {
                 s.Run("wait 2");
-                var reminders = Stored(s).Where(e => e.Value.Contains("FORFEIT_REMINDER")).Select(e => long.Parse(e.Key) - now).ToList();
+                var reminders = s.Notifs().Where(e => e.Value.Contains("FORFEIT_REMINDER")).Select(e => long.Parse(e.Key) - now).ToList();
                 // dtf 14: reminder 1 after 7 days, reminder 2 after 13.
                 Assert.Equal(2, reminders.Count);
                 Assert.InRange(reminders[0], 7 * 86400 - 5, 7 * 86400 + 60);
@@ -104,7 +92,7 @@ namespace Tests
             }
             using (var s = new Session(servers, bobDir))
             {
-                Assert.Equal(2, Stored(s).Count(e => e.Value.Contains("FORFEIT_REMINDER")));
+                Assert.Equal(2, s.Notifs().Count(e => e.Value.Contains("FORFEIT_REMINDER")));
                 s.Run("tap LocalNotifHandler.ExportNotifInfo");   // what the Android pause does
                 string export = File.ReadAllText(Path.Combine(bobDir, "botNotifInfo.txt"));
                 Assert.Contains("FORFEIT_REMINDER_2", export);
@@ -113,7 +101,7 @@ namespace Tests
                 TextWriter stdout = Console.Out;
                 Console.SetOut(output);
                 try { s.Run("pause"); } finally { Console.SetOut(stdout); }
-                Assert.Contains(Stored(s), e => e.Value.Contains("MP_BOT_GAME_START"));
+                Assert.Contains(s.Notifs(), e => e.Value.Contains("MP_BOT_GAME_START"));
                 Assert.Contains("[android] unitynotification.UnityNotificationManager.SetNotification", output.ToString());
             }
         }
@@ -128,9 +116,9 @@ namespace Tests
             var (bobDir, _, _) = AnnMovesAgainstBob(servers);
             using var s = new Session(servers, bobDir);
             s.Run("wait 2");
-            Assert.Equal(2, Stored(s).Count(e => e.Value.Contains("FORFEIT_REMINDER")));
+            Assert.Equal(2, s.Notifs().Count(e => e.Value.Contains("FORFEIT_REMINDER")));
             s.Run("pause", "resume", "wait 1");
-            Assert.DoesNotContain(Stored(s), e => e.Value.Contains("FORFEIT_REMINDER"));
+            Assert.DoesNotContain(s.Notifs(), e => e.Value.Contains("FORFEIT_REMINDER"));
         }
     }
 }

@@ -200,28 +200,24 @@ namespace Tests
     // A solo game against the trainer bot, on the board, as a new guest user starts it.
     sealed class Board : IDisposable
     {
-        public readonly Session S = new Session();
+        public readonly Session S = Session.Guest("Ann");
         public readonly dynamic Gc;     // GameController.data
 
         public Board()
         {
-            S.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield Ann", "tap AnonymousLogin.Login", "wait 5",
-                "tap MpGameList.SoloPlayClick", "wait 10", "tap FbLoginPopup.dismissFbPopup", "wait 1");
+            S.Run("tap MpGameList.SoloPlayClick", "wait 10", "tap FbLoginPopup.dismissFbPopup", "wait 1");
             Gc = S.Get("GameController", "data");
         }
 
-        dynamic Comp(object go, string type) =>
-            go.GetType().GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(S.Load("Game").GetType(type, true)).Invoke(go, null);
-
-        dynamic[] Rack() => ((IEnumerable)Gc.UITiles).Cast<object>().Select(t => Comp(t, "UITile")).ToArray();
+        dynamic[] Rack() => ((IEnumerable)Gc.UITiles).Cast<object>().Select(t => S.Comp(t, "UITile")).ToArray();
 
         public string[] RackLetters() => Rack().Where(t => t.gameObject.activeSelf).Select(t => (string)t.letterString.text).ToArray();
 
         // The letters in rack order (slot by slot).
         public string[] SlotLetters() => ((IEnumerable)Gc.UITileSlots).Cast<object>()
-            .Select(s => (string)Comp(Comp(s, "UISlot").UITile, "UITile").letterString.text).ToArray();
+            .Select(s => (string)S.Comp(S.Comp(s, "UISlot").UITile, "UITile").letterString.text).ToArray();
 
-        public List<string> BagLetters() => (List<string>)S.Get("Alphabet", "data").GetType().GetField("LettersFeed").GetValue(S.Get("Alphabet", "data"));
+        public List<string> BagLetters() => (List<string>)Reflect.F(S.Get("Alphabet", "data"), "LettersFeed");
 
         public dynamic Tile(string letter) => Rack().First(t => t.gameObject.activeSelf && t.letterString.text == letter);
 

@@ -1,7 +1,6 @@
 // The profile screen, the opponents' profiles (profile.dat) and players' pictures.
 using System;
 using System.IO;
-using System.Reflection;
 using Xunit;
 
 namespace Tests
@@ -45,7 +44,7 @@ namespace Tests
             Type pmType = s.Load("Game").GetType("ProfileManager", true);
             object pm = pmType.GetMethod("Get").Invoke(null, null);
             object pd = pmType.GetMethod("getProfileData").Invoke(pm, new object[] { s.Get("User", "RefId") });
-            object played = pd.GetType().GetField("totalWordsPlayed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pd);
+            object played = Reflect.F(pd, "totalWordsPlayed");
             Assert.Equal(3, (int)s.Get("Game", "TotalWordsPlayed"));
             Assert.Equal(3, played);
         }

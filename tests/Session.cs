@@ -1,10 +1,12 @@
 // Test harness: one run of the start program, in its own load context (the game keeps its state
 // in statics), with its own PLAYER_DATA_DIR and a SERVERS_DIR that several players may share.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Text.Json;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -49,6 +51,22 @@ namespace Tests
             commands.GetMethod("Boot").Invoke(null, null);
         }
 
+        /// <summary>A new player who signs in as a guest with this name and reaches the home list.</summary>
+        public static Session Guest(string name, string serversDir = null, string playerDir = null)
+        {
+            var s = new Session(serversDir, playerDir);
+            s.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield " + name, "tap AnonymousLogin.Login", "wait 5");
+            return s;
+        }
+
+        /// <summary>A Facebook user's first start: sign in with Facebook and reach the home list.</summary>
+        public static Session FbPlayer(string name, string serversDir = null, string playerDir = null)
+        {
+            var s = new Session(serversDir, playerDir, name);
+            s.Run("wait 5", "tap FbLogin.FbConnect", "wait 8");
+            return s;
+        }
+
         /// <summary>The numeric Facebook id the session gives a user name.</summary>
         public static string FbId(string user) => string.Concat(user.Select(c => (int)c));
 
@@ -71,6 +89,26 @@ namespace Tests
 
         public string File(string name) => System.IO.File.ReadAllText(Path.Combine(ServersDir, name));
 
+        /// <summary>The server's games (id → game), as the server stand-in stored them.</summary>
+        public JsonElement Games() => JsonDocument.Parse(File("server-games.json")).RootElement;
+
+        /// <summary>The local notifications the game has stored (time, data).</summary>
+        public List<KeyValuePair<string, string>> Notifs() =>
+            (List<KeyValuePair<string, string>>)Reflect.F(Get("LocalNotifHandler", "instance"), "LocalNotifInfo");
+
+        /// <summary>A GameObject's component of a game or engine type, e.g. Comp(go, "UITile").</summary>
+        public dynamic Comp(object go, string type) =>
+            go.GetType().GetMethod("GetComponent", Type.EmptyTypes)
+                .MakeGenericMethod(Load("Game").GetType(type) ?? Load("Stubs").GetType(type, true)).Invoke(go, null);
+
+        /// <summary>Runs the game on a second at a time until `done` holds (bot moves are computed on a
+        /// worker thread, in real time); returns the screen.</summary>
+        public string WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++) { System.Threading.Thread.Sleep(50); Run("wait 1"); }
+            return Look();
+        }
+
         public void Dispose() => reflectionScope.Dispose();
 
         sealed class Context : AssemblyLoadContext
@@ -82,5 +120,44 @@ namespace Tests
                     ? LoadFromAssemblyPath(path) : null;
             }
         }
+    }
+
+    /// <summary>Reflection on the game's objects: members of any visibility, looked up the type chain.</summary>
+    public static class Reflect
+    {
+        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        /// <summary>A field or property of an object.</summary>
+        public static object F(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, All | BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(o);
+                PropertyInfo p = t.GetProperty(name, All | BindingFlags.DeclaredOnly);
+                if (p != null) return p.GetValue(o);
+            }
+            throw new MissingMemberException(o.GetType().Name, name);
+        }
+
+        /// <summary>Sets a field or property of an object.</summary>
+        public static void SetF(object o, string name, object value)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, All | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(o, value); return; }
+                PropertyInfo p = t.GetProperty(name, All | BindingFlags.DeclaredOnly);
+                if (p != null) { p.SetValue(o, value); return; }
+            }
+            throw new MissingMemberException(o.GetType().Name, name);
+        }
+
+        /// <summary>Calls the object's method of that name that takes that many arguments.</summary>
+        public static object Call(object o, string method, params object[] args) =>
+            o.GetType().GetMethods(All).First(m => m.Name == method && m.GetParameters().Length == args.Length && !m.IsGenericMethod).Invoke(o, args);
+
+        /// <summary>A GameObject's child at that index.</summary>
+        public static object Child(object go, int i) => F(Call(F(go, "transform"), "GetChild", i), "gameObject");
     }
 }

@@ -4,53 +4,14 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
     public class SocialTests
     {
-        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-        static object F(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, All);
-                if (f != null) return f.GetValue(o);
-                PropertyInfo p = t.GetProperty(name, All);
-                if (p != null) return p.GetValue(o);
-            }
-            throw new MissingMemberException(o.GetType().Name, name);
-        }
-
-        static void SetF(object o, string name, object value)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, All);
-                if (f != null) { f.SetValue(o, value); return; }
-            }
-            throw new MissingMemberException(o.GetType().Name, name);
-        }
-
-        static object Call(object o, string name, params object[] args) =>
-            o.GetType().GetMethods(All).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
-
-        static object Comp(Session s, object gameObject, string type) =>
-            gameObject.GetType().GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(s.Load("Game").GetType(type, true))
-                .Invoke(gameObject, null);
-
-        // A Facebook user's first start: sign in with Facebook and reach the home list.
-        static Session FbPlayer(string servers, string playerDir, string name)
-        {
-            var s = new Session(servers, playerDir, name);
-            s.Run("wait 5", "tap FbLogin.FbConnect", "wait 5");
-            return s;
-        }
-
         // Ann challenges her friend Bob from the friends list; the board opens on her turn.
         static void AnnChallengesBob(Session ann)
         {
@@ -63,7 +24,7 @@ namespace Tests
         {
             object gc = s.Get("GameController", "data");
             var tiles = ((Array)F(gc, "uiTiles")).Cast<object>().ToList();
-            string Letter(object tile) => (string)F(F(Comp(s, tile, "UITile"), "letterString"), "text");
+            string Letter(object tile) => (string)F(F(s.Comp(tile, "UITile"), "letterString"), "text");
             string rack = string.Concat(tiles.Select(Letter)).ToLowerInvariant();
             int jokers = rack.Count(c => c == '*');
             int Missing(string w) => w.GroupBy(c => c).Sum(g => Math.Max(0, g.Count() - rack.Count(c => c == g.Key)));
@@ -79,7 +40,7 @@ namespace Tests
                 object tile = tiles.FirstOrDefault(t => !used.Contains(t) && Letter(t) == letter)
                     ?? tiles.First(t => !used.Contains(t) && Letter(t) == "*");
                 used.Add(tile);
-                object ui = Comp(s, tile, "UITile");
+                object ui = s.Comp(tile, "UITile");
                 bool joker = Letter(tile) == "*";
                 Call(ui, "OnMouseDown");
                 SetF(gc, "targetBoardSlot", slots[112 + i]);
@@ -95,9 +56,9 @@ namespace Tests
         public void OpponentsWordReachesTheOtherPlayer()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (FbPlayer(servers, bobDir, "Bob")) { }
+            using (Session.FbPlayer("Bob", servers, bobDir)) { }
             string word, score;
-            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            using (var ann = Session.FbPlayer("Ann", servers, annDir))
             {
                 AnnChallengesBob(ann);
                 word = PlayWord(ann);
@@ -121,8 +82,8 @@ namespace Tests
         public void ChatMessageReachesTheOtherPlayerAndIsKept()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (FbPlayer(servers, bobDir, "Bob")) { }
-            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            using (Session.FbPlayer("Bob", servers, bobDir)) { }
+            using (var ann = Session.FbPlayer("Ann", servers, annDir))
             {
                 AnnChallengesBob(ann);
                 PlayWord(ann);
@@ -153,8 +114,8 @@ namespace Tests
         public void NudgeReachesTheOtherPlayerOncePerHalfMinute()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (FbPlayer(servers, bobDir, "Bob")) { }
-            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            using (Session.FbPlayer("Bob", servers, bobDir)) { }
+            using (var ann = Session.FbPlayer("Ann", servers, annDir))
             {
                 AnnChallengesBob(ann);
                 PlayWord(ann);
@@ -185,8 +146,8 @@ namespace Tests
         {
             string servers = Session.Servers(), annDir = Session.NewDir();
             File.WriteAllText(Path.Combine(servers, "facebook-invitable.json"), "{ \"9001\": \"Cara\" }");
-            using (FbPlayer(servers, Session.NewDir(), "Bob")) { }
-            using var ann = FbPlayer(servers, annDir, "Ann");
+            using (Session.FbPlayer("Bob", servers)) { }
+            using var ann = Session.FbPlayer("Ann", servers, annDir);
             string friends = ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "look");
             Assert.Matches("screens: .*FbFriendList", friends);
             Assert.Contains("FriendRow(Clone)/Name: Bob", friends);
@@ -227,8 +188,8 @@ namespace Tests
         public void OpponentsWordReachesAPlayerWhoResumes()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (FbPlayer(servers, bobDir, "Bob")) { }
-            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            using (Session.FbPlayer("Bob", servers, bobDir)) { }
+            using (var ann = Session.FbPlayer("Ann", servers, annDir))
                 AnnChallengesBob(ann);
             using var bob = new Session(servers, bobDir, "Bob");
             Assert.Contains("PlayerRow(Clone)/Score: 0 vs 0", bob.Run("wait 5", "look", "pause"));
@@ -249,8 +210,8 @@ namespace Tests
         public void ChatMessageShowsInTheOpenChat()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (FbPlayer(servers, bobDir, "Bob")) { }
-            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            using (Session.FbPlayer("Bob", servers, bobDir)) { }
+            using (var ann = Session.FbPlayer("Ann", servers, annDir))
             {
                 AnnChallengesBob(ann);
                 PlayWord(ann);
@@ -269,8 +230,8 @@ namespace Tests
         public void ChatShowsBothPlayersMessagesInTheOrderSent()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (FbPlayer(servers, bobDir, "Bob")) { }
-            using (var ann = FbPlayer(servers, annDir, "Ann"))
+            using (Session.FbPlayer("Bob", servers, bobDir)) { }
+            using (var ann = Session.FbPlayer("Ann", servers, annDir))
             {
                 AnnChallengesBob(ann);
                 PlayWord(ann);

@@ -8,59 +8,25 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
     public class StartGameTests
     {
-        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-        static object F(object o, string name)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, All);
-                if (f != null) return f.GetValue(o);
-                PropertyInfo p = t.GetProperty(name, All);
-                if (p != null) return p.GetValue(o);
-            }
-            throw new MissingMemberException(o.GetType().Name, name);
-        }
-
-        static object Comp(object gameObject, Type type) =>
-            gameObject.GetType().GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(type).Invoke(gameObject, null);
-
-        // A guest's first start: guest login with a name, then the home list.
-        static Session Guest(string servers, string playerDir, string name)
-        {
-            var s = new Session(servers, playerDir);
-            s.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield " + name, "tap AnonymousLogin.Login", "wait 5");
-            return s;
-        }
-
-        static Session FbPlayer(string servers, string playerDir, string name)
-        {
-            var s = new Session(servers, playerDir, name);
-            s.Run("wait 5", "tap FbLogin.FbConnect", "wait 8");
-            return s;
-        }
-
         // Presses Play on the best-match panel that shows this player.
         static void PlayBestMatch(Session s, string name)
         {
             foreach (object panel in (IEnumerable)F(s.Get("MpGameList", "instance"), "bestMatchPanels"))
             {
-                object info = F(Comp(panel, s.Load("Game").GetType("BestMatchPanel", true)), "Info");
+                object info = F(s.Comp(panel, "BestMatchPanel"), "Info");
                 if ((string)F(info, "name") != name) continue;
-                object button = Comp(((dynamic)F(panel, "transform")).GetChild(2).gameObject, s.Load("Stubs").GetType("UnityEngine.UI.Button", true));
+                object button = s.Comp(Child(panel, 2), "UnityEngine.UI.Button");
                 ((dynamic)F(button, "onClick")).Invoke();
                 return;
             }
             throw new InvalidOperationException("no best-match panel for " + name);
         }
-
-        // The server's games (id → game), as the server stand-in stored them.
-        static System.Text.Json.JsonElement Games(Session s) => System.Text.Json.JsonDocument.Parse(s.File("server-games.json")).RootElement;
 
         static string G(System.Text.Json.JsonElement game, string key) => game.GetProperty(key).ToString();
 
@@ -73,7 +39,7 @@ namespace Tests
         [InlineData("look", "tap MpGameList.SoloPlayClick")]
         public void SoloGameShowsVersusScreenThenBoardWithSevenTiles(string open, string solo)
         {
-            using var s = Guest(Session.Servers(), Session.NewDir(), "Ann");
+            using var s = Session.Guest("Ann");
             string versus = s.Run(open, solo, "look");
             Assert.Contains("screens: GameStartScreen", versus);
             Assert.Contains("p1Name: Ann", versus);
@@ -82,7 +48,7 @@ namespace Tests
             string board = s.Run("wait 3", "look");
             Assert.Contains("screens: GameController", board);
             Assert.Equal(7, RackTiles(board));
-            var game = Games(s).GetProperty("g1");
+            var game = s.Games().GetProperty("g1");
             Assert.Equal("%BOT%", G(game, "oid"));
             Assert.Equal("g1", F(s.Get("GameController", "currentGame"), "GameId"));
         }
@@ -91,14 +57,14 @@ namespace Tests
         [Fact]
         public void RandomGameForANewUserIsABotGame()
         {
-            using var s = Guest(Session.Servers(), Session.NewDir(), "Ann");
+            using var s = Session.Guest("Ann");
             string versus = s.Run("tap UIController.CreateScreenButtonClicked", "tap CreateScreen.RandomGameClicked", "look");
             string bot = Regex.Match(versus, @"p2Name: (\w+)").Groups[1].Value;
             Assert.Contains("screens: GameStartScreen", versus);
 
             string board = s.Run("wait 3", "look");
             Assert.Contains("opponentTxt: " + bot, board);
-            var game = Games(s).GetProperty("g1");
+            var game = s.Games().GetProperty("g1");
             Assert.StartsWith("%BOT%", G(game, "oid"));
             Assert.Equal(bot, G(game.GetProperty("opm"), "nm"));
             Assert.Equal("True", G(game, "b"));
@@ -111,14 +77,14 @@ namespace Tests
         public void RandomGamesGoToServerPlayersWithoutOpenGamesAfterTwoNamedBotGames()
         {
             string servers = Session.Servers();
-            using (Guest(servers, Session.NewDir(), "Ann")) { }
-            using (Guest(servers, Session.NewDir(), "Bob")) { }
-            using var s = Guest(servers, Session.NewDir(), "Cy");
+            using (Session.Guest("Ann", servers)) { }
+            using (Session.Guest("Bob", servers)) { }
+            using var s = Session.Guest("Cy", servers);
             System.Collections.Generic.List<System.Text.Json.JsonElement> mine = null;
             for (int i = 0; i < 12 && (mine == null || mine.Count(g => G(g, "b") == "False") < 2); i++)
             {
                 s.Run("tap MpGameList.RandomOpponentClick", "wait 3", "tap FbLoginPopup.dismissFbPopup", "tap GameController.BackButtonClicked", "wait 2");
-                mine = Games(s).EnumerateObject().Select(p => p.Value).Where(g => G(g, "pid") == "u3").OrderBy(g => int.Parse(G(g, "id").Substring(1))).ToList();
+                mine = s.Games().EnumerateObject().Select(p => p.Value).Where(g => G(g, "pid") == "u3").OrderBy(g => int.Parse(G(g, "id").Substring(1))).ToList();
             }
 
             int namedBots = 0;
@@ -139,15 +105,15 @@ namespace Tests
         public void BestMatchPanelStartsGameWithThatPlayer()
         {
             string servers = Session.Servers();
-            using (Guest(servers, Session.NewDir(), "Ann")) { }
-            using var bob = Guest(servers, Session.NewDir(), "Bob");
+            using (Session.Guest("Ann", servers)) { }
+            using var bob = Session.Guest("Bob", servers);
             PlayBestMatch(bob, "Ann");
             Assert.Contains("p2Name: Ann", bob.Look());
 
             string board = bob.Run("wait 3", "look");
             Assert.Contains("opponentTxt: Ann", board);
             Assert.Equal(7, RackTiles(board));
-            var game = Games(bob).GetProperty("g1");
+            var game = bob.Games().GetProperty("g1");
             Assert.Equal("u2", G(game, "pid"));
             Assert.Equal("u1", G(game, "oid"));
             Assert.Equal("0", G(game, "gs"));
@@ -158,8 +124,8 @@ namespace Tests
         public void FacebookFriendsPlayButtonStartsGameWithThatFriend()
         {
             string servers = Session.Servers();
-            using (FbPlayer(servers, Session.NewDir(), "Ann")) { }
-            using var bob = FbPlayer(servers, Session.NewDir(), "Bob");
+            using (Session.FbPlayer("Ann", servers)) { }
+            using var bob = Session.FbPlayer("Bob", servers);
             string friends = bob.Run("tap UIController.FriendsButtonClicked", "wait 3", "look");
             Assert.Contains("FriendRow(Clone)/Name: Ann", friends);
 
@@ -167,7 +133,7 @@ namespace Tests
             Assert.Contains("p2Name: Ann", versus);
             string board = bob.Run("wait 3", "look");
             Assert.Contains("opponentTxt: Ann", board);
-            Assert.Equal("u1", G(Games(bob).GetProperty("g1"), "oid"));
+            Assert.Equal("u1", G(bob.Games().GetProperty("g1"), "oid"));
         }
 
         // ---- job 9: a challenge from another player ----
@@ -178,8 +144,8 @@ namespace Tests
         public void ChallengeIsAcceptedOrDeclined(string answer, string seen, string status, string over)
         {
             string servers = Session.Servers(), annDir = Session.NewDir();
-            using (Guest(servers, annDir, "Ann")) { }
-            using (var bob = Guest(servers, Session.NewDir(), "Bob"))
+            using (Session.Guest("Ann", servers, annDir)) { }
+            using (var bob = Session.Guest("Bob", servers))
             {
                 PlayBestMatch(bob, "Ann");
                 bob.Run("wait 3");
@@ -193,7 +159,7 @@ namespace Tests
             string after = ann.Run("tap GameStartScreen." + answer, "wait 3", "look");
             Assert.Contains(seen, after);
             Assert.DoesNotContain("GameStartScreen", after);
-            var game = Games(ann).GetProperty("g1");
+            var game = ann.Games().GetProperty("g1");
             Assert.Equal(status, G(game, "gs"));
             Assert.Equal(over, G(game, "go"));
         }
@@ -205,7 +171,7 @@ namespace Tests
         [InlineData("Ann", false)]
         public void FacebookPopupOnFirstGameOnlyWhenNotConnected(string fbUser, bool shown)
         {
-            using var s = fbUser == null ? Guest(Session.Servers(), Session.NewDir(), "Ann") : FbPlayer(Session.Servers(), Session.NewDir(), fbUser);
+            using var s = fbUser == null ? Session.Guest("Ann") : Session.FbPlayer(fbUser);
             string board = s.Run("tap MpGameList.SoloPlayClick", "wait 3", "look");
             Assert.Contains("screens: GameController", board);
             Assert.Equal(shown, board.Contains("FbLoginPopup"));
@@ -224,7 +190,7 @@ namespace Tests
             string servers = Session.Servers();
             string settings = Path.Combine(servers, "server-settings.json");
             File.WriteAllText(settings, File.ReadAllText(settings).Replace(@"""fbPopupMoves"": ""20"", ""fbPopupHours"": ""48""", @"""fbPopupMoves"": ""1"", ""fbPopupHours"": ""0"""));
-            using var s = Guest(servers, Session.NewDir(), "Ann");
+            using var s = Session.Guest("Ann", servers);
             Assert.DoesNotContain("FbLoginPopup", s.Run("tap MpGameList.SoloPlayClick", "wait 3", "tap FbLoginPopup.dismissFbPopup", "look"));
             Thread.Sleep(1100);   // the hours are counted on the wall clock
 
@@ -236,7 +202,7 @@ namespace Tests
         [Fact]
         public void SoundToggleSwitchesVolumeAndSavedSetting()
         {
-            using var s = Guest(Session.Servers(), Session.NewDir(), "Ann");
+            using var s = Session.Guest("Ann");
             s.Run("tap MpGameList.SoloPlayClick", "wait 3", "tap FbLoginPopup.dismissFbPopup");
             PropertyInfo volume = s.Load("Stubs").GetType("UnityEngine.AudioListener", true).GetProperty("volume");
 

@@ -8,8 +8,6 @@ namespace Tests
 {
     public class SyncTests
     {
-        static readonly string[] GuestLogin = { "wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield Ann", "tap AnonymousLogin.Login", "wait 5" };
-
         static object Call(Session s, string type, string method, params object[] args) =>
             s.Load("Game").GetType(type, true).GetMethod(method, BindingFlags.Static | BindingFlags.Public).Invoke(null, args);
 
@@ -22,15 +20,14 @@ namespace Tests
         }
 
         static bool Active(Session s, string component, string field) =>
-            ((dynamic)s.Load("Game").GetType(component).GetField(field).GetValue(s.Get(component, "instance"))).activeSelf;
+            ((dynamic)Reflect.F(s.Get(component, "instance"), field)).activeSelf;
 
         [Fact]
         public void ExperimentsAreDrawnSentAndReloadedFromTheFile()
         {
             string servers = Session.Servers(1), player = Session.NewDir();
-            using (var s = new Session(servers, player))
+            using (var s = Session.Guest("Ann", servers, player))
             {
-                s.Run(GuestLogin);
                 Assert.Equal(1, Call(s, "ExperimentWrapper", "GetChosenVariant", "ftue"));
                 Assert.Matches("\"exp\": ?\"ftue:1:1,ym_order:1:[01]\"", s.File("server-users.json"));
             }
@@ -45,9 +42,8 @@ namespace Tests
         {
             string servers = Session.Servers(), player = Session.NewDir();
             Settings(servers, "\"ftueMaxMoves\": \"5\"", "\"ftueMaxMoves\": \"7\"");
-            using (var s = new Session(servers, player))
+            using (var s = Session.Guest("Ann", servers, player))
             {
-                s.Run(GuestLogin);
                 Assert.Equal(7, s.Get("Runtime", "FtueMaxMoves"));
                 Assert.Equal(14L, s.Get("Runtime", "DaysToForfeit"));
             }
@@ -67,10 +63,9 @@ namespace Tests
         [Fact]
         public void TrackingIsSentInBatchesAndWhatTheServerSavedIsDropped()
         {
-            using var s = new Session();
-            s.Run(GuestLogin);   // the first batch goes with the login
+            using var s = Session.Guest("Ann");   // the first batch goes with the login
             s.Run("tap MpGameList.RandomOpponentClick");
-            System.Threading.Thread.Sleep(10500);   // a batch at most every 10 s of clock time
+            System.Threading.Thread.Sleep(11500);   // a batch only once more than 10 whole seconds of clock time passed
             s.Run("wait 11");
             string[] log = s.File("server-tracking.log").Split('\n');
             Assert.Single(log, l => l.Contains(":home:play_guest:"));
@@ -82,7 +77,7 @@ namespace Tests
         public void ANewQuestsVersionIsDownloadedIntoTheDataFolder()
         {
             string servers = Session.Servers(), player = Session.NewDir();
-            using (var s = new Session(servers, player)) s.Run(GuestLogin);
+            using (Session.Guest("Ann", servers, player)) { }
             File.WriteAllText(Path.Combine(servers, "server-cur_quests.json"), "{\"quests\":[{\"id\":\"q1\",\"name\":\"Play 3 words\"}]}");
             using var again = new Session(servers, player);
             again.Run("wait 3");
@@ -104,7 +99,7 @@ namespace Tests
                 var tips = (System.Collections.IEnumerable)s.Load("Game").GetType("Constants").GetField("LOADING_TEXT_LIST").GetValue(null);
                 Assert.Contains(tips.Cast<string>(), t => splash.Contains(t.Replace("\n", "\\n")));
                 object go = s.Load("Player").GetType("StartProgram.Commands").GetMethod("Find").Invoke(null, new object[] { "Splash" });
-                dynamic scene = go.GetType().GetMethod("GetComponent", Type.EmptyTypes).MakeGenericMethod(s.Load("Game").GetType("Scene")).Invoke(go, null);
+                dynamic scene = s.Comp(go, "Scene");
                 Assert.InRange((float)scene.bar.value, 0.01f, 0.9f);
             }
             using var fb = new Session(fbUser: "Bo");

@@ -1,27 +1,17 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Reflection;
 using Xunit;
+using static Tests.Reflect;
 
 namespace Tests
 {
     public class TutorialTests
     {
-        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-        static readonly string[] GuestLogin = { "wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield Ann", "tap AnonymousLogin.Login", "wait 5" };
-
-        static object Member(object target, string name)
-        {
-            Type t = target.GetType();
-            FieldInfo f = t.GetField(name, All);
-            return f != null ? f.GetValue(target) : t.GetProperty(name, All).GetValue(target);
-        }
-
         static bool Shown(Session s, string ftueObject) =>
-            ((dynamic)Member(s.Get("FTUE", "instance"), ftueObject)).activeSelf;
+            ((dynamic)F(s.Get("FTUE", "instance"), ftueObject)).activeSelf;
 
-        static bool ScreenShown(Session s, int i) => ((dynamic)((IList)Member(s.Get("FTUE", "instance"), "screens"))[i]).activeSelf;
+        static bool ScreenShown(Session s, int i) => ((dynamic)((IList)F(s.Get("FTUE", "instance"), "screens"))[i]).activeSelf;
 
         static string Prefs(Session s) => File.ReadAllText(Path.Combine(s.PlayerDir, "playerprefs.json"));
 
@@ -30,12 +20,10 @@ namespace Tests
         static void Place(Session s, int tile, int slot)
         {
             object gc = s.Get("GameController", "data");
-            object rackTile = ((IList)Member(gc, "UITiles"))[tile];
-            dynamic ui = rackTile.GetType().GetMethod("GetComponent", Type.EmptyTypes)
-                .MakeGenericMethod(s.Load("Game").GetType("UITile")).Invoke(rackTile, null);
+            dynamic ui = s.Comp(((IList)F(gc, "UITiles"))[tile], "UITile");
             ui.OnMouseDown();
-            gc.GetType().GetField("targetBoardSlot", All).SetValue(gc, ((IList)Member(gc, "BoardSlots"))[slot]);
-            gc.GetType().GetField("canBePlant", All).SetValue(gc, true);
+            SetF(gc, "targetBoardSlot", ((IList)F(gc, "BoardSlots"))[slot]);
+            SetF(gc, "canBePlant", true);
             ui.OnMouseUp();
         }
 
@@ -51,8 +39,7 @@ namespace Tests
         [Fact]
         public void Variant1GuidesTheGameAgainstWordenThenARandomGame()
         {
-            using var s = new Session(Session.Servers(1));
-            string start = s.Run(GuestLogin);
+            using var s = Session.Guest("Ann", Session.Servers(1));
             Assert.Contains("Board/simplePlayerScorePanel/player2/opponentTxt: Worden", s.Look());
             Assert.Contains("Board/Rack/Tile1/letterString: F", s.Look());
             Assert.True(ScreenShown(s, 1));
@@ -79,14 +66,13 @@ namespace Tests
             string servers = Session.Servers(2);
             string settings = Path.Combine(servers, "server-settings.json");
             File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"ftueMaxMoves\": \"5\"", "\"ftueMaxMoves\": \"3\""));
-            using var s = new Session(servers);
-            s.Run(GuestLogin);
+            using var s = Session.Guest("Ann", servers);
             Assert.Contains("Worden played LUCK", PlayGuidedWords(s));
             Assert.Equal(6, s.Get("FTUE", "ScreenIndex"));
             Assert.False(Shown(s, "ftuePopupScreen"));
 
             s.Run("tap GameController.SkipTurn");   // turn 5, then Worden's turn 6: 6 / 2 >= 3 moves
-            for (int i = 0; i < 100 && !Shown(s, "ftuePopupScreen"); i++) { System.Threading.Thread.Sleep(50); s.Run("wait 0.5"); }   // the bot thinks on a worker thread
+            s.WaitFor(() => Shown(s, "ftuePopupScreen"));   // the bot thinks on a worker thread
             Assert.True(Shown(s, "ftuePopupScreen"));
             Assert.Contains("screens: MpGameList", s.Run("tap FTUE.StartHomeFtueForVariant2", "wait 3", "look"));
             Assert.True(Shown(s, "ftueCreateGame"));
@@ -101,9 +87,8 @@ namespace Tests
         public void ARestartMidTutorialResumesItAtHome(int variant, string hint, bool markerKept)
         {
             string servers = Session.Servers(variant), player = Session.NewDir();
-            using (var first = new Session(servers, player))
+            using (var first = Session.Guest("Ann", servers, player))
             {
-                first.Run(GuestLogin);
                 PlayGuidedWords(first);
             }
             using var s = new Session(servers, player);
@@ -117,9 +102,8 @@ namespace Tests
         public void ARestartAfterTheRandomGameStartedSkipsTheTutorial()
         {
             string servers = Session.Servers(1), player = Session.NewDir();
-            using (var first = new Session(servers, player))
+            using (var first = Session.Guest("Ann", servers, player))
             {
-                first.Run(GuestLogin);
                 PlayGuidedWords(first);
                 first.Run("tap GameController.BackButtonClicked", "wait 3", "tap MpGameList.RandomOpponentClick true", "wait 3");
             }
