@@ -15,8 +15,6 @@ namespace StartProgram
     public static class Scenes
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        static string[] words;
-        static int[] scores;
 
         public static void Register()
         {
@@ -27,7 +25,7 @@ namespace StartProgram
 
         // ---- helpers ----
 
-        // Sets fields by name (private [SerializeField] ones too): Set(c, "a", x, "b", y, ...).
+        // Sets fields by name (private ones too): Set(c, "a", x, "b", y, ...).
         public static void Set(object target, params object[] fieldValuePairs)
         {
             for (int i = 0; i < fieldValuePairs.Length; i += 2)
@@ -77,7 +75,7 @@ namespace StartProgram
             for (Type t = type; t.Namespace == null || !t.Namespace.StartsWith("UnityEngine"); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
-                    if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(c) != null) continue;
+                    if (!f.IsPublic || f.GetValue(c) != null) continue;
                     Type ft = f.FieldType;
                     if (ft == typeof(string)) f.SetValue(c, "");
                     else if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
@@ -136,7 +134,6 @@ namespace StartProgram
 
         static void BuildLoginScene()
         {
-            LoadWords();
             EventSystem events = new GameObject("EventSystem").AddComponent<EventSystem>();
             EventSystem.current = events;
 
@@ -307,7 +304,7 @@ namespace StartProgram
                 Own<Transformer>(tile);
             }
             Set(gc, "uiTiles", gc.UITileSlots.ConvertAll(s => s.GetComponent<UISlot>().UITile).ToArray(),
-                "swapDottedLines", Array.ConvertAll(new int[7], _ => (GameObject)null));
+                "swapDottedLines", new GameObject[7]);
             for (int i = 0; i < 7; i++) gc.swapDottedLines[i] = At(board, "SwapLines/Line" + i, false);
 
             foreach (GameObject block in new[] { gc.oldScoreBlock, gc.newScoreBlock })
@@ -371,14 +368,6 @@ namespace StartProgram
         // The dictionary asset, read from the shipped word list ("word score" a line).
         static DictionaryScriptableObject Dictionary()
         {
-            DictionaryScriptableObject d = ScriptableObject.CreateInstance<DictionaryScriptableObject>();
-            Set(d, "words", words, "scores", scores);
-            return d;
-        }
-
-        static void LoadWords()
-        {
-            if (words != null) return;
             string[] lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Data", "words.txt"));
             List<string> w = new List<string>();
             List<int> s = new List<int>();
@@ -389,8 +378,9 @@ namespace StartProgram
                 w.Add(parts[0].ToLowerInvariant());
                 s.Add(int.Parse(parts[1]));
             }
-            scores = s.ToArray();
-            words = w.ToArray();
+            DictionaryScriptableObject d = ScriptableObject.CreateInstance<DictionaryScriptableObject>();
+            Set(d, "words", w.ToArray(), "scores", s.ToArray());
+            return d;
         }
 
         // The bots' pictures: Resources.LoadAll<Sprite>("botSprites") gives one "sprites-<name>"

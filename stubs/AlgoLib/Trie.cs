@@ -10,12 +10,9 @@ namespace AlgoLib
         {
             public readonly Dictionary<char, Node> Children = new Dictionary<char, Node>();
             public bool HasValue;
-            public TValue Value;
         }
 
         readonly Node root = new Node();
-
-        public Trie() { }
 
         public void Add(string key, TValue value)
         {
@@ -26,7 +23,6 @@ namespace AlgoLib
                 node = child;
             }
             node.HasValue = true;
-            node.Value = value;
         }
 
         public bool ContainsKey(string key)

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum RotateMode { Fast }
 
     public class Tween
     {
@@ -21,15 +21,6 @@ namespace DG.Tweening
     public static class DOTween
     {
         static readonly List<Tween> running = new List<Tween>();
-
-        // Drops every running tween (EngineHost.Reset may call it).
-        public static int KillAll(bool complete = false)
-        {
-            int count = running.Count;
-            foreach (Tween t in running) { if (complete) t.apply(1f); t.done = true; }
-            running.Clear();
-            return count;
-        }
 
         internal static Tweener Start(float duration, Action<float> apply)
         {
@@ -84,13 +75,10 @@ namespace DG.Tweening
             });
         }
 
-        // The game only turns about z; the rotation is set when the tween ends.
+        // A rotation holds no value here (nothing reads it back): the tween only takes its time.
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
-            return DOTween.Start(duration, p =>
-            {
-                if (p >= 1f) target.localRotation = Quaternion.AngleAxis(endValue.z, new Vector3(0f, 0f, 1f));
-            });
+            return DOTween.Start(duration, p => { });
         }
     }
 

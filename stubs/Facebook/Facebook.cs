@@ -23,8 +23,8 @@ namespace Facebook.Unity
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public enum HttpMethod { GET, POST, DELETE }
-    public enum ShareDialogMode { AUTOMATIC, NATIVE, WEB, FEED }
+    public enum HttpMethod { GET }
+    public enum ShareDialogMode { NATIVE }
 
     public interface IResult
     {
@@ -142,7 +142,7 @@ namespace Facebook.Unity
             Log("API " + method + " " + query);
             AccessToken me = AccessToken.CurrentAccessToken;
             string path = query.TrimStart('/');
-            object answer = null;
+            object answer;
             if (me == null)
             {
                 callback?.Invoke(new FbResult { Error = "Not logged in" });
@@ -158,13 +158,8 @@ namespace Facebook.Unity
                 };
             else if (path.StartsWith("me/invitable_friends"))   // friends not in the game: ServersDir/facebook-invitable.json, id -> first name
                 answer = new { data = Users(InvitableFile).Select(u => new { first_name = u.Value, id = u.Key, picture = new { data = new { url = "https://graph.facebook.com/" + u.Key + "/picture" } } }) };
-            else if (path == "me" || path.StartsWith("me?"))
+            else   // "/me?fields=...", the only other query the game makes
                 answer = new { id = me.UserId, name = me.UserName, email = "", gender = "" };
-            if (answer == null)
-            {
-                callback?.Invoke(new FbResult { Error = "Unsupported query " + query });
-                return;
-            }
             callback?.Invoke(new FbResult { RawResult = JsonSerializer.Serialize(answer, json) });
         }
 

@@ -103,7 +103,6 @@ namespace Firebase.Database
     public sealed class DatabaseError
     {
         public string Message { get; }
-        internal DatabaseError(string message) { Message = message; }
     }
 
     public sealed class ChildChangedEventArgs : EventArgs
@@ -217,11 +216,6 @@ namespace Firebase.Database
         internal static void Set(string[] keys, object value)
         {
             value = Normalize(value, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
-            if (keys.Length == 0)
-            {
-                root = value as Dictionary<string, object> ?? new Dictionary<string, object>();
-                return;
-            }
             var node = root;
             var path = new List<Dictionary<string, object>> { root };
             for (int i = 0; i < keys.Length - 1; i++)
@@ -273,10 +267,7 @@ namespace Firebase.Database
                             copy[entry.Key] = v;
                     }
                     return copy.Count == 0 ? null : copy;
-                case float _:
-                case double _:
-                case decimal _:
-                    double d = Convert.ToDouble(value);
+                case double d:
                     return d == Math.Floor(d) && Math.Abs(d) < 9e15 ? (object)(long)d : d;
                 default: return Convert.ToInt64(value);
             }
@@ -288,8 +279,6 @@ namespace Firebase.Database
             {
                 case JsonValueKind.Object:
                     return e.EnumerateObject().ToDictionary(p => p.Name, p => FromJson(p.Value));
-                case JsonValueKind.Array:
-                    return e.EnumerateArray().Select((v, i) => (v, i)).ToDictionary(x => x.i.ToString(), x => FromJson(x.v));
                 case JsonValueKind.String: return e.GetString();
                 case JsonValueKind.Number: return e.TryGetInt64(out long l) ? (object)l : e.GetDouble();
                 case JsonValueKind.True: return true;

@@ -266,7 +266,7 @@ namespace GameServer
         // psfriends/sync2: every other user who has logged in with Facebook, "name,refId,fbId;...".
         static string PsFriends(D d)
         {
-            string me = S(d, "refId") != "" ? S(d, "refId") : S(d, "refid");
+            string me = S(d, "refId");
             var friends = Load("users").Values.OfType<D>()
                 .Where(u => S(u, "Fbid") != "" && S(u, "RefId") != me)
                 .Select(u => S(u, "Name").Replace(',', ' ').Replace(';', ' ') + "," + S(u, "RefId") + "," + S(u, "Fbid"));

@@ -141,16 +141,17 @@ public class JSONObject
         return result;
     }
 
+    // The game never prints pretty.
     public string Print(bool pretty = false)
     {
         StringBuilder sb = new StringBuilder();
-        Stringify(0, sb, pretty);
+        Stringify(sb);
         return sb.ToString();
     }
 
     public override string ToString() { return Print(); }
 
-    void Stringify(int depth, StringBuilder sb, bool pretty)
+    void Stringify(StringBuilder sb)
     {
         switch (type)
         {
@@ -165,11 +166,9 @@ public class JSONObject
                 for (int k = 0; k < list.Count; k++)
                 {
                     if (k > 0) sb.Append(',');
-                    if (pretty) sb.Append('\n').Append('\t', depth + 1);
                     if (obj) sb.Append('"').Append(keys[k]).Append("\":");
-                    list[k].Stringify(depth + 1, sb, pretty);
+                    list[k].Stringify(sb);
                 }
-                if (pretty && list.Count > 0) sb.Append('\n').Append('\t', depth);
                 sb.Append(obj ? '}' : ']');
                 break;
         }

@@ -1,6 +1,5 @@
 // Stand-in for lz-string's C# port (LZStringCSharp.LZString): a working implementation of the
 // LZ-based compression to UTF-16 (15 bits per char, each char offset by 32, a trailing space).
-using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -8,34 +7,32 @@ namespace LZStringCSharp
 {
     public static class LZString
     {
+        const int BitsPerChar = 15;
+
         public static string CompressToUTF16(string input)
         {
-            if (input == null) return "";
-            return Compress(input, 15, v => (char)(v + 32)) + " ";
+            return Compress(input) + " ";
         }
 
         public static string DecompressFromUTF16(string compressed)
         {
             if (compressed == null) return "";
             if (compressed == "") return null;
-            return Decompress(compressed.Length, 16384, idx => idx < compressed.Length ? compressed[idx] - 32 : 0);
+            return Decompress(compressed);
         }
 
+        // Bits are packed BitsPerChar to a char, each char offset by 32.
         class BitWriter
         {
-            readonly int bitsPerChar;
-            readonly Func<int, char> toChar;
             public readonly StringBuilder Output = new StringBuilder();
             int value, position;
-
-            public BitWriter(int bitsPerChar, Func<int, char> toChar) { this.bitsPerChar = bitsPerChar; this.toChar = toChar; }
 
             public void Write(int v, int bits)
             {
                 for (int k = 0; k < bits; k++)
                 {
                     value = (value << 1) | (v & 1);
-                    if (position == bitsPerChar - 1) { position = 0; Output.Append(toChar(value)); value = 0; }
+                    if (position == BitsPerChar - 1) { position = 0; Output.Append((char)(value + 32)); value = 0; }
                     else position++;
                     v >>= 1;
                 }
@@ -43,20 +40,16 @@ namespace LZStringCSharp
 
             public void Flush()
             {
-                while (true)
-                {
-                    value <<= 1;
-                    if (position == bitsPerChar - 1) { Output.Append(toChar(value)); break; }
-                    position++;
-                }
+                value <<= BitsPerChar - position;
+                Output.Append((char)(value + 32));
             }
         }
 
-        static string Compress(string input, int bitsPerChar, Func<int, char> toChar)
+        static string Compress(string input)
         {
             Dictionary<string, int> dictionary = new Dictionary<string, int>();
             HashSet<string> toCreate = new HashSet<string>();
-            BitWriter writer = new BitWriter(bitsPerChar, toChar);
+            BitWriter writer = new BitWriter();
             int dictSize = 3, numBits = 2, enlargeIn = 2;
             string w = "";
 
@@ -93,8 +86,11 @@ namespace LZStringCSharp
             return writer.Output.ToString();
         }
 
-        static string Decompress(int length, int resetValue, Func<int, int> next)
+        static string Decompress(string compressed)
         {
+            const int resetValue = 1 << (BitsPerChar - 1);
+            int length = compressed.Length;
+            int next(int idx) => idx < length ? compressed[idx] - 32 : 0;
             List<string> dictionary = new List<string> { "0", "1", "2" };
             int enlargeIn = 4, numBits = 3;
             int val = next(0), position = resetValue, index = 1;

@@ -8,19 +8,16 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public Vector3 ScreenToWorldPoint(Vector3 position) => position;
 
-        // The first enabled camera on an active object tagged MainCamera, else the first one found.
+        // The first enabled camera on an active object tagged MainCamera (the game asks for it
+        // only while the board, which holds it, is shown).
         public static Camera main
         {
             get
             {
-                Camera first = null;
                 foreach (GameObject go in EngineHost.AllObjects)
-                {
-                    if (!go.activeInHierarchy) continue;
-                    foreach (Component c in go.components)
-                        if (c is Camera cam && cam.enabled) { if (go.tag == "MainCamera") return cam; if (first is null) first = cam; }
-                }
-                return first;
+                    if (go.activeInHierarchy && go.tag == "MainCamera")
+                        foreach (Component c in go.components) if (c is Camera cam && cam.enabled) return cam;
+                return null;
             }
         }
     }
@@ -58,13 +55,13 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        public Color color { get; set; } = Color.white;
+        public Color color { get; set; }
     }
 
     public class TextMesh : Component
     {
         public string text { get; set; } = "";
-        public Color color { get; set; } = Color.white;
+        public Color color { get; set; }
     }
 
     public class AudioClip : Object { }
@@ -96,9 +93,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = texture?.name ?? "" };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { name = texture.name };
     }
 
     public class Texture : Object
@@ -112,10 +107,5 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { this.width = width; this.height = height; }
     }
 
-    public class TextAsset : Object
-    {
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { this.text = text; }
-        public string text { get; }
-    }
+    public class TextAsset : Object { }
 }

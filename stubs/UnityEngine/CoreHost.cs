@@ -25,7 +25,7 @@ namespace UnityEngine
         static readonly List<Component> live = new List<Component>();   // OnEnable sent, OnDisable not yet
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<Invocation> invokes = new List<Invocation>();
-        static readonly List<Object> doomed = new List<Object>();
+        static readonly List<GameObject> doomed = new List<GameObject>();
         static readonly List<Blank> blanks = new List<Blank>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly MainThread mainThread = new MainThread();
@@ -39,7 +39,6 @@ namespace UnityEngine
         {
             readonly Queue<(SendOrPostCallback, object)> queue = new Queue<(SendOrPostCallback, object)>();
             public override void Post(SendOrPostCallback d, object state) { lock (queue) queue.Enqueue((d, state)); }
-            public override void Send(SendOrPostCallback d, object state) => d(state);
             public void Run()
             {
                 while (true)
@@ -59,7 +58,7 @@ namespace UnityEngine
         public static void LoadScene(string name)
         {
             SynchronizationContext.SetSynchronizationContext(mainThread);
-            if (!scenes.TryGetValue(name, out Action build)) { Debug.LogError("Scene '" + name + "' couldn't be loaded: not registered"); return; }
+            Action build = scenes[name];
             foreach (GameObject go in roots.ToArray()) if (!go.keepOnLoad) DestroyNow(go);
             building = true;
             try { build(); } finally { building = false; }
@@ -82,8 +81,8 @@ namespace UnityEngine
             if (FrameStarted != null)
                 foreach (Action a in FrameStarted.GetInvocationList())
                     try { a(); } catch (Exception e) { Debug.LogException(e); }
-            foreach (Component c in live.ToArray()) if (c.live && !c.started) { c.started = true; Send(c, "Start"); }
-            foreach (Component c in live.ToArray()) if (c.live && c.started) Send(c, "Update");
+            foreach (Component c in live.ToArray()) if (c.live && !c.started) { c.started = true; Call(c, "Start"); }
+            foreach (Component c in live.ToArray()) if (c.live && c.started) Call(c, "Update");
             mainThread.Run();
             foreach (Coroutine co in coroutines.ToArray()) if (co.Ready()) co.Step();
             coroutines.RemoveAll(co => co.done || co.stopped);
@@ -97,9 +96,9 @@ namespace UnityEngine
             invokes.RemoveAll(iv => iv.cancelled);
             while (doomed.Count > 0)
             {
-                Object[] now = doomed.ToArray();
+                GameObject[] now = doomed.ToArray();
                 doomed.Clear();
-                foreach (Object o in now) DestroyNow(o);
+                foreach (GameObject go in now) DestroyNow(go);
             }
             keysDown.Clear();
         }
@@ -127,12 +126,11 @@ namespace UnityEngine
             }
         }
 
+        // go is new (Scenes.Prefab): no component of it is enabled yet.
         public static void MakePrefab(GameObject go)
         {
-            bool was = go.activeInHierarchy;
             go.transform.Detach();
             go.asset = true;
-            if (was) Deactivate(go);
         }
 
         public static void AddResource(string path, Object asset)
@@ -215,18 +213,18 @@ namespace UnityEngine
             if (building) return;
             foreach (GameObject go in objects)
                 foreach (Component c in go.components.ToArray())
-                    if (!c.awoken && !c.destroyed && go.activeInHierarchy) { c.awoken = true; Send(c, "Awake"); }
+                    if (!c.awoken && !c.destroyed && go.activeInHierarchy) { c.awoken = true; Call(c, "Awake"); }
             foreach (GameObject go in objects)
                 foreach (Component c in go.components.ToArray()) Enable(c);
         }
 
         internal static void Enable(Component c)
         {
-            if (building || c.live || c.destroyed || !(c is Behaviour b) || !b.isEnabled || c.gameObject is null || !c.gameObject.activeInHierarchy) return;
-            if (!c.awoken) { c.awoken = true; Send(c, "Awake"); }
+            if (building || c.live || c.destroyed || !(c is Behaviour b) || !b.isEnabled || !c.gameObject.activeInHierarchy) return;
+            if (!c.awoken) { c.awoken = true; Call(c, "Awake"); }
             c.live = true;
             live.Add(c);
-            Send(c, "OnEnable");
+            Call(c, "OnEnable");
         }
 
         internal static void Disable(Component c)
@@ -234,7 +232,7 @@ namespace UnityEngine
             if (!c.live) return;
             c.live = false;
             live.Remove(c);
-            Send(c, "OnDisable");
+            Call(c, "OnDisable");
         }
 
         static void Deactivate(GameObject go)
@@ -247,32 +245,22 @@ namespace UnityEngine
 
         // ---- destroy ----
 
-        internal static void Destroy(Object obj)
+        // The game only destroys GameObjects.
+        internal static void Destroy(GameObject go)
         {
-            if (!(obj is null) && !doomed.Exists(o => ReferenceEquals(o, obj))) doomed.Add(obj);
+            if (!(go is null) && !doomed.Exists(o => ReferenceEquals(o, go))) doomed.Add(go);
         }
 
-        static void DestroyNow(Object obj)
+        static void DestroyNow(GameObject go)
         {
-            if (obj.destroyed) return;
-            if (obj is GameObject go)
+            if (go.destroyed) return;
+            Deactivate(go);
+            go.transform.Detach();
+            foreach (GameObject o in AllUnder(go))
             {
-                Deactivate(go);
-                go.transform.Detach();
-                foreach (GameObject o in AllUnder(go))
-                {
-                    o.destroyed = true;
-                    foreach (Component c in o.components) c.destroyed = true;
-                }
+                o.destroyed = true;
+                foreach (Component c in o.components) c.destroyed = true;
             }
-            else if (obj is Component c && !(c is Transform))
-            {
-                Disable(c);
-                foreach (Coroutine co in coroutines) if (ReferenceEquals(co.owner, c)) co.stopped = true;
-                c.gameObject.components.Remove(c);
-                c.destroyed = true;
-            }
-            else if (!(obj is Transform)) obj.destroyed = true;
         }
 
         // ---- messages ----
@@ -286,8 +274,6 @@ namespace UnityEngine
             methods[(type, name, argc)] = found;
             return found;
         }
-
-        static void Send(Component c, string message) => Call(c, message);
 
         // Calls a method by name (private ones too); an exception is logged and the loop goes on.
         static bool Call(Component target, string name, params object[] args)
@@ -305,7 +291,7 @@ namespace UnityEngine
             {
                 if (!o.activeInHierarchy) continue;
                 foreach (Component c in o.components.ToArray())
-                    if (c is MonoBehaviour && !Call(c, name, arg)) Call(c, name);
+                    if (c is MonoBehaviour) Call(c, name, arg);
             }
         }
 
@@ -313,8 +299,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            if (routine == null) return null;
-            if (!(owner.gameObject is null) && !owner.gameObject.activeInHierarchy && !building)
+            if (!owner.gameObject.activeInHierarchy && !building)
             {
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
@@ -342,10 +327,10 @@ namespace UnityEngine
 
         // ---- blanks: what a scene would have held ----
 
-        static bool Serialized(FieldInfo f) => (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField), true);
+        static bool Serialized(FieldInfo f) => f.IsPublic && !f.IsNotSerialized;
 
-        // Null public / [SerializeField] fields of a game component that hold an engine object get a
-        // blank child named after the field (with that component on it).
+        // Null public fields of a game component that hold an engine object get a blank child
+        // named after the field (with that component on it).
         static void FillBlanks(Component c)
         {
             for (Type t = c.GetType(); t != null && !IsEngine(t); t = t.BaseType)
@@ -371,19 +356,18 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, bool place, Vector3 position, Quaternion rotation)
+        // The game only instantiates GameObjects.
+        internal static GameObject Clone(GameObject source, Transform parent, bool place, Vector3 position)
         {
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source is null) return original.ShallowCopy();
             Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject copy = CopyTree(source, map);
             copy.objName = source.name + "(Clone)";
             foreach (KeyValuePair<object, object> pair in map)
                 if (pair.Key is Component from && !(from is Transform)) CopyFields(from, (Component)pair.Value, map);
             if (parent is null) roots.Add(copy); else copy.transform.Attach(parent);
-            if (place) { copy.transform.position = position; copy.transform.localRotation = rotation; }
+            if (place) copy.transform.position = position;
             ActiveChanged(copy, false);
-            return (Object)map[original];
+            return copy;
         }
 
         static GameObject CopyTree(GameObject source, Dictionary<object, object> map)
@@ -392,7 +376,7 @@ namespace UnityEngine
             map[source] = go;
             map[source.transform] = go.transform;
             RectTransform from = (RectTransform)source.transform, to = (RectTransform)go.transform;
-            to.localPosition = from.localPosition; to.localScale = from.localScale; to.localRotation = from.localRotation;
+            to.localPosition = from.localPosition; to.localScale = from.localScale;
             to.sizeDelta = from.sizeDelta; to.offsetMin = from.offsetMin; to.offsetMax = from.offsetMax;
             foreach (Component c in source.components)
             {
@@ -406,7 +390,8 @@ namespace UnityEngine
         }
 
         // Engine components copy all their state; game components copy what Unity serializes
-        // (public or [SerializeField] fields), with references into the copied tree remapped.
+        // (public fields: on the game's prefabs, plain values and object references), with
+        // references into the copied tree remapped and events copied.
         static void CopyFields(Component from, Component to, Dictionary<object, object> map)
         {
             for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
@@ -414,33 +399,13 @@ namespace UnityEngine
                 bool engine = IsEngine(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    Type ft = f.FieldType;
-                    if (!engine && (!Serialized(f) || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(ft)
-                        || (ft.IsGenericType && ft.GetGenericTypeDefinition() != typeof(List<>)))) continue;
-                    f.SetValue(to, Remap(f.GetValue(from), map));
+                    if (!engine && !Serialized(f)) continue;
+                    object value = f.GetValue(from);
+                    if (!(value is null) && map.TryGetValue(value, out object mapped)) value = mapped;
+                    else if (value is Events.UnityEventBase ev) value = ev.Copy();
+                    f.SetValue(to, value);
                 }
             }
-        }
-
-        static object Remap(object value, Dictionary<object, object> map)
-        {
-            if (value is null) return null;
-            if (map.TryGetValue(value, out object mapped)) return mapped;
-            if (value is Events.UnityEventBase ev) return ev.Copy();
-            if (value is Array a)
-            {
-                Array copy = (Array)a.Clone();
-                if (a.Rank == 1 && !a.GetType().GetElementType().IsValueType)
-                    for (int i = 0; i < a.Length; i++) copy.SetValue(Remap(a.GetValue(i), map), i);
-                return copy;
-            }
-            if (value is IList list && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>))
-            {
-                IList copy = (IList)Activator.CreateInstance(value.GetType());
-                foreach (object item in list) copy.Add(Remap(item, map));
-                return copy;
-            }
-            return value;
         }
     }
 
@@ -537,7 +502,7 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }   // the pointer; set by whoever stands in for touch
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32 }
+    public enum KeyCode { Escape }
 
     public interface ILogger
     {

@@ -25,17 +25,13 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name + " (" + GetType().FullName + ")";
-        internal Object ShallowCopy() => (Object)MemberwiseClone();
 
-        public static T Instantiate<T>(T original) where T : Object => (T)EngineHost.Clone(original, null, false, default, default);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)EngineHost.Clone(original, parent, false, default, default);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)EngineHost.Clone(original, null, true, position, rotation);
-        public static void Destroy(Object obj) => EngineHost.Destroy(obj);
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (!(go is null)) go.transform.Root.gameObject.keepOnLoad = true;
-        }
+        // The game instantiates and destroys GameObjects only, and passes a component to DontDestroyOnLoad.
+        public static T Instantiate<T>(T original) where T : Object => (T)(Object)EngineHost.Clone(original as GameObject, null, false, default);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)(Object)EngineHost.Clone(original as GameObject, parent, false, default);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)(Object)EngineHost.Clone(original as GameObject, null, true, position);
+        public static void Destroy(Object obj) => EngineHost.Destroy((GameObject)obj);
+        public static void DontDestroyOnLoad(Object target) => ((Component)target).transform.Root.gameObject.keepOnLoad = true;
     }
 
     public abstract class Component : Object
@@ -98,7 +94,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        public GameObject() : this("GameObject") { }
         public GameObject(string name) : this(name, true) { }
         internal GameObject(string name, bool inScene)
         {
@@ -170,7 +165,7 @@ namespace UnityEngine
 
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = new Vector3(1f, 1f, 1f);
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
+        public Quaternion localRotation { get; set; }
         public Vector3 position
         {
             get => parentT is null ? localPosition : parentT.position + localPosition;
@@ -203,7 +198,7 @@ namespace UnityEngine
             Vector3 world = position;
             Detach();
             parentT = p;
-            if (p is null) { if (!gameObject.asset) EngineHost.roots.Add(gameObject); }
+            if (p is null) EngineHost.roots.Add(gameObject);   // (never a prefab)
             else p.children.Add(this);
             if (worldPositionStays) position = world;
             EngineHost.ActiveChanged(gameObject, was);
@@ -221,11 +216,11 @@ namespace UnityEngine
             p.children.Add(this);
         }
 
+        // The game reorders children only, never root objects.
         public void SetAsFirstSibling() => Move(0);
         public void SetAsLastSibling() => Move(-1);
         void Move(int at)
         {
-            if (parentT is null) { EngineHost.roots.Remove(gameObject); EngineHost.roots.Insert(at < 0 ? EngineHost.roots.Count : at, gameObject); return; }
             parentT.children.Remove(this);
             parentT.children.Insert(at < 0 ? parentT.children.Count : at, this);
         }
@@ -237,16 +232,13 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; }
         public Vector2 offsetMin { get; set; }
         public Vector2 offsetMax { get; set; }
-        public Rect rect => new Rect(-sizeDelta.x / 2f, -sizeDelta.y / 2f, sizeDelta.x, sizeDelta.y);
+        public Rect rect => new Rect(0f, 0f, sizeDelta.x, sizeDelta.y);
     }
 
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute { }

@@ -27,7 +27,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public void Invoke()
         {
             foreach (UnityAction call in calls.ToArray())
@@ -42,7 +41,7 @@ namespace UnityEngine.UI
 
     public abstract class Graphic : UIBehaviour
     {
-        public Color color { get; set; } = Color.white;
+        public Color color { get; set; }
     }
 
     public abstract class MaskableGraphic : Graphic { }
@@ -80,7 +79,7 @@ namespace UnityEngine.UI
     {
         string value = "";
         // The scene's On Value Changed listeners: run when the text changes.
-        public UnityEvent onValueChanged { get; set; } = new UnityEvent();
+        public UnityEvent onValueChanged { get; } = new UnityEvent();
         public string text { get => value; set { bool changed = this.value != value; this.value = value; if (changed) onValueChanged.Invoke(); } }
     }
 
@@ -104,9 +103,7 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : UnityEngine.UI.UIBehaviour
     {
-        static EventSystem currentSystem;
-        // Made on demand: the scene's EventSystem.
-        public static EventSystem current { get => currentSystem ?? (currentSystem = new EventSystem()); set => currentSystem = value; }
+        public static EventSystem current { get; set; }
         public bool IsPointerOverGameObject(int pointerId) => false;
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
     }

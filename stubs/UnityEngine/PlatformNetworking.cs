@@ -33,20 +33,19 @@ namespace UnityEngine.Networking
 
         public AsyncOperation Send()
         {
-            string body = uploadHandler != null && uploadHandler.data != null ? Encoding.UTF8.GetString(uploadHandler.data) : "";
-            byte[] reply = WebRoute.Fetch(method, url, body, out bool image);
+            string body = uploadHandler != null ? Encoding.UTF8.GetString(uploadHandler.data) : "";
+            byte[] reply = WebRoute.Fetch(method, url, body, out _);
             if (reply == null)
             {
                 isNetworkError = true;
                 error = WebRoute.NoConnection;
-                responseCode = 0;
             }
             else
             {
                 responseCode = 200;
-                if (downloadHandler != null) downloadHandler.data = reply;
+                downloadHandler.data = reply;
             }
-            return WebRoute.Done();
+            return new AsyncOperation { progress = 1f, isDone = true };
         }
     }
 
@@ -81,14 +80,6 @@ namespace UnityEngine.Networking
             string text = GameServer.RestServer.Handle(method, url, body);
             return text == null ? null : Encoding.UTF8.GetBytes(text);
         }
-
-        internal static AsyncOperation Done()
-        {
-            AsyncOperation op = new AsyncOperation();
-            op.progress = 1f;
-            op.isDone = true;
-            return op;
-        }
     }
 }
 
@@ -97,6 +88,7 @@ namespace UnityEngine
     public class WWW : YieldInstruction
     {
         readonly bool image;
+        readonly byte[] bytes;
 
         public WWW(string url)
         {
@@ -105,8 +97,6 @@ namespace UnityEngine
         }
 
         public string error { get; }
-        public byte[] bytes { get; }
-        public string text => bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes);
 
         public Texture2D texture
         {
