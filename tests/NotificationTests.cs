@@ -62,8 +62,7 @@ namespace Tests
 
         [Theory]
         [InlineData("nudgeData", "{\"gameId\":\"g1\",\"refId\":\"%ANN%\",\"oppName\":\"Ann\"}", "NotifCanvas/Text: Ann nudged you! Play your turn")]
-        [InlineData("notifyData", "{\"name\":\"Ann\",\"fbid\":\"\",\"refid\":\"%ANN%\"}", "NotifCanvas/Text: New friend has joined")]
-        [InlineData("notifyData", "{\"name\":\"Ann\",\"fbid\":\"\",\"refid\":\"%ANN%\"}", "GameStartScreen/p2Name: Ann")]
+        [InlineData("notifyData", "{\"name\":\"Ann\",\"fbid\":\"\",\"refid\":\"%ANN%\"}", "NotifCanvas/Text: New friend has joined|GameStartScreen/p2Name: Ann")]
         [InlineData("gameToLaunch", "g1", "GameStartScreen/p2Name: Ann")]
         public void APushDoesWhatItsHandlerSays(string key, string value, string expected)
         {
@@ -72,7 +71,8 @@ namespace Tests
             using (var first = new Session(servers, bobDir)) first.Run("wait 2");
             Push(servers, bobDir, key, value.Replace("%ANN%", annId));
             using var s = new Session(servers, bobDir);
-            Assert.Contains(expected, s.Run("wait 1", "look"));
+            string screen = s.Run("wait 1", "look");
+            foreach (string seen in expected.Split('|')) Assert.Contains(seen, screen);
         }
 
         [Fact]
