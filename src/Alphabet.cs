@@ -1,8 +1,7 @@
-// Own class the scripts use (it was missing): the tile bag of the game on the board.
 using System.Collections.Generic;
 
 /// <summary>
-/// The bag as a list of letters ("A".."Z", "*" for a blank), rebuilt from the game's letter bag
+/// The tile bag of the game on the board: a list of letters ("A".."Z", "*" for a blank), rebuilt from the game's letter bag
 /// counts (int[27], A-Z then blanks).
 /// </summary>
 public class Alphabet

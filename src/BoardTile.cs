@@ -1,6 +1,8 @@
-// Own class the scripts use (it was missing): a tile placed on the board.
 using UnityEngine;
 
+/// <summary>
+/// A tile placed on the board.
+/// </summary>
 public class BoardTile : MonoBehaviour {
     public string letter;
     public int score;

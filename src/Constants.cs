@@ -1,7 +1,9 @@
-// Own class the scripts use (it was missing): board layout, tile values, bots, colours and texts.
 using System.Collections.Generic;
 using UnityEngine;
 
+/// <summary>
+/// Board layout, tile values, bots, colours and texts.
+/// </summary>
 public static class Constants
 {
     /// <summary>

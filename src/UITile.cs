@@ -1,8 +1,10 @@
-// Own class the scripts use (it was missing): a tile on the player's rack. It sits on its
-// UISlot's position; dragging it onto a free board slot plants a board tile there.
 using UnityEngine;
 using UnityEngine.UI;
 
+/// <summary>
+/// A tile on the player's rack. It sits on its UISlot's position; dragging it onto a free board
+/// slot plants a board tile there.
+/// </summary>
 public class UITile : MonoBehaviour {
 
     public bool finished;       // no tile left to draw for this rack place

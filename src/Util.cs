@@ -32,10 +32,10 @@ public class Util
     public const int SCREEN_MULTIPLAYER_GAMEOVER = 10;
     public const int SCREEN_MULTIPLAYER_ANONYMOUS_LOGIN = 11;
     public const int SCREEN_MULTIPLAYER_EXIT_PROMPT = 13;
-    public const int SCREEN_MULTIPLAYER_FLOATING = 15;    // 12 is chat, 16 the splash
+    public const int SCREEN_MULTIPLAYER_FLOATING = 15;    // 16 is the splash
     public const int GAME = SCREEN_BOARD;
     public const int MPGAMELIST = SCREEN_MULTIPLAYER_HOME;
-    public const int POSSIBLEWORDS = 14;
+    public const int POSSIBLEWORDS = 12;                  // the chat screen over the board
 
     // Game states (gs), from player 1's side.
     public const int NOT_INITIALIZED_STATE_1 = -1;   // player 1 declined

@@ -10,17 +10,11 @@ public class Variant {
         get {
             return name;
         }
-        set {
-            name = value;
-        }
     }
 
     public float Prob {
         get {
             return prob;
-        }
-        set {
-            prob = value;
         }
     }
 

@@ -126,18 +126,15 @@ namespace Tests
             Assert.True((bool)F(F(login, "guestLoginButton"), "enabled"));
         }
 
-        // 4. Home list: the sections from the stored games, the best-match row with another
-        // player (issue 6), and a row that opens its game.
+        // 4. Home list: the sections from the stored games, the best-match row, and a row that
+        // opens its game.
         [Fact]
         public void HomeListShowsSectionsAndBestMatchAndOpensGame()
         {
             string servers = Session.Servers(), ann = Session.NewDir();
             using (Session.Guest("Ann", servers, ann)) { }
-            using (Session.Guest("Bob", servers)) { }
             StoreGames(servers, ("g1", "u9", "Ian", 600, "u9", false, false), ("g2", "u8", "Hal", 7200, "u1", false, false),
                 ("g3", "u7", "Gus", 86400, "u7", true, true), ("g4", "u6", "Fay", 3600, "u6", true, false));
-            // Ann's random players were fetched before Bob joined; her next start asks again.
-            AgeGameInfo(ann, "lastPlayersSync", "0");
             using var s = new Session(servers, ann);
             string home = s.Run("wait 5", "look");
             Assert.Contains("screens: MpGameList", home);
@@ -149,11 +146,23 @@ namespace Tests
             Assert.Equal(new[] { "Fay", "Ian", "Hal", "Gus" }, names);   // results, your move, their move, completed
             Assert.True((bool)F(Child(Row(s, "g2"), 4), "activeSelf"));   // nudge on their move
             Assert.False((bool)F(Child(Row(s, "g1"), 4), "activeSelf"));
-            Assert.Contains("bestMatchContainer/Viewport/Content/BestMatchPanel(Clone)/Name: Bob", home);
             Press(s, Row(s, "g1"));
             string game = s.Run("wait 3", "look");
             Assert.Contains("GameController", game);
             Assert.Contains("opponentTxt: Ian", game);
+        }
+
+        // A launch more than four hours after the last asks the server for random players again
+        // and goes on starting: Bob, who joined since, is among the best matches.
+        [Fact]
+        public void ALaunchHoursLaterFetchesNewRandomPlayers()
+        {
+            string servers = Session.Servers(), ann = Session.NewDir();
+            using (Session.Guest("Ann", servers, ann)) { }
+            using (Session.Guest("Bob", servers)) { }
+            string home = Session.RunLater(servers, ann, "+5h", "wait 5", "look");
+            Assert.DoesNotContain("Exception", home);
+            Assert.Contains("BestMatchPanel(Clone)/Name: Bob", home);
         }
 
         // 5. Automatic forfeit: a game idle past the days-to-forfeit (14 here) is closed when the

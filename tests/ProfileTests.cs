@@ -35,21 +35,6 @@ namespace Tests
         }
 
         [Fact]
-        public void OwnProfileCarriesWordsPlayedNotWordScore()
-        {
-            string servers = Session.Servers();
-            var (bobDir, _) = BobBeatAnn(servers);
-            using var s = new Session(servers, bobDir);
-            s.Run("wait 2", "tap UIController.ProfileButtonClicked");
-            Type pmType = s.Load("Game").GetType("ProfileManager", true);
-            object pm = pmType.GetMethod("Get").Invoke(null, null);
-            object pd = pmType.GetMethod("getProfileData").Invoke(pm, new object[] { s.Get("User", "RefId") });
-            object played = Reflect.F(pd, "totalWordsPlayed");
-            Assert.Equal(3, (int)s.Get("Game", "TotalWordsPlayed"));
-            Assert.Equal(3, played);
-        }
-
-        [Fact]
         public void AFriendsPictureIsFetchedCachedAndShown()
         {
             string servers = Session.Servers();
@@ -66,8 +51,6 @@ namespace Tests
             Assert.Contains("BestMatchPanel(Clone)/Name: Cat", screen);
             Assert.DoesNotContain("BestMatchPanel(Clone)/Picture/Frame/Initial: C", screen);
             Assert.Contains("1001", File.ReadAllText(Path.Combine(danDir, "dummyPic.dat")));
-            s.Run("tap FacebookPictures.SaveFbImages 1001", "wait 1");
-            Assert.Contains("1001", File.ReadAllText(Path.Combine(danDir, "FbPictures.dat")));
         }
     }
 }

@@ -87,6 +87,32 @@ namespace Tests
             return f != null ? f.GetValue(null) : t.GetProperty(member, all).GetValue(null);
         }
 
+        /// <summary>The start program run as the user runs it, in its own process, with the clock moved on
+        /// by Debian's libfaketime (FAKETIME_LIB, else the system's; .ci/run fetches it), e.g. "+5h";
+        /// returns what it printed, errors included.</summary>
+        public static string RunLater(string serversDir, string playerDir, string clock, params string[] lines)
+        {
+            string lib = Environment.GetEnvironmentVariable("FAKETIME_LIB");
+            if (string.IsNullOrEmpty(lib))
+                lib = Directory.GetDirectories("/usr/lib").Select(d => Path.Combine(d, "faketime", "libfaketime.so.1")).FirstOrDefault(System.IO.File.Exists);
+            Xunit.Assert.True(lib != null, "needs Debian's libfaketime (set FAKETIME_LIB)");
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll"))
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+            };
+            start.Environment["SERVERS_DIR"] = serversDir;
+            start.Environment["PLAYER_DATA_DIR"] = playerDir;
+            start.Environment["LD_PRELOAD"] = lib;
+            start.Environment["FAKETIME"] = clock;
+            using var player = System.Diagnostics.Process.Start(start);
+            var errors = player.StandardError.ReadToEndAsync();
+            player.StandardInput.Write(string.Join("\n", lines) + "\n");
+            player.StandardInput.Close();
+            string output = player.StandardOutput.ReadToEnd() + errors.Result;
+            player.WaitForExit();
+            return output;
+        }
+
         public string File(string name) => System.IO.File.ReadAllText(Path.Combine(ServersDir, name));
 
         /// <summary>The server's games (id → game), as the server stand-in stored them.</summary>

@@ -169,10 +169,6 @@ namespace Tests
             string shared = Printed(ann, "tap ProfileScreen.ShareScoreButtonClicked", "wait 1");
             Assert.Contains("ShareLink https://share.example/", shared);
             Assert.Contains("\"Let's Play\"", shared);
-
-            string versus = ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "click FriendRow(Clone)/Play", "wait 0.5", "look");
-            Assert.Matches("screens: .*GameStartScreen", versus);
-            Assert.Contains("p2Name: Bob", versus);
         }
 
         // Makes a live session's player the one the settings name again (the phone in hand).

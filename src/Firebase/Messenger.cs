@@ -172,14 +172,14 @@ namespace Firebase
 				Track.TrackCounter ("local", "sent", "chat", "", "", "text", "", "", "");
                 UIController.instance.ShowInPlayNotif(newMsg.refId, "chat");
             }
-            else if (Util.curScreen == Util.GAME || Util.curScreen == Util.POSSIBLEWORDS || Util.curScreen == 12)
+            else if (Util.curScreen == Util.GAME || Util.curScreen == Util.POSSIBLEWORDS)
             {
                 if (ChatScreen.instance != null)
                 {
                     ChatScreen.instance.showRealTimeMessage(chat.ChatId, newMsg);
                 }
 
-                if (Util.curScreen == Util.GAME)
+                if (Util.curScreen != Util.POSSIBLEWORDS)
                 {
 					Track.TrackCounter ("local", "sent", "chat", "", "", "text", "", "", "");
                     UIController.instance.ShowInPlayNotif(newMsg.refId, "chat");

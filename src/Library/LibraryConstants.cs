@@ -1,6 +1,8 @@
-// Own class the scripts use (it was missing): the directions Pair.comparePair returns.
 namespace Library
 {
+    /// <summary>
+    /// The directions Pair.comparePair returns.
+    /// </summary>
     public class LibraryConstants
     {
         public const int DIRECTION_NORTH = 1;

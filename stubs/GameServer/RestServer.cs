@@ -1,5 +1,5 @@
 // Plain stand-in for the game's REST server (every host's "/rest" address, and the quest files).
-// Requests are "data=<form-encoded JSON>" bodies (or a "?data=" query); replies are
+// Requests are "data=<form-encoded JSON>" bodies; replies are
 // {"s":true,"c":...,"a":...,"d":{...}} with the fields the client's handlers read. Everything comes
 // from what clients sent, kept in JSON files under StandIns.Settings.ServersDir (re-read on every
 // request), or from ServersDir/server-settings.json (experiments, runtime values, quest version).
@@ -26,7 +26,7 @@ namespace GameServer
             lock (Gate)
             {
                 if (!rest) return QuestFile(url.EndsWith("cur_quests.json") ? "cur_quests" : "all_quests");
-                D req = Json.Parse(RequestData(url, body)) as D;
+                D req = Json.Parse(RequestData(body)) as D;
                 string c = S(req, "c"), a = S(req, "a");
                 D d = (req != null && req.TryGetValue("d", out object dv) ? dv as D : null) ?? new D();
                 string reply = Route(c + "/" + a, d);
@@ -50,10 +50,9 @@ namespace GameServer
             return taken;
         }
 
-        static string RequestData(string url, string body)
+        static string RequestData(string body)
         {
-            string source = body != null && body.StartsWith("data=") ? body : (url.Contains('?') ? url.Substring(url.IndexOf('?') + 1) : "");
-            foreach (string part in source.Split('&'))
+            foreach (string part in (body ?? "").Split('&'))
                 if (part.StartsWith("data=")) return WebUtility.UrlDecode(part.Substring(5));
             return null;
         }

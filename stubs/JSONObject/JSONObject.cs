@@ -1,7 +1,7 @@
 // Stand-in for the Unity JSONObject library (JSONObject.cs, global namespace): a small working
 // replacement with the real library's semantics: raw strings (no escape decoding on parse, no
 // escaping on print), integers kept in i, f returns n, AddField never replaces, SetField removes
-// then appends. [Serializable] because the game writes JSONObject graphs with BinaryFormatter.
+// then appends, a new empty object has an empty list. [Serializable] because the game writes JSONObject graphs with BinaryFormatter.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,7 +21,7 @@ public class JSONObject
     public long i;
     public bool b;
 
-    public JSONObject() { }
+    public JSONObject() { list = new List<JSONObject>(); }
 
     public JSONObject(string str, int maxDepth = -2, bool storeExcessLevels = false, bool strict = false)
     {
@@ -55,13 +55,11 @@ public class JSONObject
     public JSONObject this[int index]
     {
         get { return list != null && index >= 0 && index < list.Count ? list[index] : null; }
-        set { if (list != null && index >= 0 && index < list.Count) list[index] = value; }
     }
 
     public JSONObject this[string index]
     {
         get { return GetField(index); }
-        set { SetField(index, value); }
     }
 
     static JSONObject StringObject(string val) { return new JSONObject { type = Type.STRING, str = val }; }
