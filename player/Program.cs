@@ -24,6 +24,7 @@ namespace StartProgram
                 if (output.Length > 0) Console.WriteLine(output);
                 Commands.Pass(1f);   // the game moves on between commands
             }
+            EngineHost.SendApplicationPause(true);   // the user leaves the app
             return 0;
         }
     }
@@ -73,9 +74,12 @@ namespace StartProgram
                 {
                     GameObject go = Find(rest);
                     if (go == null) return "no object " + rest;
-                    go.GetComponent<Button>().onClick.Invoke();
+                    Button button = go.GetComponent<Button>();
+                    if (!button.enabled) return "disabled " + rest;   // a touch on a disabled button does nothing
+                    button.onClick.Invoke();
                     return "";
                 }
+                case "drag": return Drag(rest);
                 case "type":
                 {
                     string[] parts = rest.Split(' ', 2);
@@ -132,18 +136,45 @@ namespace StartProgram
             }
         }
 
+        // drag FROM TO: a finger on FROM moves to TO's place and lifts: OnMouseDown, then
+        // OnMouseDrag with a frame at each step of the way, then OnMouseUp.
+        static string Drag(string rest)
+        {
+            string[] parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != 2) return "usage: drag FROM TO";
+            GameObject from = Find(parts[0]), to = Find(parts[1]);
+            if (from == null || to == null) return "no object " + (from == null ? parts[0] : parts[1]);
+            Vector3 a = from.transform.position, b = to.transform.position;
+            Input.mousePosition = a;
+            EngineHost.SendMouse(from, "OnMouseDown");
+            for (int i = 1; i <= 5; i++)
+            {
+                Input.mousePosition = new Vector3(a.x + (b.x - a.x) * i / 5, a.y + (b.y - a.y) * i / 5, a.z);
+                EngineHost.SendMouse(from, "OnMouseDrag");
+                EngineHost.Frame();
+            }
+            EngineHost.SendMouse(from, "OnMouseUp");
+            return "";
+        }
+
+        // Objects with no text of their own that the screens line names: the loading animation and
+        // the tutorial's steps, hints and popup.
+        static readonly string[] Marks = { "LoadingAnimation", "ftueBeforeRandom", "ftueAfterRandom", "ftueCreateGame", "ftuePopupScreen" };
+
         // look: the active screens, then every active text on them (the stand-in for the screen).
         static string Look()
         {
-            List<string> screens = new List<string>(), texts = new List<string>();
-            // Clones the code left at the root (rows not yet placed in a list) are not on screen.
-            foreach (Component c in ActiveComponents().Where(c => !PathOf(c.gameObject).Split('/')[0].EndsWith("(Clone)")))
+            List<string> screens = new List<string>(), marks = new List<string>(), texts = new List<string>();
+            foreach (Component c in ActiveComponents().Where(c => OnScreen(c.gameObject)))
             {
+                string path = PathOf(c.gameObject);
                 if (Array.IndexOf(Screens, c.GetType().Name) >= 0) screens.Add(c.GetType().Name);
+                if (c is Transform && (Array.IndexOf(Marks, c.name) >= 0 || path.StartsWith("FTUE/Screen"))) marks.Add(path.StartsWith("FTUE/Screen") ? path : c.name);
+                if (c is Button button && !button.enabled) texts.Add(path + " [disabled]");
                 string text = c is Text t ? t.text : c is TextMesh m ? m.text : c is InputField f ? f.text : null;
-                if (!string.IsNullOrEmpty(text)) texts.Add(PathOf(c.gameObject) + ": " + text.Replace("\n", "\\n"));
+                if (!string.IsNullOrEmpty(text)) texts.Add(path + ": " + text.Replace("\n", "\\n").Replace("\r", "\\r"));
             }
-            texts.Insert(0, "screens: " + string.Join(", ", screens));
+            texts.Insert(0, "screens: " + string.Join(", ", screens.Concat(marks)));
             return string.Join("\n", texts);
         }
 
@@ -152,22 +183,29 @@ namespace StartProgram
             EngineHost.AllObjects.Where(go => go.transform.parent == null && go.activeInHierarchy)
                 .SelectMany(go => go.GetComponentsInChildren<Component>());
 
+        // Clones the code left at the root (rows not yet placed in a list) are not on screen.
+        static bool OnScreen(GameObject go) => go.activeInHierarchy && !PathOf(go).Split('/')[0].EndsWith("(Clone)");
+
         public static string PathOf(GameObject go) =>
             go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
 
         // An object by its path from the root ('/'-separated names) or a unique end of it (e.g.
-        // its own name); active objects first.
-        public static GameObject Find(string path)
+        // its own name); active objects first. "Name#n" is the n-th of that name on screen
+        // (PlayerRow(Clone)#2/Nudge: the second row's nudge button).
+        public static GameObject Find(string path) => Find(null, path);
+
+        // Among root's descendants (all objects when root is null).
+        static GameObject Find(GameObject root, string path)
         {
-            GameObject inactive = null;
-            foreach (GameObject go in EngineHost.AllObjects)
-            {
-                string p = PathOf(go);
-                if (p != path && !p.EndsWith("/" + path)) continue;
-                if (go.activeInHierarchy) return go;
-                if (inactive == null) inactive = go;
-            }
-            return inactive;
+            string prefix = root == null ? "" : PathOf(root) + "/";
+            int hash = path.IndexOf('#'), slash = hash < 0 ? -1 : path.IndexOf('/', hash);
+            string name = hash < 0 ? path : path.Substring(0, hash);
+            List<GameObject> found = EngineHost.AllObjects.Select(go => (go, p: PathOf(go)))
+                .Where(o => o.p.StartsWith(prefix) && ("/" + o.p.Substring(prefix.Length)).EndsWith("/" + name)).Select(o => o.go).ToList();
+            if (hash < 0) return found.FirstOrDefault(go => go.activeInHierarchy) ?? found.FirstOrDefault();
+            if (!int.TryParse(path.Substring(hash + 1, (slash < 0 ? path.Length : slash) - hash - 1), out int n)) return null;
+            GameObject nth = found.Where(OnScreen).ElementAtOrDefault(n - 1);
+            return nth == null || slash < 0 ? nth : Find(nth, path.Substring(slash + 1));
         }
     }
 }

@@ -293,11 +293,12 @@ namespace StartProgram
                     gc.BoardSlots.Add(slot);
                 }
 
-            // The rack: seven slots, each with its tile.
+            // The rack below the board: seven slots, each with its tile.
             for (int i = 0; i < 7; i++) gc.UITileSlots.Add(At(board, "Rack/Slot" + i));
             for (int i = 0; i < 7; i++)
             {
                 GameObject tile = At(board, "Rack/Tile" + i);
+                tile.transform.localPosition = gc.UITileSlots[i].transform.localPosition = new Vector3(i - 3f, -9f, 0f);
                 Set(Own<UITile>(tile), "UISlot", gc.UITileSlots[i]);
                 Set(Own<UISlot>(gc.UITileSlots[i]), "UITile", tile);
                 tile.AddComponent<BoxCollider2D>();

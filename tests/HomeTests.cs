@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.Json;
 using Xunit;
 using static Tests.Reflect;
@@ -20,26 +19,13 @@ namespace Tests
             foreach (string n in names) Session.Guest(n, servers).Dispose();
         }
 
-        // A tap on an object's Button (rows whose listeners the code adds).
-        static void Press(Session s, object go) => Call(F(s.Comp(go, "UnityEngine.UI.Button"), "onClick"), "Invoke");
-
         static string Screens(string look) => look.Split('\n').First(l => l.StartsWith("screens:"));
 
         static object Row(Session s, string gameId) =>
             ((System.Collections.IDictionary)F(s.Get("MpGameList", "instance"), "HomePanelMap"))[gameId];
 
-        // Rewrites keys of the saved game data (gameInfo.dat) between runs.
-        static void AgeGameInfo(string playerDir, params string[] keyValues)
-        {
-            string path = Path.Combine(playerDir, "gameInfo.dat");
-#pragma warning disable SYSLIB0011
-            var bf = new BinaryFormatter();
-            Dictionary<string, string> d;
-            using (FileStream f = File.OpenRead(path)) d = (Dictionary<string, string>)bf.Deserialize(f);
-            for (int i = 0; i < keyValues.Length; i += 2) d[keyValues[i]] = keyValues[i + 1];
-            using (FileStream f = File.Create(path)) bf.Serialize(f, d);
-#pragma warning restore SYSLIB0011
-        }
+        // The screens that a later launch's looks showed, one look each (Session.RunLater).
+        static string[] Looks(string output) => output.Split("\nscreens: ").Skip(1).ToArray();
 
         // Stores games of player u1 (Ann) on the server: (id, opponent refid, name, seconds since
         // the last move, who moved last, over, results seen).
@@ -94,7 +80,7 @@ namespace Tests
             using var s = new Session();
             string empty = s.Run("wait 5", "tap FbLogin.GuestLogin", "wait 2", "type inputfield ", "look");
             Assert.Contains("warningText: Name cannot be left empty", empty);
-            Assert.False((bool)F(F(s.Get("AnonymousLogin", "instance"), "submitButton"), "enabled"));
+            Assert.Contains("AnonymousLogin/submitButton [disabled]", empty);
             string refused = s.Run("type inputfield Shit", "tap AnonymousLogin.Login", "wait 2", "look");
             Assert.Contains("warningText: Invalid Word", refused);
             Assert.Contains("screens: AnonymousLogin", refused);
@@ -121,9 +107,7 @@ namespace Tests
             using var s = new Session();
             string screen = s.Run("wait 5", "tap FbLogin.FbConnect", "wait 3", "look");
             Assert.Equal("screens: FbLogin", Screens(screen));
-            object login = s.Get("FbLogin", "instance");
-            Assert.True((bool)F(F(login, "fbLoginButton"), "enabled"));
-            Assert.True((bool)F(F(login, "guestLoginButton"), "enabled"));
+            Assert.DoesNotContain("[disabled]", screen);
         }
 
         // 4. Home list: the sections from the stored games, the best-match row, and a row that
@@ -146,8 +130,7 @@ namespace Tests
             Assert.Equal(new[] { "Fay", "Ian", "Hal", "Gus" }, names);   // results, your move, their move, completed
             Assert.True((bool)F(Child(Row(s, "g2"), 4), "activeSelf"));   // nudge on their move
             Assert.False((bool)F(Child(Row(s, "g1"), 4), "activeSelf"));
-            Press(s, Row(s, "g1"));
-            string game = s.Run("wait 3", "look");
+            string game = s.Run("click PlayerRow(Clone)#2", "wait 3", "look");   // Ian's
             Assert.Contains("GameController", game);
             Assert.Contains("opponentTxt: Ian", game);
         }
@@ -192,21 +175,16 @@ namespace Tests
             string servers = Session.Servers(), ann = Session.NewDir();
             SignUp(servers, "Bob", "Cal", "Dan", "Eve");
             using (Session.Guest("Ann", servers, ann)) { }
-            AgeGameInfo(ann, "lastTime", (Now - 4 * 86400).ToString());
-            using var s = new Session(servers, ann);
-            string popup = s.Run("wait 5", "look");
-            Assert.Contains("ReturningPlayer", Screens(popup));
-            var rows = ((System.Collections.IList)F(s.Get("ReturningPlayer", "instance"), "selectedList")).Cast<object>().ToList();
-            Assert.Equal(3, rows.Count);
-            foreach (object row in rows) Assert.Contains("ReturningRow(Clone)/Name: " + F(F(row, "Key"), "name"), popup);
-            Press(s, F(rows[0], "Value"));                             // untick the first
-            string[] started = { (string)F(F(rows[1], "Key"), "name"), (string)F(F(rows[2], "Key"), "name") };
-            string board = s.Run("tap ReturningPlayer.StartGameButtonClicked", "wait 5", "look");
-            Assert.DoesNotContain("ReturningPlayer", Screens(board));
-            Assert.Contains(started[0], board);
-            string stored = s.File("server-games.json");
-            Assert.Contains("\"nm\":\"" + started[1] + "\"", stored);
-            Assert.DoesNotContain("\"nm\":\"" + (string)F(F(rows[0], "Key"), "name") + "\"", stored);
+            string[] looks = Looks(Session.RunLater(servers, ann, "+4d", "wait 5", "look", "click ReturningRow(Clone)#1",   // untick the first
+                "tap ReturningPlayer.StartGameButtonClicked", "wait 5", "look"));
+            Assert.Contains("ReturningPlayer", Screens("screens: " + looks[0]));
+            string[] names = System.Text.RegularExpressions.Regex.Matches(looks[0], @"ReturningRow\(Clone\)/Name: (\S+)").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(3, names.Length);
+            Assert.DoesNotContain("ReturningPlayer", Screens("screens: " + looks[1]));
+            Assert.Contains(names[1], looks[1]);
+            string stored = File.ReadAllText(Path.Combine(servers, "server-games.json"));
+            Assert.Contains("\"nm\":\"" + names[2] + "\"", stored);
+            Assert.DoesNotContain("\"nm\":\"" + names[0] + "\"", stored);
         }
 
         // 7. Rate popup: shown on the second home view of an even session; Later puts it on
@@ -218,12 +196,12 @@ namespace Tests
         {
             string servers = Session.Servers(), ann = Session.NewDir();
             using (Session.Guest("Ann", servers, ann)) { }
-            AgeGameInfo(ann, "sc", "1", "rateTimer", "0");             // the last session began long ago
+            string[] looks = Looks(Session.RunLater(servers, ann, "+1h", "wait 5", "look", "tap UIController.ProfileButtonClicked", "wait 1",   // a second session
+                "tap UIController.GamesButtonClicked", "wait 1", "look", "tap RatePopup." + button, "wait 1", "look"));
+            Assert.DoesNotContain("RatePopup", looks[0].Split('\n')[0]);
+            Assert.Contains("RatePopup", looks[1].Split('\n')[0]);
+            Assert.DoesNotContain("RatePopup", looks[2].Split('\n')[0]);
             using var s = new Session(servers, ann);
-            Assert.DoesNotContain("RatePopup", Screens(s.Run("wait 5", "look")));
-            string again = s.Run("tap UIController.ProfileButtonClicked", "wait 1", "tap UIController.GamesButtonClicked", "wait 1", "look");
-            Assert.Contains("RatePopup", Screens(again));
-            Assert.DoesNotContain("RatePopup", Screens(s.Run("tap RatePopup." + button, "wait 1", "look")));
             Assert.Equal(rated, s.Get("Game", "Rated"));
             Assert.Equal(coolDown, s.Get("Game", "RateCoolDown"));
         }

@@ -91,7 +91,7 @@ namespace Tests
             using var b = new Board();
             b.SetRack("ZQXJKVW");                       // the bag has no Z or Q left
             b.S.Run("tap GameController.EnableSwapMode");
-            b.Tile("Z").OnMouseDown(); b.Tile("Q").OnMouseDown();
+            b.S.Drag("Z"); b.S.Drag("Q");
             b.S.Run("tap GameController.ApplySwap", "wait 1");
             string rack = string.Concat(b.RackLetters());
             Assert.DoesNotContain("Z", rack); Assert.DoesNotContain("Q", rack);
@@ -109,7 +109,7 @@ namespace Tests
             List<string> bag = b.BagLetters();
             bag.RemoveRange(1, bag.Count - 1);
             b.S.Run("tap GameController.EnableSwapMode");
-            b.Tile("A").OnMouseDown(); b.Tile("B").OnMouseDown();
+            b.S.Drag("A"); b.S.Drag("B");
             b.S.Run("tap GameController.ApplySwap");
             Assert.Equal("NOT ENOUGH FREE TILES", b.Text("ErrorAlert"));
             Assert.Equal("ABCDEFG", string.Concat(b.RackLetters()));
@@ -150,7 +150,7 @@ namespace Tests
         [InlineData(Empty, "C112 A113 T115 S116", "Tiles should not have spaces", "TILES SHOULD NOT HAVE SPACES!")]
         [InlineData(Cat, "D0 O1 G2", "New tiles need to touch old tiles", "NO CONNECTION WITH OLD TILES!")]
         [InlineData(Empty, "", "Your first word must cover the center square", "YOU NEED TO PLACE TILES FIRST!")]
-        [InlineData(Empty, "T112 C113", "<color=#ff3600ff>TC</color> is not a valid word", "INCORRECT WORDS: \rTC")]
+        [InlineData(Empty, "T112 C113", "<color=#ff3600ff>TC</color> is not a valid word", "INCORRECT WORDS: \\rTC")]
         public void PlacementErrorsAreShownAndPlayIsRefused(string grid, string placements, string hint, string alert)
         {
             using var b = new Board();
@@ -219,8 +219,6 @@ namespace Tests
 
         public List<string> BagLetters() => (List<string>)Reflect.F(S.Get("Alphabet", "data"), "LettersFeed");
 
-        public dynamic Tile(string letter) => Rack().First(t => t.gameObject.activeSelf && t.letterString.text == letter);
-
         public int WordId(string word) => (int)S.Load("Game").GetType("GameController").GetMethod("GetWordId").Invoke(null, new object[] { word });
 
         /// <summary>The text of the active object with this name, as the screen shows it ("" if none).</summary>
@@ -254,15 +252,7 @@ namespace Tests
             S.Run("wait 2");
         }
 
-        /// <summary>Drags the first rack tile showing this letter onto board slot `slot`: press, pointer over the slot, a frame, release.</summary>
-        public void Drag(string letter, int slot)
-        {
-            dynamic tile = Tile(letter);
-            tile.OnMouseDown();
-            S.Load("Stubs").GetType("UnityEngine.Input", true).GetProperty("mousePosition").SetValue(null, (object)Gc.BoardSlots[slot].transform.position);
-            S.Run("wait 0.05");
-            tile.OnMouseUp();
-        }
+        public void Drag(string letter, int slot) => S.Drag(letter, slot);
 
         /// <summary>Drags tiles as "C112 A113": letter, then slot.</summary>
         public void Place(string placements)

@@ -78,6 +78,15 @@ namespace Tests
 
         public string Look() => Run("look");
 
+        /// <summary>Drags the first rack tile showing this letter onto board slot `slot` with the start
+        /// program's drag; with no slot, presses it in place (picks it in swap mode).</summary>
+        public string Drag(string letter, int slot = -1)
+        {
+            string tile = "Tile" + System.Text.RegularExpressions.Regex.Match(Look(), "Rack/Tile(\\d)/letterString: " + (letter == "*" ? "\\*" : letter) + "$",
+                System.Text.RegularExpressions.RegexOptions.Multiline).Groups[1].Value;
+            return Run("drag " + tile + " " + (slot < 0 ? tile : "Slots/Slot" + slot));
+        }
+
         /// <summary>A static field or property of a game type, e.g. Get("Game", "Name").</summary>
         public object Get(string type, string member)
         {

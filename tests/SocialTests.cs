@@ -1,12 +1,10 @@
 // Two Facebook players (Ann, Bob) sharing one servers folder: the opponent's move, chat, nudge,
 // friends, invites and shares.
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
-using static Tests.Reflect;
 
 namespace Tests
 {
@@ -22,31 +20,18 @@ namespace Tests
         // and the Play confirmation; returns the word.
         static string PlayWord(Session s)
         {
-            object gc = s.Get("GameController", "data");
-            var tiles = ((Array)F(gc, "uiTiles")).Cast<object>().ToList();
-            string Letter(object tile) => (string)F(F(s.Comp(tile, "UITile"), "letterString"), "text");
-            string rack = string.Concat(tiles.Select(Letter)).ToLowerInvariant();
+            string rack = string.Concat(Regex.Matches(s.Look(), @"Rack/Tile\d/letterString: (\S)").Select(m => m.Groups[1].Value)).ToLowerInvariant();
             int jokers = rack.Count(c => c == '*');
             int Missing(string w) => w.GroupBy(c => c).Sum(g => Math.Max(0, g.Count() - rack.Count(c => c == g.Key)));
             string word = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "Data", "words.txt"))
                 .Select(l => l.Split(' ')[0].ToLowerInvariant())
                 .Where(w => w.Length >= 2 && w.Length <= 7 && Missing(w) <= jokers)
                 .OrderBy(Missing).ThenBy(w => w.Length).First();
-            var slots = (IList)F(gc, "BoardSlots");
-            var used = new System.Collections.Generic.HashSet<object>();
             for (int i = 0; i < word.Length; i++)
             {
                 string letter = word[i].ToString().ToUpperInvariant();
-                object tile = tiles.FirstOrDefault(t => !used.Contains(t) && Letter(t) == letter)
-                    ?? tiles.First(t => !used.Contains(t) && Letter(t) == "*");
-                used.Add(tile);
-                object ui = s.Comp(tile, "UITile");
-                bool joker = Letter(tile) == "*";
-                Call(ui, "OnMouseDown");
-                SetF(gc, "targetBoardSlot", slots[112 + i]);
-                SetF(gc, "canBePlant", true);
-                Call(ui, "OnMouseUp");
-                if (joker) Call(gc, "ApplyJokerTile", letter);   // the blank's letter picker
+                if (Regex.IsMatch(s.Look(), "Rack/Tile\\d/letterString: " + letter + "$", RegexOptions.Multiline)) s.Drag(letter, 112 + i);
+                else { s.Drag("*", 112 + i); s.Run("tap GameController.ApplyJokerTile " + letter); }   // the blank's letter picker
             }
             s.Run("tap GameController.ShowApplyConfirmDialog", "wait 3");
             return word.ToUpperInvariant();

@@ -1,31 +1,20 @@
-using System;
-using System.Collections;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
-using static Tests.Reflect;
 
 namespace Tests
 {
     public class TutorialTests
     {
-        static bool Shown(Session s, string ftueObject) =>
-            ((dynamic)F(s.Get("FTUE", "instance"), ftueObject)).activeSelf;
+        // A tutorial step, hint or popup that the screens line names.
+        static bool Shown(Session s, string mark) =>
+            Regex.IsMatch(s.Look(), "^screens: (.*, )?" + mark + "(,|$)", RegexOptions.Multiline);
 
-        static bool ScreenShown(Session s, int i) => ((dynamic)((IList)F(s.Get("FTUE", "instance"), "screens"))[i]).activeSelf;
+        static bool ScreenShown(Session s, int i) => Shown(s, "FTUE/Screen" + i);
 
         static string Prefs(Session s) => File.ReadAllText(Path.Combine(s.PlayerDir, "playerprefs.json"));
 
-        // Drops rack tile `tile` on board slot `slot` as a drag does (the engine stand-in's raycast
-        // misses, so the slot GameController.Update would find is set here).
-        static void Place(Session s, int tile, int slot)
-        {
-            object gc = s.Get("GameController", "data");
-            dynamic ui = s.Comp(((IList)F(gc, "UITiles"))[tile], "UITile");
-            ui.OnMouseDown();
-            SetF(gc, "targetBoardSlot", ((IList)F(gc, "BoardSlots"))[slot]);
-            SetF(gc, "canBePlant", true);
-            ui.OnMouseUp();
-        }
+        static void Place(Session s, int tile, int slot) => s.Run("drag Tile" + tile + " Slots/Slot" + slot);
 
         // The guided game: FIRST through the centre, Worden's BATTLE, then TRIPLE.
         static string PlayGuidedWords(Session s)

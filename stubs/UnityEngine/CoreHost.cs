@@ -111,6 +111,13 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) => keysNext.Add(key);
 
+        // The pointer messages (OnMouseDown, OnMouseDrag, OnMouseUp) that Unity sends to the scripts
+        // on the object under the pointer.
+        public static void SendMouse(GameObject go, string message)
+        {
+            foreach (Component c in go.components.ToArray()) if (c.live) Call(c, message);
+        }
+
         public static void SendApplicationPause(bool paused)
         {
             foreach (Component c in live.ToArray()) if (c.live) Call(c, "OnApplicationPause", paused);
