@@ -84,6 +84,7 @@ namespace Tests
             Assert.Equal("Ann", s.Get("Game", "Name"));
             Assert.Equal("u1", s.Get("User", "RefId"));
             Assert.Contains("\"FIRST_LAUNCH\":1", File.ReadAllText(Path.Combine(s.PlayerDir, "playerprefs.json")));
+            s.Run("pause");   // the name goes to the server with the next save, when the app is left
             Assert.Contains("\"Ann\"", s.File("server-users.json"));
         }
 

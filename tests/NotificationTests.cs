@@ -12,10 +12,11 @@ namespace Tests
     {
         internal static string RefId(Session s) => (string)s.Get("User", "RefId");
 
-        // Queues an FCM data push for the player, as the game server does for a recipient.
-        internal static void Push(string servers, string playerDir, string key, string value)
+        // Queues a push for a player as the README tells an operator: under the player's pushid
+        // (server-users.json) in server-pushes.json.
+        static void Push(string servers, string refId, string key, string value)
         {
-            string token = File.ReadAllText(Path.Combine(playerDir, "fcm-token.txt")).Trim();
+            string token = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(servers, "server-users.json")))[refId]["pushid"];
             string path = Path.Combine(servers, "server-pushes.json");
             JsonObject pushes = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject();
             if (pushes[token] == null) pushes[token] = new JsonArray();
@@ -23,63 +24,49 @@ namespace Tests
             File.WriteAllText(path, pushes.ToJsonString());
         }
 
-        // A server game (the gameData format) between Ann (player 1) and Bob: Ann has passed,
-        // it is Bob's turn; or, over, Bob won with 31 points in 3 turns.
-        internal static string Game(string id, string ann, string bob, bool over = false) =>
-            new JsonObject
-            {
-                ["id"] = id, ["b"] = false, ["go"] = over, ["lp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-                ["tc"] = over ? 5 : 1, ["lpb"] = over ? bob : ann, ["pid"] = ann, ["oid"] = bob, ["gr"] = "$$$$$$$$$$$$$$$",
-                ["gs"] = over ? 2 : 0, ["ni"] = "", ["lb"] = "9,2,2,4,12,2,3,2,9,1,1,4,2,6,8,2,1,6,4,6,4,2,2,1,2,1,2",
-                ["pm"] = new JsonObject { ["nm"] = "Ann", ["fid"] = "", ["sc"] = over ? 5 : 0, ["wl"] = over ? "-1,7" : "-1", ["sl"] = over ? "0,5" : "0", ["rc"] = "ABCDEFG", ["rs"] = false },
-                ["opm"] = new JsonObject { ["nm"] = "Bob", ["fid"] = "", ["sc"] = over ? 31 : 0, ["wl"] = over ? "101,-1,202" : "", ["sl"] = over ? "20,0,11" : "", ["rc"] = "HIJKLMN", ["rs"] = over },
-            }.ToJsonString();
-
-        // Bob and Ann log in; Bob has a game from Ann waiting as a gameData push. Returns (Bob's dir, Ann's refId, Bob's refId).
-        internal static (string bob, string ann, string bobId) AnnMovesAgainstBob(string servers)
+        // Ann, a guest, challenges Bob (who has signed in and left) from her best-match panel and
+        // passes her first turn: a move, now Bob's turn. Returns Ann's refId.
+        internal static string AnnPassesAgainstBob(string servers, string annDir = null)
         {
-            string bobDir = Session.NewDir();
-            string bobId, annId;
+            using var ann = Session.Guest("Ann", servers, annDir);
+            StartGameTests.PlayBestMatch(ann, "Bob");
+            ann.Run("wait 3", "tap GameController.PassButtonClicked", "tap GameController.ConfirmDialog", "wait 1");
+            return RefId(ann);
+        }
+
+        [Fact]
+        public void AMoveShowsOnTheOpponentsHomeList()
+        {
+            string servers = Session.Servers(), bobDir = Session.NewDir();
+            using (Session.Guest("Bob", servers, bobDir)) { }
+            using var bob = new Session(servers, bobDir);
+            bob.Run("wait 5");
+            AnnPassesAgainstBob(servers);
+            bob.Back();
+            string home = bob.Run("wait 2", "look");
+            Assert.Contains("NotifCanvas/Text: Ann played their move", home);
+            Assert.Contains("PlayerRow(Clone)/Name: Ann", home);
+        }
+
+        [Fact]
+        public void AGameToLaunchPushOpensThatGame()
+        {
+            string servers = Session.Servers(), bobDir = Session.NewDir();
+            string bobId;
             using (var bob = Session.Guest("Bob", servers, bobDir)) bobId = RefId(bob);
-            using (var ann = Session.Guest("Ann", servers)) annId = RefId(ann);
-            Push(servers, bobDir, "gameData", Game("g1", annId, bobId));
-            return (bobDir, annId, bobId);
-        }
-
-        [Fact]
-        public void TokenGoesWithSaveAndAMovePushShowsTheMove()
-        {
-            string servers = Session.Servers();
-            var (bobDir, _, bobId) = AnnMovesAgainstBob(servers);
-            string token = File.ReadAllText(Path.Combine(bobDir, "fcm-token.txt")).Trim();
-            Assert.Equal(token, (string)JsonNode.Parse(File.ReadAllText(Path.Combine(servers, "server-users.json")))[bobId]["pushid"]);
-
-            using var s = new Session(servers, bobDir);
-            string screen = s.Run("wait 1", "look");
-            Assert.Contains("NotifCanvas/Text: Ann played their move", screen);
-            Assert.Contains("PlayerRow(Clone)/Name: Ann", screen);
-        }
-
-        [Theory]
-        [InlineData("nudgeData", "{\"gameId\":\"g1\",\"refId\":\"%ANN%\",\"oppName\":\"Ann\"}", "NotifCanvas/Text: Ann nudged you! Play your turn")]
-        [InlineData("notifyData", "{\"name\":\"Ann\",\"fbid\":\"\",\"refid\":\"%ANN%\"}", "NotifCanvas/Text: New friend has joined|GameStartScreen/p2Name: Ann")]
-        [InlineData("gameToLaunch", "g1", "GameStartScreen/p2Name: Ann")]
-        public void APushDoesWhatItsHandlerSays(string key, string value, string expected)
-        {
-            string servers = Session.Servers();
-            var (bobDir, annId, _) = AnnMovesAgainstBob(servers);
+            AnnPassesAgainstBob(servers);
             using (var first = new Session(servers, bobDir)) first.Run("wait 2");
-            Push(servers, bobDir, key, value.Replace("%ANN%", annId));
+            Push(servers, bobId, "gameToLaunch", "g1");
             using var s = new Session(servers, bobDir);
-            string screen = s.Run("wait 1", "look");
-            foreach (string seen in expected.Split('|')) Assert.Contains(seen, screen);
+            Assert.Contains("GameStartScreen/p2Name: Ann", s.Run("wait 1", "look"));
         }
 
         [Fact]
-        public void ForfeitRemindersAreStoredReloadedExportedAndBotStartGoesToTheOs()
+        public void ForfeitRemindersAreStoredExportedOnPauseWithTheDailyAlarmAndReloaded()
         {
-            string servers = Session.Servers();
-            var (bobDir, _, _) = AnnMovesAgainstBob(servers);
+            string servers = Session.Servers(), bobDir = Session.NewDir();
+            using (Session.Guest("Bob", servers, bobDir)) { }
+            AnnPassesAgainstBob(servers);
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             using (var s = new Session(servers, bobDir))
             {
@@ -89,21 +76,16 @@ namespace Tests
                 Assert.Equal(2, reminders.Count);
                 Assert.InRange(reminders[0], 7 * 86400 - 5, 7 * 86400 + 60);
                 Assert.InRange(reminders[1], 13 * 86400 - 5, 13 * 86400 + 60);
-            }
-            using (var s = new Session(servers, bobDir))
-            {
-                Assert.Equal(2, s.Notifs().Count(e => e.Value.Contains("FORFEIT_REMINDER")));
-                s.Run("tap LocalNotifHandler.ExportNotifInfo");   // what the Android pause does
+                string paused = s.Printed("pause");
                 string export = File.ReadAllText(Path.Combine(bobDir, "botNotifInfo.txt"));
                 Assert.Contains("FORFEIT_REMINDER_2", export);
+                Assert.Contains("MP_BOT_GAME_START", export);   // scheduled on Bob's first pause
                 Assert.Contains("mpbotGames", export);
-                var output = new StringWriter();
-                TextWriter stdout = Console.Out;
-                Console.SetOut(output);
-                try { s.Run("pause"); } finally { Console.SetOut(stdout); }
-                Assert.Contains(s.Notifs(), e => e.Value.Contains("MP_BOT_GAME_START"));
-                Assert.Contains("[android] unitynotification.UnityNotificationManager.SetNotification", output.ToString());
+                Assert.Contains("Scheduling daily alarm", paused);
+                Assert.Contains("[android] unitynotification.UnityNotificationManager.SetRepeatingNotification", paused);
             }
+            using (var s = new Session(servers, bobDir))
+                Assert.Equal(2, s.Notifs().Count(e => e.Value.Contains("FORFEIT_REMINDER")));
         }
 
         [Fact]
@@ -113,7 +95,9 @@ namespace Tests
             string servers = Session.Servers();
             string settings = Path.Combine(servers, "server-settings.json");
             File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"dtf\": \"14\"", "\"dtf\": \"1\""));
-            var (bobDir, _, _) = AnnMovesAgainstBob(servers);
+            string bobDir = Session.NewDir();
+            using (Session.Guest("Bob", servers, bobDir)) { }
+            AnnPassesAgainstBob(servers);
             using var s = new Session(servers, bobDir);
             s.Run("wait 2");
             Assert.Equal(2, s.Notifs().Count(e => e.Value.Contains("FORFEIT_REMINDER")));

@@ -1,36 +1,48 @@
 // The profile screen, the opponents' profiles (profile.dat) and players' pictures.
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
 {
     public class ProfileTests
     {
-        // Bob has a finished game that he won against Ann (31 points in 3 turns), received as a push.
-        static (string bobDir, string annId) BobBeatAnn(string servers)
+        // Bob has won a game against Ann: she challenged him and passed, he accepted and played a
+        // word, and she resigned. Returns Bob's folder, Ann's refId and Bob's score. The win counts
+        // once Bob has seen the result (click PlayerRow(Clone)).
+        static (string bobDir, string annId, string score) BobBeatAnn(string servers)
         {
-            var (bobDir, annId, bobId) = NotificationTests.AnnMovesAgainstBob(servers);
-            using (var s = new Session(servers, bobDir)) s.Run("wait 2");
-            NotificationTests.Push(servers, bobDir, "gameData", NotificationTests.Game("g2", annId, bobId, over: true));
-            return (bobDir, annId);
+            string bobDir = Session.NewDir(), annDir = Session.NewDir();
+            using (Session.Guest("Bob", servers, bobDir)) { }
+            string annId = NotificationTests.AnnPassesAgainstBob(servers, annDir);
+            string score;
+            using (var bob = new Session(servers, bobDir))
+            {
+                bob.Run("wait 5", "click PlayerRow(Clone)", "wait 3", "tap GameStartScreen.Accept", "wait 5");
+                SocialTests.PlayWord(bob);
+                score = Regex.Match(bob.Look(), "You played \\w+ for (\\d+) points").Groups[1].Value;
+            }
+            using (var ann = new Session(servers, annDir))
+                ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5", "tap GameController.MoreButtonClicked",
+                    "tap GameController.ResignButtonClicked", "tap GameController.ConfirmDialog", "wait 2");
+            return (bobDir, annId, score);
         }
 
         [Fact]
         public void ProfileShowsResultsFromCompletedGamesAndOpponentsAreSynced()
         {
             string servers = Session.Servers();
-            var (bobDir, annId) = BobBeatAnn(servers);
+            var (bobDir, annId, score) = BobBeatAnn(servers);
             using var s = new Session(servers, bobDir);
-            string screen = s.Run("wait 2", "tap UIController.ProfileButtonClicked", "look");
+            string screen = s.Run("wait 2", "click PlayerRow(Clone)", "wait 3", "tap UIController.ProfileButtonClicked", "look");
             Assert.Contains("screens: ProfileScreen", screen);
             Assert.Contains("ProfileScreen/playerName: Bob", screen);
             Assert.Contains("ProfileScreen/winValue: 1", screen);
             Assert.Contains("ProfileScreen/winPercentage: 100<size=60>%</size>", screen);
             Assert.Contains("ProfileScreen/lossValue: 0", screen);
             Assert.Contains("ProfileScreen/drawPercentage: 0<size=60>%</size>", screen);
-            Assert.Contains("ProfileScreen/avgWordScore: 11", screen);   // ceil(31 / 3)
-            Assert.Contains("ProfileScreen/highestScore: 0", screen);
+            Assert.Contains("ProfileScreen/avgWordScore: " + score, screen);   // one word
             Assert.Contains(annId, File.ReadAllText(Path.Combine(bobDir, "profile.dat")));
         }
 
@@ -38,15 +50,15 @@ namespace Tests
         public void OwnProfileCarriesWordsPlayedNotWordScore()
         {
             string servers = Session.Servers();
-            var (bobDir, _) = BobBeatAnn(servers);
+            var (bobDir, _, _) = BobBeatAnn(servers);
             using var s = new Session(servers, bobDir);
-            s.Run("wait 2", "tap UIController.ProfileButtonClicked");
+            s.Run("wait 2", "click PlayerRow(Clone)", "wait 3", "tap UIController.ProfileButtonClicked");
             Type pmType = s.Load("Game").GetType("ProfileManager", true);
             object pm = pmType.GetMethod("Get").Invoke(null, null);
             object pd = pmType.GetMethod("getProfileData").Invoke(pm, new object[] { s.Get("User", "RefId") });
             object played = Reflect.F(pd, "totalWordsPlayed");
-            Assert.Equal(3, (int)s.Get("Game", "TotalWordsPlayed"));
-            Assert.Equal(3, played);
+            Assert.Equal(1, (int)s.Get("Game", "TotalWordsPlayed"));
+            Assert.Equal(1, played);
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace Tests
         readonly MethodInfo run;
         readonly IDisposable reflectionScope;
         public readonly string PlayerDir, ServersDir;
+        readonly string fbUser;
 
         public static string NewDir() => Directory.CreateTempSubdirectory("game-test-").FullName;
 
@@ -40,10 +41,8 @@ namespace Tests
         {
             ServersDir = serversDir ?? Servers();
             PlayerDir = playerDir ?? NewDir();
-            Environment.SetEnvironmentVariable("SERVERS_DIR", ServersDir);
-            Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", PlayerDir);
-            Environment.SetEnvironmentVariable("FB_USER_ID", fbUser == null ? null : FbId(fbUser));
-            Environment.SetEnvironmentVariable("FB_USER_NAME", fbUser);
+            this.fbUser = fbUser;
+            Back();
             context = new Context();
             reflectionScope = context.EnterContextualReflection();
             Type commands = Load("Player").GetType("StartProgram.Commands", true);
@@ -78,6 +77,16 @@ namespace Tests
 
         public string Look() => Run("look");
 
+        /// <summary>What the game and the stand-ins print while these commands run.</summary>
+        public string Printed(params string[] lines)
+        {
+            TextWriter old = Console.Out;
+            var w = new StringWriter();
+            Console.SetOut(w);
+            try { Run(lines); } finally { Console.SetOut(old); }
+            return w.ToString();
+        }
+
         /// <summary>A static field or property of a game type, e.g. Get("Game", "Name").</summary>
         public object Get(string type, string member)
         {
@@ -109,7 +118,22 @@ namespace Tests
             return Look();
         }
 
-        public void Dispose() => reflectionScope.Dispose();
+        /// <summary>Makes this session's player the one the settings name again (the phone in hand).</summary>
+        public void Back()
+        {
+            Environment.SetEnvironmentVariable("SERVERS_DIR", ServersDir);
+            Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", PlayerDir);
+            Environment.SetEnvironmentVariable("FB_USER_ID", fbUser == null ? null : FbId(fbUser));
+            Environment.SetEnvironmentVariable("FB_USER_NAME", fbUser);
+        }
+
+        /// <summary>The player leaves the app, and the phone pauses it.</summary>
+        public void Dispose()
+        {
+            Back();
+            Run("pause");
+            reflectionScope.Dispose();
+        }
 
         sealed class Context : AssemblyLoadContext
         {

@@ -1,5 +1,5 @@
-// Two Facebook players (Ann, Bob) sharing one servers folder: the opponent's move, chat, nudge,
-// friends, invites and shares.
+// Two Facebook players (Ann, Bob) sharing one servers folder: a friend who joins, the opponent's
+// move, chat, nudge, friends, invites and shares.
 using System;
 using System.Collections;
 using System.IO;
@@ -12,15 +12,35 @@ namespace Tests
 {
     public class SocialTests
     {
-        // Ann challenges her friend Bob from the friends list; the board opens on her turn.
-        static void AnnChallengesBob(Session ann)
+        // Ann signs in with Facebook and puts the phone down; her friend Bob signs in for the first
+        // time, which tells Ann that he has joined: when she comes back, a game with him opens, on
+        // her turn. Returns Ann's session.
+        static Session AnnMeetsBob(string servers, string annDir, string bobDir)
         {
-            ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "click FriendRow(Clone)/Play", "wait 5");
+            var ann = Session.FbPlayer("Ann", servers, annDir);
+            ann.Run("pause");
+            using (Session.FbPlayer("Bob", servers, bobDir)) { }
+            ann.Back();
+            ann.Run("resume", "wait 8");
+            return ann;
+        }
+
+        [Fact]
+        public void AFriendsFirstFacebookLoginReachesAFriendWhoResumes()
+        {
+            string servers = Session.Servers();
+            using var ann = Session.FbPlayer("Ann", servers);
+            ann.Run("pause");
+            using (Session.FbPlayer("Bob", servers)) { }
+            ann.Back();
+            string screen = ann.Run("wait 5", "resume", "wait 1", "look");   // the push waits while paused
+            Assert.Contains("NotifCanvas/Text: New friend has joined", screen);
+            Assert.Contains("GameStartScreen/p2Name: Bob", screen);
         }
 
         // Plays a word from the rack across the centre, through the rack tiles' own drop code
         // and the Play confirmation; returns the word.
-        static string PlayWord(Session s)
+        internal static string PlayWord(Session s)
         {
             object gc = s.Get("GameController", "data");
             var tiles = ((Array)F(gc, "uiTiles")).Cast<object>().ToList();
@@ -56,11 +76,9 @@ namespace Tests
         public void OpponentsWordReachesTheOtherPlayer()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (Session.FbPlayer("Bob", servers, bobDir)) { }
             string word, score;
-            using (var ann = Session.FbPlayer("Ann", servers, annDir))
+            using (var ann = AnnMeetsBob(servers, annDir, bobDir))
             {
-                AnnChallengesBob(ann);
                 word = PlayWord(ann);
                 string look = ann.Look();
                 Assert.Contains("You played " + word + " for ", look);
@@ -82,10 +100,8 @@ namespace Tests
         public void ChatMessageReachesTheOtherPlayerAndIsKept()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (Session.FbPlayer("Bob", servers, bobDir)) { }
-            using (var ann = Session.FbPlayer("Ann", servers, annDir))
+            using (var ann = AnnMeetsBob(servers, annDir, bobDir))
             {
-                AnnChallengesBob(ann);
                 PlayWord(ann);
                 ann.Run("tap GameController.ShowChatScreen", "wait 1", "type chatInputfield Hello Bob",
                     "tap ChatScreen.SendChatMessage", "wait 2");
@@ -102,8 +118,8 @@ namespace Tests
                 Assert.Contains("ChatBubble(Clone)/Message: Hello Bob",
                     ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "look"));
             using var bob = new Session(servers, bobDir, "Bob");
-            // Bob's open games and players are not loaded yet when the message comes in: "Someone".
-            Assert.Contains("NotifCanvas/Text: Someone messaged you", bob.Run("wait 1", "look"));
+            // The message's notice comes first; the push of Ann's move follows within a second.
+            Assert.Contains("NotifCanvas/Text: Ann messaged you", bob.Run("wait 0.5", "look"));
             string bobChat = bob.Run("wait 5", "click PlayerRow(Clone)", "wait 3", "tap GameStartScreen.Accept", "wait 5",
                 "tap GameController.ShowChatScreen", "wait 1", "look");
             Assert.Contains("chatOpponentName: Ann", bobChat);
@@ -114,10 +130,8 @@ namespace Tests
         public void NudgeReachesTheOtherPlayerOncePerHalfMinute()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (Session.FbPlayer("Bob", servers, bobDir)) { }
-            using (var ann = Session.FbPlayer("Ann", servers, annDir))
+            using (var ann = AnnMeetsBob(servers, annDir, bobDir))
             {
-                AnnChallengesBob(ann);
                 PlayWord(ann);
             }
             using (var ann = new Session(servers, annDir, "Ann"))
@@ -129,16 +143,6 @@ namespace Tests
             }
             using var bob = new Session(servers, bobDir, "Bob");
             Assert.Contains("NotifCanvas/Text: Ann nudged you! Play your turn", bob.Run("wait 2", "look"));
-        }
-
-        // What the game and the stand-ins print while these commands run.
-        static string Printed(Session s, params string[] lines)
-        {
-            TextWriter old = Console.Out;
-            var w = new StringWriter();
-            Console.SetOut(w);
-            try { s.Run(lines); } finally { Console.SetOut(old); }
-            return w.ToString();
         }
 
         [Fact]
@@ -156,17 +160,17 @@ namespace Tests
             string mfs = ann.Run("tap UIController.ShowMFSScreen", "wait 1", "look");
             Assert.Matches("screens: .*MFS", mfs);
             Assert.Contains("InviteRow(Clone)/Name: Cara", mfs);
-            string sent = Printed(ann, "tap MFS.SendButtonClicked", "wait 1");
+            string sent = ann.Printed("tap MFS.SendButtonClicked", "wait 1");
             Assert.Contains("AppRequest \"Word Wars\": \"I just challenged you", sent);
             Assert.Contains("to [9001]", sent);
             string after = ann.Look();
             Assert.Contains("NotifCanvas/Text: Message Sent", after);
             Assert.Contains("sendButtonText: Send More", after);
             Assert.DoesNotContain("Cara", after);   // invited today: off the list
-            Assert.Contains("AppRequest \"Word Wars\": \"install\"", Printed(ann, "tap FaceBookInitializer.InviteButtonClicked", "wait 1"));
+            Assert.Contains("AppRequest \"Word Wars\": \"install\"", ann.Printed("tap FaceBookInitializer.InviteButtonClicked", "wait 1"));
 
             ann.Run("tap MFS.Back", "wait 1", "tap UIController.ProfileButtonClicked", "wait 2");
-            string shared = Printed(ann, "tap ProfileScreen.ShareScoreButtonClicked", "wait 1");
+            string shared = ann.Printed("tap ProfileScreen.ShareScoreButtonClicked", "wait 1");
             Assert.Contains("ShareLink https://share.example/", shared);
             Assert.Contains("\"Let's Play\"", shared);
 
@@ -175,22 +179,11 @@ namespace Tests
             Assert.Contains("p2Name: Bob", versus);
         }
 
-        // Makes a live session's player the one the settings name again (the phone in hand).
-        static void Back(Session s, string fbUser)
-        {
-            Environment.SetEnvironmentVariable("SERVERS_DIR", s.ServersDir);
-            Environment.SetEnvironmentVariable("PLAYER_DATA_DIR", s.PlayerDir);
-            Environment.SetEnvironmentVariable("FB_USER_ID", Session.FbId(fbUser));
-            Environment.SetEnvironmentVariable("FB_USER_NAME", fbUser);
-        }
-
         [Fact]
         public void OpponentsWordReachesAPlayerWhoResumes()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (Session.FbPlayer("Bob", servers, bobDir)) { }
-            using (var ann = Session.FbPlayer("Ann", servers, annDir))
-                AnnChallengesBob(ann);
+            using (AnnMeetsBob(servers, annDir, bobDir)) { }
             using var bob = new Session(servers, bobDir, "Bob");
             Assert.Contains("PlayerRow(Clone)/Score: 0 vs 0", bob.Run("wait 5", "look", "pause"));
             string word, score;
@@ -200,7 +193,7 @@ namespace Tests
                 word = PlayWord(ann);
                 score = Regex.Match(ann.Look(), "You played \\w+ for (\\d+) points").Groups[1].Value;
             }
-            Back(bob, "Bob");
+            bob.Back();
             string home = bob.Run("resume", "wait 5", "look");
             Assert.Contains("PlayerRow(Clone)/Score: 0 vs " + score, home);
             Assert.Contains("PlayerRow(Clone)/Words/TileImage(Clone)/Letter: " + word[0], home);
@@ -210,17 +203,15 @@ namespace Tests
         public void ChatMessageShowsInTheOpenChat()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (Session.FbPlayer("Bob", servers, bobDir)) { }
-            using (var ann = Session.FbPlayer("Ann", servers, annDir))
+            using (var ann = AnnMeetsBob(servers, annDir, bobDir))
             {
-                AnnChallengesBob(ann);
                 PlayWord(ann);
             }
             using var bob = new Session(servers, bobDir, "Bob");
             bob.Run("wait 5", "click PlayerRow(Clone)", "wait 3", "tap GameStartScreen.Accept", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "pause");
             using (var ann = new Session(servers, annDir, "Ann"))
                 ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "type chatInputfield Hi there", "tap ChatScreen.SendChatMessage", "wait 2");
-            Back(bob, "Bob");
+            bob.Back();
             string chat = bob.Run("resume", "wait 2", "look");
             Assert.Single(Regex.Matches(chat, "ChatBubble\\(Clone\\)/Message: Hi there"));
             Assert.DoesNotContain("messaged you", chat);
@@ -230,10 +221,8 @@ namespace Tests
         public void ChatShowsBothPlayersMessagesInTheOrderSent()
         {
             string servers = Session.Servers(), annDir = Session.NewDir(), bobDir = Session.NewDir();
-            using (Session.FbPlayer("Bob", servers, bobDir)) { }
-            using (var ann = Session.FbPlayer("Ann", servers, annDir))
+            using (var ann = AnnMeetsBob(servers, annDir, bobDir))
             {
-                AnnChallengesBob(ann);
                 PlayWord(ann);
             }
             string chat = "tap GameController.ShowChatScreen";

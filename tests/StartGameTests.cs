@@ -15,7 +15,7 @@ namespace Tests
     public class StartGameTests
     {
         // Presses Play on the best-match panel that shows this player.
-        static void PlayBestMatch(Session s, string name)
+        internal static void PlayBestMatch(Session s, string name)
         {
             foreach (object panel in (IEnumerable)F(s.Get("MpGameList", "instance"), "bestMatchPanels"))
             {

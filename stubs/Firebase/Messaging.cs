@@ -2,6 +2,8 @@
 // StandIns.Settings.PlayerDataDir (fcm-token.txt); TokenReceived is raised once a run, on the
 // first frame after the first handler subscribed, as the token arrives once; about once per game second the pushes that the game-server
 // stand-in queued for that token (GameServer.RestServer.TakePushes) are raised as MessageReceived.
+// While the app is paused (EngineHost.Paused) they wait, as in the phone's tray, and are raised on
+// the first frame after it resumes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,7 +70,7 @@ namespace Firebase.Messaging
                 tokenHandlers(null, new TokenReceivedEventArgs(Token()));
             }
             sincePoll += EngineHost.FrameStep;
-            if (sincePoll < 1f || messageHandlers == null)
+            if (sincePoll < 1f || messageHandlers == null || EngineHost.Paused)
                 return;
             sincePoll = 0;
             foreach (Dictionary<string, string> data in GameServer.RestServer.TakePushes(Token()))

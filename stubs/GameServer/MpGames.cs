@@ -32,15 +32,17 @@ namespace GameServer
         }
 
         // updateGame / completeGame: the client's state is taken when it is a move (higher tc), the
-        // end of the game, or the acceptance of a pending challenge; otherwise the reply carries the
-        // server's game (rj true: the client should redraw from it).
+        // end of the game, or the acceptance of a pending challenge; a move or the end goes to the
+        // opponent as a gameData push (Queue skips bots: they are no users). Otherwise the reply
+        // carries the server's game (rj true: the client should redraw from it).
         static string UpdateGame(D d, string replyAction)
         {
             string me = S(d, "refid");
             D games = Load("games");
             if (!(games.TryGetValue(S(d, "id"), out object found) && found is D g) || (me != S(g, "pid") && me != S(g, "oid")))
                 return null;
-            bool take = !B(g, "go") && (L(d, "tc") > L(g, "tc") || TB(S(d, "go")) || (L(g, "gs") == 0 && L(d, "gs") == 3));
+            bool move = !B(g, "go") && (L(d, "tc") > L(g, "tc") || TB(S(d, "go")));
+            bool take = move || (!B(g, "go") && L(g, "gs") == 0 && L(d, "gs") == 3);
             if (take)
             {
                 Apply(g, d, me, false);
@@ -49,6 +51,13 @@ namespace GameServer
             D own = Own(g, me);
             own["rs"] = B(own, "rs") || TB(S(d, "rs"));
             Save("games", games);
+            if (move)
+            {
+                string other = S(g, "pid") == me ? S(g, "oid") : S(g, "pid");
+                D pushes = Load("pushes");
+                Queue(Load("users"), pushes, other, new D { { "gameData", Json.Write(View(g, other)) } });
+                Save("pushes", pushes);
+            }
             D view = View(g, me);
             if (replyAction == "updategame") view["rj"] = !take;
             return Ok("mpGame", replyAction, new D { { "mpGame", Json.Write(view) } });

@@ -88,7 +88,8 @@ namespace GameServer
         }
 
         // user/login: a Facebook user is found by fbId, a guest by refId or deviceHash; a new one
-        // gets its RefId here. A guest that logs in with Facebook becomes that Facebook user.
+        // gets its RefId here. A guest that logs in with Facebook becomes that Facebook user, a new
+        // account: its game loses its last save, so the next save is the account's first.
         static string Login(D d)
         {
             D users = Load("users");
@@ -107,6 +108,8 @@ namespace GameServer
                 };
                 users[id] = u;
             }
+            if (fbId != "" && S(u, "Fbid") == "" && u.TryGetValue("game", out object ug) && ug is D game)
+                game.Remove("ls");
             if (fbId != "") u["Fbid"] = fbId;
             // The Facebook name is the one the Facebook stand-in signs in with.
             string fbName = fbId != "" && fbId == StandIns.Settings.FbUserId ? StandIns.Settings.FbUserName : null;
@@ -133,6 +136,7 @@ namespace GameServer
 
         // game/save: stores pushid, name and statistics. The server's statistics win (syncAhead)
         // when the client's lastsync is older than the server's last save, e.g. after a new login.
+        // The account's first save answers ls == c (a first login: the client notifies its friends).
         static string SaveGame(D d)
         {
             D users = Load("users");
@@ -144,9 +148,8 @@ namespace GameServer
             D g = u.TryGetValue("game", out object go) ? go as D : null;
             bool ahead = g != null && L(d, "lastsync") < L(g, "ls");
             if (g == null)
-                u["game"] = g = new D { { "c", now }, { "ls", now } };
-            else
-                g["ls"] = Math.Max(now, L(g, "c") + 1);
+                u["game"] = g = new D { { "c", now } };
+            g["ls"] = g.ContainsKey("ls") ? Math.Max(now, L(g, "c") + 1) : L(g, "c");
             if (!ahead)
                 foreach (string k in StatKeys) g[k] = L(d, k);
             Save("users", users);

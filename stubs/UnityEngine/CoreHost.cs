@@ -1,6 +1,7 @@
 // Stand-in for Unity's player loop (UnityEngine): scenes, frames, lifecycle messages (Awake,
-// OnEnable, Start, Update, OnDisable, OnApplicationPause), coroutines, Invoke, BroadcastMessage,
-// deferred Destroy, Instantiate, blank scene objects on demand, Resources, Time, Input, Debug.
+// OnEnable, Start, Update, OnDisable, OnApplicationPause, and whether the app is paused),
+// coroutines, Invoke, BroadcastMessage, deferred Destroy, Instantiate, blank scene objects on
+// demand, Resources, Time, Input, Debug.
 // EngineHost is what the start program and the tests drive.
 using System;
 using System.Collections;
@@ -111,8 +112,12 @@ namespace UnityEngine
 
         public static void PressKey(KeyCode key) => keysNext.Add(key);
 
+        // The OS has paused the app (sent OnApplicationPause(true)) and not yet resumed it.
+        public static bool Paused { get; private set; }
+
         public static void SendApplicationPause(bool paused)
         {
+            Paused = paused;
             foreach (Component c in live.ToArray()) if (c.live) Call(c, "OnApplicationPause", paused);
         }
 
@@ -145,6 +150,7 @@ namespace UnityEngine
             scenes.Clear(); resources.Clear(); keysDown.Clear(); keysNext.Clear(); mainThread.Clear();
             FrameStarted = null;
             building = false;
+            Paused = false;
             frame = 0;
             Time.time = 0f; Time.deltaTime = 0f; Time.timeScale = 1f;
             Debug.unityLogger.logEnabled = true;

@@ -1,6 +1,7 @@
-// Stand-in for Unity's Application, RuntimePlatform, SystemInfo, DeviceType and Screen: a desktop
-// player (LinuxPlayer) with a portrait 1080x1920 screen; persistentDataPath is the player's
-// folder (StandIns.Settings.PlayerDataDir).
+// Stand-in for Unity's Application, RuntimePlatform, SystemInfo, DeviceType and Screen: the
+// player on an Android phone (platform Android, a handheld) with a portrait 1080x1920 screen;
+// SystemInfo's names and memory are the machine's; persistentDataPath is the player's folder
+// (StandIns.Settings.PlayerDataDir).
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -9,13 +10,13 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WebGLPlayer = 17 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, WebGLPlayer = 17 }
 
-    public enum DeviceType { Desktop }
+    public enum DeviceType { Handheld }
 
     public static class Application
     {
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static string persistentDataPath => StandIns.Settings.PlayerDataDir;
         public static string version => "1.0";
         public static string identifier => "com.example.wordgame";
@@ -29,7 +30,7 @@ namespace UnityEngine
         public static string deviceName => Environment.MachineName;
         public static string deviceModel => "PC " + RuntimeInformation.OSArchitecture;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static DeviceType deviceType => DeviceType.Desktop;
+        public static DeviceType deviceType => DeviceType.Handheld;
 
         public static string deviceUniqueIdentifier
         {
