@@ -28,7 +28,7 @@ namespace Tests
             Assert.Equal(7, b.RackLetters().Length);
             Assert.StartsWith("83 letters left", b.Text("letterLeftTxt"));   // 100 - 7 - 7 - 3 drawn
 
-            b.S.Run("wait 30");                                                // the bot replies, then the game is sent
+            b.S.WaitFor(() => b.S.File("server-games.json").Contains("7CAT$"));   // the bot replies, then the game is sent
             string stored = b.S.File("server-games.json");
             Assert.Contains("7CAT$", stored);
             Assert.Matches("\"pm\":\\{[^}]*\"sc\":10,\"wl\":\"" + b.WordId("cat") + "\",\"sl\":\"10\"", stored);
@@ -97,7 +97,7 @@ namespace Tests
             Assert.DoesNotContain("Z", rack); Assert.DoesNotContain("Q", rack);
             Assert.All("XJKVW", l => Assert.Contains(l, rack));
             Assert.Equal("You used Swap", b.Text("LastWordPlayed"));
-            b.S.Run("wait 30");
+            b.S.WaitFor(() => b.S.File("server-games.json").Contains("\"wl\":\"-2\""));
             Assert.Contains("\"wl\":\"-2\"", b.S.File("server-games.json"));
         }
 
@@ -124,7 +124,7 @@ namespace Tests
             Assert.Equal("Would you like to pass your turn?", b.Text("confirmationDialogTxt"));
             b.S.Run("tap GameController.ConfirmDialog");
             Assert.Equal("You Passed your turn", b.Text("LastWordPlayed"));
-            b.S.Run("wait 30");
+            b.S.WaitFor(() => b.S.File("server-games.json").Contains("\"wl\":\"-1\""));
             Assert.Contains("\"wl\":\"-1\"", b.S.File("server-games.json"));
         }
 
