@@ -169,7 +169,8 @@ namespace StartProgram
             {
                 string path = PathOf(c.gameObject);
                 if (Array.IndexOf(Screens, c.GetType().Name) >= 0) screens.Add(c.GetType().Name);
-                if (c is Transform && (Array.IndexOf(Marks, c.name) >= 0 || path.StartsWith("FTUE/Screen"))) marks.Add(path.StartsWith("FTUE/Screen") ? path : c.name);
+                bool step = path.StartsWith("FTUE/Screen");
+                if (c is Transform && (step || Array.IndexOf(Marks, c.name) >= 0)) marks.Add(step ? path : c.name);
                 if (c is Button button && !button.enabled) texts.Add(path + " [disabled]");
                 string text = c is Text t ? t.text : c is TextMesh m ? m.text : c is InputField f ? f.text : null;
                 if (!string.IsNullOrEmpty(text)) texts.Add(path + ": " + text.Replace("\n", "\\n").Replace("\r", "\\r"));
