@@ -11,27 +11,25 @@ namespace Tests
     public class SocialTests
     {
         // Ann signs in with Facebook and puts the phone down; her friend Bob signs in for the first
-        // time, which tells Ann that he has joined: when she comes back, a game with him opens, on
-        // her turn. Returns Ann's session.
-        static Session AnnMeetsBob(string servers, string annDir, string bobDir)
+        // time, which tells Ann that he has joined: when she comes back (`screen`: a second later),
+        // a game with him opens, on her turn. Returns Ann's session.
+        static Session AnnMeetsBob(string servers, string annDir, string bobDir, out string screen)
         {
             var ann = Session.FbPlayer("Ann", servers, annDir);
             ann.Run("pause");
             using (Session.FbPlayer("Bob", servers, bobDir)) { }
             ann.Back();
-            ann.Run("resume", "wait 8");
+            screen = ann.Run("wait 5", "resume", "wait 1", "look");   // the push waits while paused
+            ann.Run("wait 7");
             return ann;
         }
+
+        static Session AnnMeetsBob(string servers, string annDir, string bobDir) => AnnMeetsBob(servers, annDir, bobDir, out _);
 
         [Fact]
         public void AFriendsFirstFacebookLoginReachesAFriendWhoResumes()
         {
-            string servers = Session.Servers();
-            using var ann = Session.FbPlayer("Ann", servers);
-            ann.Run("pause");
-            using (Session.FbPlayer("Bob", servers)) { }
-            ann.Back();
-            string screen = ann.Run("wait 5", "resume", "wait 1", "look");   // the push waits while paused
+            using var ann = AnnMeetsBob(Session.Servers(), Session.NewDir(), Session.NewDir(), out string screen);
             Assert.Contains("NotifCanvas/Text: New friend has joined", screen);
             Assert.Contains("GameStartScreen/p2Name: Bob", screen);
         }
