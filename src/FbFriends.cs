@@ -188,6 +188,19 @@ public class Friend2
 		lastPlayed = (int)obj.GetField("lastPlayed").i;
 	}
 
+	// The same friend is the same Facebook id (Token), so Contains and the invitableTsList keys
+	// match a fresh or reloaded Friend2 of that friend.
+	public override bool Equals(object obj)
+	{
+		var f = obj as Friend2;
+		return f != null && f.token == token;
+	}
+
+	public override int GetHashCode()
+	{
+		return token == null ? 0 : token.GetHashCode();
+	}
+
 	public string Name {
 		get {
 			return name;
@@ -442,8 +455,6 @@ public static class Friends
 					tmpFriend.Url = friendObj.GetField("picture").GetField("data").GetField("url").str;
 					tmpFriend.Token = friendObj.GetField("id").str;
 					
-					// Contains uses reference equality and each entry is a fresh object, so this
-					// never finds a match. Repeated syncs append duplicates.
 					if(!invitableFriends.Contains(tmpFriend))
 					{
 						invitableFriends.Add(tmpFriend);

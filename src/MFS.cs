@@ -126,9 +126,8 @@ public class MFS : MonoBehaviour
                     return;
                 }
 
-                // invitableTsList must hold an entry for every friend in invitableFriends, or the
-                // indexer throws. Timestamps are in seconds: 86400 is one day, so a friend stamped
-                // 3600 seconds ago is left out.
+                // invitableTsList finds a friend by Facebook id, also after a restart. Timestamps are
+                // in seconds: 86400 is one day, so a friend stamped 3600 seconds ago is left out.
                 long tsDiff = Convert.ToInt64(Friends.invitableTsList[frnd]);
                 if ((curTimestamp - tsDiff) < 86400)
                 {

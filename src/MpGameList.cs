@@ -705,6 +705,7 @@ public class MpGameList : MonoBehaviour
 		panel.transform.localScale = new Vector3 (1, 1, 1);
 		panel.GetComponent<Button> ().onClick.RemoveAllListeners();
 		panel.GetComponent<Button> ().onClick.AddListener(()=>{ContinueGame(mObj);});
+		panel.transform.GetChild (4).GetComponent<Button> ().onClick.RemoveAllListeners();
 
 		panel.transform.GetChild (0).gameObject.SetActive (true);
 		panel.transform.GetChild (1).gameObject.SetActive (true);
@@ -735,8 +736,6 @@ public class MpGameList : MonoBehaviour
 				panel.transform.GetChild (1).GetComponent<Text> ().text = mObj.Player2Info ["nm"];	
 			}
 			panel.transform.GetChild (2).GetComponent<Text> ().text = mObj.Player1Info ["sc"] + " vs " + mObj.Player2Info ["sc"];
-			// Listeners on the panel itself are cleared above, but the nudge button's listeners
-			// are only added to here.
 			panel.transform.GetChild (4).GetComponent<Button> ().onClick.AddListener (()=>{Game.Nudge(mObj.Player2RefId,mObj.GameId);});
 			int res = (int)(Util.GetCurrentTimestamp()-mObj.LastPlayed)/60;
 			if(res == 0){

@@ -46,6 +46,22 @@ namespace Tests
             Assert.Contains(annId, File.ReadAllText(Path.Combine(bobDir, "profile.dat")));
         }
 
+        // A launch long after the last forfeits Ann's game with Bob (his turn) and her game with the
+        // Trainer (her turn); the profile counts both, though the launch sends two saves together.
+        [Fact]
+        public void ALaunchThatForfeitsGamesCountsTheirWinAndLoss()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir();
+            using (var ann = SocialTests.AnnMeetsBob(servers, annDir, Session.NewDir()))
+            {
+                SocialTests.PlayWord(ann);
+                ann.Run("tap GameController.BackButtonClicked", "wait 3", "tap MpGameList.SoloPlayClick", "wait 3");
+            }
+            string profile = Session.RunLater(servers, annDir, "+15d", "wait 8", "tap UIController.ProfileButtonClicked", "wait 1", "look");
+            Assert.Contains("ProfileScreen/winValue: 1", profile);
+            Assert.Contains("ProfileScreen/lossValue: 1", profile);
+        }
+
         [Fact]
         public void AFriendsPictureIsFetchedCachedAndShown()
         {

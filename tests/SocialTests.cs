@@ -24,7 +24,7 @@ namespace Tests
             return ann;
         }
 
-        static Session AnnMeetsBob(string servers, string annDir, string bobDir) => AnnMeetsBob(servers, annDir, bobDir, out _);
+        internal static Session AnnMeetsBob(string servers, string annDir, string bobDir) => AnnMeetsBob(servers, annDir, bobDir, out _);
 
         [Fact]
         public void AFriendsFirstFacebookLoginReachesAFriendWhoResumes()
@@ -128,6 +128,26 @@ namespace Tests
             Assert.Contains("NotifCanvas/Text: Ann nudged you! Play your turn", bob.Run("wait 2", "look"));
         }
 
+        // The row goes back to "their move" in the same session: its Nudge still sends one nudge.
+        [Fact]
+        public void NudgeAfterTheSecondMoveSendsOneNudge()
+        {
+            string servers = Session.Servers(), bobDir = Session.NewDir();
+            using var ann = AnnMeetsBob(servers, Session.NewDir(), bobDir);
+            PlayWord(ann);
+            using (var bob = new Session(servers, bobDir, "Bob"))
+            {
+                bob.Run("wait 8", "click PlayerRow(Clone)", "wait 3", "tap GameStartScreen.Accept", "wait 5");
+                PlayWord(bob);
+            }
+            ann.Back();
+            ann.Run("wait 5");
+            PlayWord(ann);
+            string home = ann.Run("tap GameController.BackButtonClicked", "wait 3", "click PlayerRow(Clone)/Nudge", "wait 1", "look");
+            Assert.DoesNotContain("recently sent", home);
+            Assert.Single(Regex.Matches(ann.File("server-pushes.json"), "nudgeData"));
+        }
+
         [Fact]
         public void FriendsListInvitesAndShare()
         {
@@ -156,6 +176,23 @@ namespace Tests
             string shared = ann.Printed("tap ProfileScreen.ShareScoreButtonClicked", "wait 1");
             Assert.Contains("ShareLink https://share.example/", shared);
             Assert.Contains("\"Let's Play\"", shared);
+        }
+
+        // Friends invited today stay off the invite screen after a restart, and the later sync of
+        // the invitable friends adds none of them twice.
+        [Fact]
+        public void InvitedFriendsStayOffTheInviteScreenAfterARestart()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir();
+            File.WriteAllText(Path.Combine(servers, "facebook-invitable.json"), "{ \"9001\": \"Cara\", \"9002\": \"Dora\", \"9003\": \"Eve\" }");
+            using (var ann = Session.FbPlayer("Ann", servers, annDir))
+                ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "tap UIController.ShowMFSScreen", "wait 1",
+                    "click InviteRow(Clone)#1/CheckBox", "tap MFS.SendButtonClicked", "wait 1");   // Dora and Eve
+            string later = Session.RunLater(servers, annDir, "+10m", "wait 5", "tap UIController.FriendsButtonClicked", "wait 3",
+                "tap UIController.ShowMFSScreen", "wait 1", "look");
+            Assert.Contains("/me/invitable_friends", later);
+            Assert.Single(Regex.Matches(later, @"InviteRow\(Clone\)/Name: "));
+            Assert.Contains("InviteRow(Clone)/Name: Cara", later);
         }
 
         [Fact]

@@ -134,7 +134,9 @@ namespace GameServer
         }
 
         // game/save: stores pushid, name and statistics. The server's statistics win (syncAhead)
-        // when the client's lastsync is older than the server's last save, e.g. after a new login.
+        // when the client's lastsync is older than the server's last save, e.g. after a new login or
+        // on a second phone, but not when that save came from the same device with the same
+        // lastsync: the saves one client sends together (at launch) all keep their statistics.
         // The account's first save answers ls == c (a first login: the client notifies its friends).
         static string SaveGame(D d)
         {
@@ -145,10 +147,12 @@ namespace GameServer
             if (S(d, "pname") != "") u["Name"] = S(d, "pname");
             if (S(d, "co") != "") u["co"] = S(d, "co");
             D g = u.TryGetValue("game", out object go) ? go as D : null;
-            bool ahead = g != null && L(d, "lastsync") < L(g, "ls");
+            string by = S(u, "curDevice") + ":" + L(d, "lastsync");
+            bool ahead = g != null && L(d, "lastsync") < L(g, "ls") && S(g, "by") != by;
             if (g == null)
                 u["game"] = g = new D { { "c", now } };
             g["ls"] = g.ContainsKey("ls") ? Math.Max(now, L(g, "c") + 1) : L(g, "c");
+            g["by"] = by;
             if (!ahead)
                 foreach (string k in StatKeys) g[k] = L(d, k);
             Save("users", users);
