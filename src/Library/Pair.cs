@@ -84,7 +84,7 @@ namespace Library
 
             else if (yVal == pair2.getYVal())
             {
-                if (xVal == pair2.getYVal())
+                if (xVal > pair2.getXVal())
                     ret = LibraryConstants.DIRECTION_WEST;
                 else
                     ret = -1 * LibraryConstants.DIRECTION_WEST;
