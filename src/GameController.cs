@@ -3412,11 +3412,20 @@ public class GameController : MonoBehaviour
         Debug.Log("bot rack status " + currentGame.BotRack);
         PreApply();
         CheckTextInFtue();
-        ApplyTurn();
+        // A move that PreApply rejected is undone once, as a pass, and does not reach ApplyTurn,
+        // which would check it again and show its error to the user.
+        if (isValidWord)
+        {
+            ApplyTurn();
+        }
+        else if (currentGame.LastPlayedBy == User.RefId)
+        {
+            ResetBotMove();
+        }
 
 
-        // botTiles is cleared only after ApplyTurn, because a rejected word calls ResetBotMove
-        // during ApplyTurn, and ResetBotMove iterates this list.
+        // botTiles is cleared only here, because a rejected word calls ResetBotMove, and
+        // ResetBotMove iterates this list.
         this.botTiles = null;
         origBotRack = string.Empty;
     }
