@@ -664,7 +664,7 @@ public static class Game
         if (System.IO.File.Exists(Application.persistentDataPath + "/gameInfo.dat"))
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/gameInfo.dat", System.IO.FileMode.Open);
+            using System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/gameInfo.dat", System.IO.FileMode.Open);
             Dictionary<string, string> toLoad = (Dictionary<string, string>)bf.Deserialize(file);
             JSONObject jObj = new JSONObject((Dictionary<string, string>)toLoad);
             LoadLocal(jObj);

@@ -49,7 +49,7 @@ public class Scene : MonoBehaviour
             // Maps the 0 to 0.9 range onto 0 to 1; the tip changes whenever the tenths digit is 0,
             // 4 or 8.
             float progress = Mathf.Clamp01(ao.progress / 0.9f);
-            bar.value = ao.progress;
+            bar.value = progress;
 
             if ((int)(progress * 10.0f) % 4 == 0)
             {
@@ -69,7 +69,7 @@ public class Scene : MonoBehaviour
 
         while (!ao.isDone)
         {
-            bar.value = ao.progress;
+            bar.value = Mathf.Clamp01(ao.progress / 0.9f);
             loadingText.text = Constants.LOADING_TEXT_LIST[r.Next(0, listCount)];
             yield return null;
         }

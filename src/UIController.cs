@@ -83,6 +83,8 @@ public class UIController : MonoBehaviour
     private List<string> returningPanelGameIds;
     public DictionaryScriptableObject dictionaryScriptableObject;
     private int screenNo;
+    // The in-play notification's running animation, which the close button stops.
+    private IEnumerator notifAnimation;
     public long appResume;
     private bool appLoaded;
     private bool launchStuffDone;
@@ -1155,7 +1157,7 @@ public class UIController : MonoBehaviour
             else
             {
                 GetLastWordScrore(obj.Player2Info["wl"], obj.Player2Info["sl"], obj);
-                if (obj.Player1Info["wl"] != string.Empty)
+                if (obj.Player2Info["wl"] != string.Empty)
                 {
                     if (letterText == Util.PASS_WORD_TAG)
                     {
@@ -1181,7 +1183,7 @@ public class UIController : MonoBehaviour
             if (obj.LastPlayedBy == User.RefId)
             {
                 GetLastWordScrore(obj.Player2Info["wl"], obj.Player2Info["sl"], obj);
-                if (obj.Player1Info["wl"] != string.Empty)
+                if (obj.Player2Info["wl"] != string.Empty)
                 {
                     if (letterText == Util.PASS_WORD_TAG)
                     {
@@ -1306,7 +1308,7 @@ public class UIController : MonoBehaviour
             {
                 break;
             }
-            if (wordScoreList[i] < wordScoreList[i+1])
+            if (wordScoreList[maxScoreIndex] < wordScoreList[i+1])
             {
                 maxScoreIndex = i + 1;
             }
@@ -1849,7 +1851,7 @@ public class UIController : MonoBehaviour
         GameController.currentGame = newGame;
         screenNo = GetScreenNo(Util.curScreen);
         Util.curScreen = Util.SCREEN_MULTIPLAYER_START_GAME;
-        ShowGameStartScreen(newGame, Util.curScreen);
+        ShowGameStartScreen(newGame, screenNo);
     }
 
     public void CreateScreenButtonClicked(Boolean fromMain = false)
@@ -2028,22 +2030,22 @@ public class UIController : MonoBehaviour
                     Track.TrackCounter("push", "view", "your_turn", "game", "", "", "", "", "");
                 }
             }
-            StartCoroutine(PlayNotifAnimation());
+            StartCoroutine(notifAnimation = PlayNotifAnimation());
         }
         else if (msgTypeOrMessage == "noInternet")
         {
             notifCanvasText.GetComponent<Text>().text = "No internet detected";
-            StartCoroutine(PlayNotifAnimation());
+            StartCoroutine(notifAnimation = PlayNotifAnimation());
         }
         else if (msgTypeOrMessage == "internetConnected")
         {
             notifCanvasText.GetComponent<Text>().text = "Connected to internet";
-            StartCoroutine(PlayNotifAnimation());
+            StartCoroutine(notifAnimation = PlayNotifAnimation());
         }
         else 
         {
             notifCanvasText.GetComponent<Text>().text = msgTypeOrMessage;
-            StartCoroutine(PlayNotifAnimation());
+            StartCoroutine(notifAnimation = PlayNotifAnimation());
         }
     }
 
@@ -2084,7 +2086,7 @@ public class UIController : MonoBehaviour
 
     public void CrossButtonClickedOnInPlayNotif()
     {
-        StopCoroutine(PlayNotifAnimation());
+        StopCoroutine(notifAnimation);
         notifCanvas.SetActive(false);
         notifCanvas.GetComponent<RectTransform>().DOAnchorPosY(92f, 0.3f);
         notifCanvasProfileImage.GetComponent<Image>().sprite = notifProfileImage;
@@ -2660,11 +2662,12 @@ public class UIController : MonoBehaviour
                 bagCount += count;
             }
             // Refills the bot rack up to seven tiles while the bag has tiles. Each draw is
-            // weighted by how many of each letter remain in the bag.
+            // weighted by how many of each letter remain in the bag. One generator serves every
+            // draw, since generators made in quick succession can share a time seed.
+            System.Random random = new System.Random();
             while (tempGame.BotRack.Length < 7 && bagCount > 0) {
 
                 // Construct a random number which will be index of total letters
-                System.Random random = new System.Random();
                 // This is a position among all remaining tiles, from 0 to bagCount-1. With counts
                 // A=2 and B=1, bagCount is 3, and index 2 picks B.
                 int randomIndex = (int)Math.Floor(bagCount * random.NextDouble());
