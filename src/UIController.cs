@@ -1790,7 +1790,7 @@ public class UIController : MonoBehaviour
         if (File.Exists(Application.persistentDataPath + "/completedGames.dat"))
         {
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/completedGames.dat", FileMode.OpenOrCreate);
+            using FileStream file = File.Open(Application.persistentDataPath + "/completedGames.dat", FileMode.OpenOrCreate);
             List<MultiPlayerGame> ret = (List<MultiPlayerGame>)bf.Deserialize(file);
             file.Close();
             return ret;
