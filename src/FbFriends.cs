@@ -113,20 +113,25 @@ public class Friend2
 	}
 
 	/// <summary>
-	/// Semicolon-delimited in a fixed field order that load(string) depends on. A ';' inside any
-	/// field shifts every later field. Example: "Ann;;r1;f1;;;-1;".
+	/// Semicolon-delimited in a fixed field order that load(string) depends on. A ';' inside a
+	/// field is written as "%3B" (and a '%' as "%25"), so no field shifts. Example: "Ann;;r1;f1;;;-1;".
 	/// </summary>
 	public string encode()
 	{
 		var sb = new StringBuilder();
-		sb.Append(name + ";");
-		sb.Append(email + ";");
-		sb.Append(refId + ";");
-		sb.Append(fbId + ";");
-		sb.Append(token + ";");
-		sb.Append(url + ";");
+		sb.Append(escape(name) + ";");
+		sb.Append(escape(email) + ";");
+		sb.Append(escape(refId) + ";");
+		sb.Append(escape(fbId) + ";");
+		sb.Append(escape(token) + ";");
+		sb.Append(escape(url) + ";");
 		sb.Append(lastPlayed + ";");
 		return sb.ToString();
+	}
+
+	static string escape(string s)
+	{
+		return s == null ? s : s.Replace("%", "%25").Replace(";", "%3B");
 	}
 
 	public void load(string encodedStr)
@@ -136,7 +141,7 @@ public class Friend2
 		// Fewer parts leave the later fields at their defaults.
 		for (int i = 0; i < arr.Length; i++)
 		{
-			var s = arr[i];
+			var s = arr[i].Replace("%3B", ";").Replace("%25", "%");
 			switch (i)
 			{
 			case 0:

@@ -195,6 +195,18 @@ namespace Tests
             Assert.Contains("InviteRow(Clone)/Name: Cara", later);
         }
 
+        // A friend's name with a semicolon is saved whole and read back at the next start.
+        [Fact]
+        public void AFriendsNameWithASemicolonIsReadBackAfterARestart()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir();
+            File.WriteAllText(Path.Combine(servers, "facebook-invitable.json"), "{ \"9001\": \"Cara;Lee\" }");
+            using (Session.FbPlayer("Ann", servers, annDir)) { }
+            using var ann = new Session(servers, annDir, "Ann");
+            string mfs = ann.Run("wait 5", "tap UIController.FriendsButtonClicked", "wait 3", "tap UIController.ShowMFSScreen", "wait 1", "look");
+            Assert.Contains("InviteRow(Clone)/Name: Cara;Lee", mfs);
+        }
+
         [Fact]
         public void OpponentsWordReachesAPlayerWhoResumes()
         {
