@@ -57,9 +57,10 @@ public class ReturningPlayer : MonoBehaviour
         int panelCreationCount = 0;
         int randomPlayer = 0;
 
-        while (i < 3)
+        // Stops early when the list holds fewer than three players.
+        while (i < 3 && tempList.list.Count > 0)
         {
-          randomPlayer = GetRandomPlayerRange(jArr);
+          randomPlayer = GetRandomPlayerRange(tempList.list.ToArray());
           Debug.Log("Range value is: " + randomPlayer);
           // Refreshed because GetRandomPlayerRange may have removed the local player from
           // tempList.
@@ -87,8 +88,9 @@ public class ReturningPlayer : MonoBehaviour
         }
 
         panelList = selectedList.ToArray();
-        // Matches the three panels that start checked; CheckBoxClicked counts down from it.
-        panelCount = 3;
+        // Matches the panels, which all start checked; CheckBoxClicked counts down from it.
+        panelCount = selectedList.Count;
+        startGameButton.GetComponent<Button>().enabled = panelCount > 0;
     }
 
 

@@ -188,6 +188,19 @@ namespace Tests
             Assert.DoesNotContain("\"nm\":\"" + names[0] + "\"", stored);
         }
 
+        // With two other players the popup offers both; with both unticked, start is off.
+        [Fact]
+        public void ReturningPlayerPopupOffersTheTwoPlayersThereAre()
+        {
+            string servers = Session.Servers(), ann = Session.NewDir();
+            SignUp(servers, "Bob", "Cal");
+            using (Session.Guest("Ann", servers, ann)) { }
+            string[] looks = Looks(Session.RunLater(servers, ann, "+4d", "wait 5", "look",
+                "click ReturningRow(Clone)#1", "click ReturningRow(Clone)#2", "look"));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(looks[0], @"ReturningRow\(Clone\)/Name: ").Count);
+            Assert.Contains("ReturningPlayer/startGameButton [disabled]", looks[1]);
+        }
+
         // 7. Rate popup: shown on the second home view of an even session; Later puts it on
         // cool-down, Rate marks the game rated; both close it.
         [Theory]
