@@ -503,6 +503,8 @@ public static class Friends
 			}
 			var temp = str.Split(';');
 			UnityEngine.Debug.Log("frind info length is: " + temp.Length);
+			// Each response holds the whole list, so it replaces the previous one.
+			psFriends.Clear();
 			foreach (string x in temp)
 			{
 				// Each entry is "name,refId,fbId". An entry with fewer than three parts throws
@@ -512,9 +514,10 @@ public static class Friends
 				data2.Name = tempInfo[0];
 				data2.RefId = tempInfo[1];
 				data2.FbId = tempInfo[2];
-				// Entries are appended to the existing list without clearing it first.
 				psFriends.Add(data2);
 			}
+			// typeOfFriend rebuilds its map from the new list.
+			psFriendRefIdMap = null;
 			// lastSync of 0 means this is the first successful sync since the cache was empty.
 			if(lastSync == 0)
 			{
@@ -684,6 +687,7 @@ public static class Friends
 			}
 		}
 
+		psFriendRefIdMap = null;
 		localLoadInProgress = false;
 		SyncFriendLists();
 		checkAndSyncPSFriendsStatus();

@@ -14,7 +14,7 @@ namespace Tests
 
         // Queues a push for a player as the README tells an operator: under the player's pushid
         // (server-users.json) in server-pushes.json.
-        static void Push(string servers, string refId, string key, string value)
+        internal static void Push(string servers, string refId, string key, string value)
         {
             string token = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(servers, "server-users.json")))[refId]["pushid"];
             string path = Path.Combine(servers, "server-pushes.json");

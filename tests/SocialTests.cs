@@ -178,6 +178,18 @@ namespace Tests
             Assert.Contains("\"Let's Play\"", shared);
         }
 
+        // A refresh of the friends (an operator's push) keeps each friend once.
+        [Fact]
+        public void AFriendsRefreshKeepsEachFriendOnce()
+        {
+            string servers = Session.Servers();
+            using (Session.FbPlayer("Bob", servers)) { }
+            using var ann = Session.FbPlayer("Ann", servers);
+            NotificationTests.Push(servers, NotificationTests.RefId(ann), "forcePsFriendRefresh", "1");
+            ann.Run("wait 3");
+            Assert.Single((System.Collections.IList)ann.Get("Friends", "psFriends"));
+        }
+
         // Friends invited today stay off the invite screen after a restart, and the later sync of
         // the invitable friends adds none of them twice.
         [Fact]
