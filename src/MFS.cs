@@ -118,12 +118,11 @@ public class MFS : MonoBehaviour
         {
             foreach (Friend2 frnd in Friends.invitableFriends)
             {
-                // The early return skips the final block that updates messageOption, the send
-                // button and the select-all state, so when exactly MAX_COUNT entries are reached
-                // that state stays as set by the first block.
+                // At MAX_COUNT the loop ends; the final block still updates messageOption, the
+                // send button and the select-all state.
                 if (count == MAX_COUNT)
                 {
-                    return;
+                    break;
                 }
 
                 // invitableTsList finds a friend by Facebook id, also after a restart. Timestamps are

@@ -190,6 +190,21 @@ namespace Tests
             Assert.Single((System.Collections.IList)ann.Get("Friends", "psFriends"));
         }
 
+        // Fifty invitable friends who arrive after the invite screen was shown empty fill it and
+        // turn Send on.
+        [Fact]
+        public void InvitableFriendsWhoArriveLaterTurnSendOn()
+        {
+            string servers = Session.Servers();
+            using var ann = Session.FbPlayer("Ann", servers);
+            Assert.Contains("MFS/SendButton [disabled]", ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "tap UIController.ShowMFSScreen", "wait 1", "look"));
+            File.WriteAllText(Path.Combine(servers, "facebook-invitable.json"), "{" + string.Join(",", Enumerable.Range(9001, 51).Select(i => $"\"{i}\": \"F{i}\"")) + "}");
+            NotificationTests.Push(servers, NotificationTests.RefId(ann), "forcePsFriendRefresh", "1");
+            string mfs = ann.Run("wait 3", "tap MFS.Back", "wait 1", "tap UIController.ShowMFSScreen", "wait 1", "look");
+            Assert.Equal(50, Regex.Matches(mfs, @"InviteRow\(Clone\)/Name: ").Count);
+            Assert.DoesNotContain("SendButton [disabled]", mfs);
+        }
+
         // Friends invited today stay off the invite screen after a restart, and the later sync of
         // the invitable friends adds none of them twice.
         [Fact]
