@@ -33,16 +33,33 @@ using System.IO;
 		Debug.Log("Fb Id to save is: "+fbid);
 		Texture2D textFb2 = new Texture2D(128, 128, TextureFormat.DXT1, false);
 		yield return url;
+		Destroy(textFb2);
+		// A failed download holds no picture of the friend, so nothing is stored.
+		if (url.error != null) {
+			Debug.Log("Picture download failed: " + url.error);
+			url.Dispose();
+			yield break;
+		}
 		Debug.Log("Converting Texture to bytes");
-		byte[] bytes = url.texture.EncodeToJPG();
+		Texture2D picture = url.texture;
+		byte[] bytes = picture.EncodeToJPG();
+		Destroy(picture);
+		url.Dispose();
 		string byteData = Convert.ToBase64String(bytes);
 		Debug.Log("Checking for file");
 		BinaryFormatter bf = new BinaryFormatter();
-		FileStream file = File.Open(Application.persistentDataPath + "/FbPictures.dat", FileMode.Append);
+		FileStream file = File.Open(Application.persistentDataPath + "/FbPictures.dat", FileMode.OpenOrCreate);
 		Debug.Log("Adding id to dictionary");
 		Dictionary<string, string> dict = new Dictionary<string, string>();                 
-		if (dict.ContainsKey(fbid)) {
+		// The file holds one such dictionary per saved id, one after another: all are read, so an
+		// id saved before is found, and a new one is appended after them.
+		bool saved = false;
+		while (file.Position < file.Length) {
+			saved |= ((Dictionary<string, string>)bf.Deserialize(file)).ContainsKey(fbid);
+		}
+		if (saved) {
 		  Debug.Log("Already contains key => " + fbid);
+		  file.Close();
 		} else {
 		  dict.Add(fbid, byteData);
 		  Debug.Log("FID:=> " + fbid);

@@ -80,5 +80,14 @@ namespace Tests
             Assert.DoesNotContain("BestMatchPanel(Clone)/Picture/Frame/Initial: C", screen);
             Assert.Contains("1001", File.ReadAllText(Path.Combine(danDir, "dummyPic.dat")));
         }
+
+        // A picture saved twice is stored once.
+        [Fact]
+        public void APictureSavedTwiceIsKeptOnce()
+        {
+            using var s = Session.Guest("Ann");
+            s.Run("tap FacebookPictures.SaveFbImages 1001", "wait 1", "tap FacebookPictures.SaveFbImages 1001", "wait 1");
+            Assert.Single(Regex.Matches(File.ReadAllText(Path.Combine(s.PlayerDir, "FbPictures.dat"), System.Text.Encoding.Latin1), "1001"));
+        }
     }
 }

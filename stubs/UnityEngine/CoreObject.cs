@@ -26,11 +26,13 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
-        // The game instantiates and destroys GameObjects only, and passes a component to DontDestroyOnLoad.
+        // The game instantiates and destroys GameObjects (and destroys textures, which hold nothing
+        // here), and passes a component to DontDestroyOnLoad.
         public static T Instantiate<T>(T original) where T : Object => (T)(Object)EngineHost.Clone(original as GameObject, null, false, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)(Object)EngineHost.Clone(original as GameObject, parent, false, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)(Object)EngineHost.Clone(original as GameObject, null, true, position);
         public static void Destroy(Object obj) => EngineHost.Destroy((GameObject)obj);
+        public static void Destroy(Texture obj) { }
         public static void DontDestroyOnLoad(Object target) => ((Component)target).transform.Root.gameObject.keepOnLoad = true;
     }
 

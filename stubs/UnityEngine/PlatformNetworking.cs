@@ -114,6 +114,8 @@ namespace UnityEngine
             if (image && bytes != null) texture.LoadImage(bytes);
         }
 
+        public void Dispose() { }
+
         public static string EscapeURL(string s)
         {
             return System.Net.WebUtility.UrlEncode(s);
