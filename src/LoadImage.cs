@@ -115,7 +115,7 @@ public class LoadImage : MonoBehaviour
                 {
                     GetComponent<Image>().sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                 }
-                var bytes = url.texture.EncodeToJPG();
+                var bytes = tex.EncodeToJPG();
                 var encodedText = Convert.ToBase64String(bytes);
                 if (id != string.Empty && !UIController.instance.imageDictionary.ContainsKey(id))
                 {
@@ -123,6 +123,7 @@ public class LoadImage : MonoBehaviour
                     UIController.instance.SaveFbImages();
                 }
             }
+            url.Dispose();
         }
     }
 }
