@@ -178,6 +178,33 @@ namespace Tests
             Assert.Contains("\"Let's Play\"", shared);
         }
 
+        // A refresh of the friends (an operator's push) keeps each friend once.
+        [Fact]
+        public void AFriendsRefreshKeepsEachFriendOnce()
+        {
+            string servers = Session.Servers();
+            using (Session.FbPlayer("Bob", servers)) { }
+            using var ann = Session.FbPlayer("Ann", servers);
+            NotificationTests.Push(servers, NotificationTests.RefId(ann), "forcePsFriendRefresh", "1");
+            ann.Run("wait 3");
+            Assert.Single((System.Collections.IList)ann.Get("Friends", "psFriends"));
+        }
+
+        // Fifty invitable friends who arrive after the invite screen was shown empty fill it and
+        // turn Send on.
+        [Fact]
+        public void InvitableFriendsWhoArriveLaterTurnSendOn()
+        {
+            string servers = Session.Servers();
+            using var ann = Session.FbPlayer("Ann", servers);
+            Assert.Contains("MFS/SendButton [disabled]", ann.Run("tap UIController.FriendsButtonClicked", "wait 3", "tap UIController.ShowMFSScreen", "wait 1", "look"));
+            File.WriteAllText(Path.Combine(servers, "facebook-invitable.json"), "{" + string.Join(",", Enumerable.Range(9001, 51).Select(i => $"\"{i}\": \"F{i}\"")) + "}");
+            NotificationTests.Push(servers, NotificationTests.RefId(ann), "forcePsFriendRefresh", "1");
+            string mfs = ann.Run("wait 3", "tap MFS.Back", "wait 1", "tap UIController.ShowMFSScreen", "wait 1", "look");
+            Assert.Equal(50, Regex.Matches(mfs, @"InviteRow\(Clone\)/Name: ").Count);
+            Assert.DoesNotContain("SendButton [disabled]", mfs);
+        }
+
         // Friends invited today stay off the invite screen after a restart, and the later sync of
         // the invitable friends adds none of them twice.
         [Fact]
@@ -193,6 +220,18 @@ namespace Tests
             Assert.Contains("/me/invitable_friends", later);
             Assert.Single(Regex.Matches(later, @"InviteRow\(Clone\)/Name: "));
             Assert.Contains("InviteRow(Clone)/Name: Cara", later);
+        }
+
+        // A friend's name with a semicolon is saved whole and read back at the next start.
+        [Fact]
+        public void AFriendsNameWithASemicolonIsReadBackAfterARestart()
+        {
+            string servers = Session.Servers(), annDir = Session.NewDir();
+            File.WriteAllText(Path.Combine(servers, "facebook-invitable.json"), "{ \"9001\": \"Cara;Lee\" }");
+            using (Session.FbPlayer("Ann", servers, annDir)) { }
+            using var ann = new Session(servers, annDir, "Ann");
+            string mfs = ann.Run("wait 5", "tap UIController.FriendsButtonClicked", "wait 3", "tap UIController.ShowMFSScreen", "wait 1", "look");
+            Assert.Contains("InviteRow(Clone)/Name: Cara;Lee", mfs);
         }
 
         [Fact]
