@@ -88,7 +88,6 @@ namespace Tests
                 PlayWord(ann);
                 ann.Run("tap GameController.ShowChatScreen", "wait 1", "type chatInputfield Hello Bob",
                     "tap ChatScreen.SendChatMessage", "wait 2");
-                System.Threading.Thread.Sleep(1100);   // messages are keyed by their time in whole seconds
                 string chat = ann.Run("type chatInputfield Your turn", "tap ChatScreen.SendChatMessage", "wait 2", "look");
                 Assert.Contains("chatPanelContainer/ChatBubble(Clone)/Message: Hello Bob", chat);
                 Assert.Contains("chatPanelContainer/ChatBubble(Clone)/Message: Your turn", chat);
@@ -107,6 +106,7 @@ namespace Tests
                 "tap GameController.ShowChatScreen", "wait 1", "look");
             Assert.Contains("chatOpponentName: Ann", bobChat);
             Assert.Contains("ChatBubble(Clone)/Message: Hello Bob", bobChat);
+            Assert.Contains("ChatBubble(Clone)/Message: Your turn", bobChat);   // both came in one loop
         }
 
         [Fact]
@@ -226,10 +226,10 @@ namespace Tests
             using var bob = new Session(servers, bobDir, "Bob");
             bob.Run("wait 5", "click PlayerRow(Clone)", "wait 3", "tap GameStartScreen.Accept", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "pause");
             using (var ann = new Session(servers, annDir, "Ann"))
-                ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "type chatInputfield Hi there", "tap ChatScreen.SendChatMessage", "wait 2");
+                ann.Run("wait 5", "click PlayerRow(Clone)", "wait 5", "tap GameController.ShowChatScreen", "wait 1", "type chatInputfield Hi there, 100% ready", "tap ChatScreen.SendChatMessage", "wait 2");
             bob.Back();
             string chat = bob.Run("resume", "wait 2", "look");
-            Assert.Single(Regex.Matches(chat, "ChatBubble\\(Clone\\)/Message: Hi there"));
+            Assert.Single(Regex.Matches(chat, "ChatBubble\\(Clone\\)/Message: Hi there, 100% ready"));
             Assert.DoesNotContain("messaged you", chat);
         }
 

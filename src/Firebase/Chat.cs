@@ -39,6 +39,11 @@ namespace Firebase
         {
             msg.ChatId = chatId;
             msg.st = ServerValue.Timestamp;
+            // The clock gives whole seconds: a second message within one takes the next free key.
+            while (tmpMsgList.ContainsKey(msg.Ts) || msgList.ContainsKey(msg.Ts))
+            {
+                ++msg.Ts;
+            }
             tmpMsgList.Add(msg.Ts, msg);
             lastMessageWritten = msg.Ts;
             Game.SendNotifForMessage(o_refId, msg.msg);

@@ -69,11 +69,11 @@ namespace Firebase
         public static Message decodeAndConstructMessage(string encodedMessage)
         {
             string[] splits = encodedMessage.Split('%');
-            Message newMessage = new Message(splits[2], splits[1], System.Convert.ToInt64(splits[3]), splits[0]);
-            if (newMessage.refId != User.RefId)
-            {
-                newMessage.Ts = Util.GetCurrentTimestampInMs();
-            }
+            // The text may hold the delimiter itself, so the other fields are read from both ends.
+            int last = splits.Length - 1;
+            // The sender's timestamp is kept: it is the message's own key, so a burst received in
+            // one loop keeps every message and a repeat of the same message is still recognised.
+            Message newMessage = new Message(splits[last - 1], string.Join("%", splits, 1, last - 2), System.Convert.ToInt64(splits[last]), splits[0]);
 
             return newMessage;
 
