@@ -56,14 +56,13 @@ public class LocalNotification
 	public static int SendRepeatingNotification(TimeSpan delay, TimeSpan timeout, string title, string message, Color32 bgColor, bool sound = true, bool vibrate = true, bool lights = true, string bigIcon = "", string dataString = "")
 	{
 		Int32 _id = new System.Random().Next();
-		// dataString is not forwarded; string.Empty is passed in its place.
-		return SendRepeatingNotification(_id, (Int32)delay.TotalSeconds * 1000, (Int32)timeout.TotalSeconds * 1000, title, message, bgColor, sound, vibrate, lights, bigIcon, string.Empty);
+		return SendRepeatingNotification(_id, (long)delay.TotalSeconds * 1000, (long)timeout.TotalSeconds * 1000, title, message, bgColor, sound, vibrate, lights, bigIcon, dataString);
 	}
 	
 	//Schedules a repeating notification with an ID to cancel it. Message and title are displayed in the notification.
 	public static int SendRepeatingNotification(Int32 id, TimeSpan delay, TimeSpan timeout, string title, string message, Color32 bgColor, bool sound = true, bool vibrate = true, bool lights = true, string bigIcon = "", string dataString = "")
 	{
-		return SendRepeatingNotification(id, (Int32)delay.TotalSeconds * 1000, (Int32)timeout.TotalSeconds * 1000, title, message, bgColor, sound, vibrate, lights, bigIcon, string.Empty);
+		return SendRepeatingNotification(id, (long)delay.TotalSeconds * 1000, (long)timeout.TotalSeconds * 1000, title, message, bgColor, sound, vibrate, lights, bigIcon, dataString);
 	}
 	
 	public static int SendRepeatingNotification(Int32 id, Int64 delayMs, Int64 timeoutMs, string title, string message, Color32 bgColor, bool sound = true, bool vibrate = true, bool lights = true, string bigIcon = "", string dataString = "")
