@@ -223,9 +223,8 @@ public class LocalNotifHandler : MonoBehaviour
 						itemFound = true;
 						foreach(KeyValuePair<string,string>	data in d)
 						{
-							// A key in d that is missing from the payload makes GetField return
-							// null here.
-							if(data.Value != notifJson.GetField(data.Key).str)
+							// A key in d that is missing from the payload is a mismatch.
+							if(!notifJson.HasField(data.Key) || data.Value != notifJson.GetField(data.Key).str)
 							{
 								itemFound = false;
 							}
@@ -247,6 +246,7 @@ public class LocalNotifHandler : MonoBehaviour
 			// Removed after the loop, since removing inside the foreach would invalidate the
 			// enumerator.
 			localNotifInfo.Remove(entry);
+			Save();
 		}
 	}
 		
@@ -372,6 +372,7 @@ public class LocalNotifHandler : MonoBehaviour
 		{
 			localNotifInfo.Remove(entry);
 		}
+		Save ();
 
 		if(!mp.GameOver && User.RefId != mp.LastPlayedBy)
 		{

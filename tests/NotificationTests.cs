@@ -14,13 +14,15 @@ namespace Tests
 
         // Queues a push for a player as the README tells an operator: under the player's pushid
         // (server-users.json) in server-pushes.json.
-        static void Push(string servers, string refId, string key, string value)
+        static void Push(string servers, string refId, params string[] keysAndValues)
         {
             string token = (string)JsonNode.Parse(File.ReadAllText(Path.Combine(servers, "server-users.json")))[refId]["pushid"];
             string path = Path.Combine(servers, "server-pushes.json");
             JsonObject pushes = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject();
             if (pushes[token] == null) pushes[token] = new JsonArray();
-            pushes[token].AsArray().Add(new JsonObject { [key] = value });
+            var push = new JsonObject();
+            for (int i = 0; i < keysAndValues.Length; i += 2) push[keysAndValues[i]] = keysAndValues[i + 1];
+            pushes[token].AsArray().Add(push);
             File.WriteAllText(path, pushes.ToJsonString());
         }
 
@@ -59,6 +61,20 @@ namespace Tests
             Push(servers, bobId, "gameToLaunch", "g1");
             using var s = new Session(servers, bobDir);
             Assert.Contains("GameStartScreen/p2Name: Ann", s.Run("wait 1", "look"));
+        }
+
+        // The click data of a stored local notification (Bob's first pause stores MP_BOT_GAME_START)
+        // with a field the stored one lacks is no match.
+        [Fact]
+        public void ALocalNotificationClickWithAnotherFieldIsNoMatch()
+        {
+            string servers = Session.Servers(), bobDir = Session.NewDir();
+            string bobId;
+            using (var bob = Session.Guest("Bob", servers, bobDir)) bobId = RefId(bob);
+            Push(servers, bobId, "notifType", "MP_BOT_GAME_START", "title", "WordWars");
+            string run = Session.RunLater(servers, bobDir, "+0", "wait 3", "look");
+            Assert.Contains("MpGameList", run);
+            Assert.DoesNotContain("Exception", run);
         }
 
         [Fact]
