@@ -715,7 +715,7 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
                     if(mpGameObj.LastPlayedBy!=User.RefId) {
                 
                         Debug.Log("showing in game notif");
-                        UIController.instance.ShowInPlayNotif(GetOpponentRefId(),"moveNotif");
+                        UIController.instance.ShowInPlayNotif(mpGameObj.GetOpponentRefId(),"moveNotif");
                         UIController.instance.notifCanvas.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => {
                             UIController.instance.ContinueGame(mpGameObj);
                         });
