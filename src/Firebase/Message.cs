@@ -48,13 +48,13 @@ namespace Firebase
 
         public string toJson()
         {
-            Dictionary<string, object> gun_data =
-                new Dictionary<string, object>();
-            gun_data.Add("uid", refId);
-            gun_data.Add("msg", msg);
-            gun_data.Add("ts", ts);
+            // JsonUtility writes no dictionary, so the fields are written as a JSONObject.
+            JSONObject gun_data = new JSONObject();
+            gun_data.AddField("uid", refId);
+            gun_data.AddField("msg", msg);
+            gun_data.AddField("ts", ts);
 
-            string json_string = JsonUtility.ToJson(gun_data);
+            string json_string = gun_data.Print();
             return json_string;
         }
 
