@@ -1392,10 +1392,10 @@ public class MpGameList : MonoBehaviour
 			list.Add (responseList [j]);
 		}
 		Debug.Log ("*******creating panels for random players");
-		// i1 indexes list, not the panel count. Skipped entries still advance it, so the panel
-		// reused or created, and its Index, follow the position in list. The cap applies to
-		// bestMatchPanels.Count.
-		for (int i1 = 0; i1 < list.Count && bestMatchPanels.Count < Constants.BEST_MATCH_PANEL_COUNT; i1++) {
+		// i1 indexes list, not the panel count. Skipped entries still advance it, so Index follows
+		// the position in list, while the panel reused or created follows the count of players
+		// placed. The cap applies to the players placed in this call.
+		for (int i1 = 0; i1 < list.Count && refIdIndexMap.Count < Constants.BEST_MATCH_PANEL_COUNT; i1++) {
 			if (list [i1].GetField ("r").str == User.RefId || refIdIndexMap.ContainsKey (list [i1].GetField ("r").str)) {
 				Debug.Log ("ignoring = " + list [i1].GetField ("r").str); // don't add yourself to random best match list
 				continue;
@@ -1404,8 +1404,8 @@ public class MpGameList : MonoBehaviour
 			Debug.Log ("$$$ name = " + list [i1].GetField ("n").str);
 			GameObject panel = null;
 			bool createPanel = false;
-			if (bestMatchPanels.Count > i1) {
-				panel = bestMatchPanels [i1];
+			if (bestMatchPanels.Count > refIdIndexMap.Count) {
+				panel = bestMatchPanels [refIdIndexMap.Count];
 			} else {
 				panel = Instantiate (bestMatchListPrefab);
 				createPanel = true;

@@ -149,6 +149,24 @@ namespace Tests
             Assert.Contains("BestMatchPanel(Clone)/Name: Bob", home);
         }
 
+        // A return to the app more than four hours after the last fetch asks again: Eve, who
+        // joined since, takes a place on the row that the launch filled (three players, seven bots).
+        [Fact]
+        public void AResumeHoursLaterShowsNewRandomPlayersOnAFullRow()
+        {
+            string servers = Session.Servers(), ann = Session.NewDir();
+            SignUp(servers, "Bob", "Cal", "Dan");
+            using (Session.Guest("Ann", servers, ann)) { }
+            SignUp(servers, "Eve");
+            Environment.SetEnvironmentVariable("FAKETIME_START_AFTER_SECONDS", "12");   // the clock moves on while the app is out
+            string[] looks;
+            try { looks = Looks(Session.RunLater(servers, ann, "+5h", "wait 5", "look", "pause", "wait 8", "resume", "wait 3", "look")); }
+            finally { Environment.SetEnvironmentVariable("FAKETIME_START_AFTER_SECONDS", null); }
+            Assert.Equal(10, looks[0].Split('\n').Count(l => l.Contains("BestMatchPanel(Clone)/Name: ")));
+            Assert.DoesNotContain("Name: Eve", looks[0]);
+            Assert.Contains("BestMatchPanel(Clone)/Name: Eve", looks[1]);
+        }
+
         // 5. Automatic forfeit: a game idle past the days-to-forfeit (14 here) is closed when the
         // lists are made, counted as a loss and synced; one idle for 13 days stays open.
         [Fact]
