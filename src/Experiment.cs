@@ -13,6 +13,8 @@ public class Experiment  {
 	private int iosSwitch = 1;
     private int androidSwitch = 1;
 	
+	static System.Random rand = new System.Random();
+
 	public Experiment()  {
         expName = string.Empty;
         version = 0;
@@ -170,8 +172,8 @@ public class Experiment  {
             return 0;
         }
         
-        // To select a variant
-        System.Random rand = new System.Random();
+        // To select a variant, from one generator shared by all experiments (generators made
+        // in quick succession would share a time-based seed)
         
         float total = 0.0F;
         int i = 0;

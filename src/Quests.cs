@@ -123,10 +123,10 @@ public class Quests
 
       int dbVersion = (int)(respData.GetField("v").i);
 
-      // are the cached quests out of date, if so update
+      // are the cached quests out of date, if so update; currentQuestVersion changes only when
+      // the download completes, so a later check retries a failed one
       if (dbVersion != questsObj.currentQuestVersion)
       {
-        questsObj.currentQuestVersion = dbVersion;
         questsObj.downloadCurQuestsInfo(dbVersion);
       }        
 

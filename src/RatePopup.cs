@@ -65,6 +65,8 @@ public class RatePopup : MonoBehaviour {
         Game.Rated = false;
         ShowRateUs();
         Debug.Log("Rate us popup will be shown : For New Version");
+        // Records the build shown, so a new rating holds until the next version update.
+        Game.OldbuildVersion = Util.GetVersionCode();
       }
     }
     else

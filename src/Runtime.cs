@@ -143,7 +143,7 @@ public class Runtime
 
                 }
                 else
-                    return new List<int> { 30, 35, 20, 15 }; //easy,medium,hard,perfect
+                    return new List<int> { 30, 65, 85, 100 }; //easy,medium,hard,perfect (30, 35, 20, 15), summed as the loaded values are
             }
             return botMoveQualityChances;
         }
