@@ -85,6 +85,7 @@ public class Connection : MonoBehaviour {
         }
 
         Debug.Log("get complete");
+        www.Dispose();
     }
 
     /// <summary>
@@ -148,6 +149,7 @@ public class Connection : MonoBehaviour {
                 HandleResult(result);
             }
         }
+        request.Dispose();
     }
 
     private void HandleResult(string data) {

@@ -134,7 +134,7 @@ public static class ExperimentWrapper {
                     // Case 2: If the server did not return the allocation, and the client already has an allocation for the user - use that
                     chosenVariant = exp.assignVariant(oldExp.getChosenVariant());
                     shouldSaveAllocation = true;
-                } else if (oldExp != null && oldExp.Version < 0)  {
+                } else if (oldExp != null && version < 0)  {
                     // Case 3: version was set to negative value on the server, use local allocation and save to file but don't transmit as ga data.
                     chosenVariant = oldExp.getChosenVariant();
                     exp = oldExp; // Will ignore the createExperiment allocation result, pass through to end of method and store this in the real dict
@@ -282,8 +282,12 @@ public static class ExperimentWrapper {
         if (dataObj != null) {
             BinaryFormatter bf = new BinaryFormatter();
             FileStream fl = File.Open (Application.persistentDataPath + "/" + FILENAME, FileMode.Open);
-            JSONObject expObj = (JSONObject) bf.Deserialize(fl);
-            fl.Close();
+            JSONObject expObj;
+            try {
+                expObj = (JSONObject) bf.Deserialize(fl);
+            } finally {
+                fl.Close();
+            }
 
             Debug.Log("loading experiments data");
 

@@ -274,14 +274,23 @@ public class Track : MonoBehaviour
         {
             // Random.Range's int max is exclusive, so origin is 1..99998.
             origin = UnityEngine.Random.Range(1, TRACK_ORIGIN_MAX);
-            trackingData = new List<Tracking>();
+            // Keeps what TrackCounter queued before Load.
+            if (trackingData == null)
+            {
+                trackingData = new List<Tracking>();
+            }
         }
         else
         {
             Dictionary<string, object> dataDict = (Dictionary<string, object>)fileData;
             // Assumes the file holds the dictionary written by Save. Any other shape fails the
-            // cast.
+            // cast. What TrackCounter queued before Load goes after the saved entries.
+            List<Tracking> early = trackingData;
             trackingData = (List<Tracking>)dataDict["data"];
+            if (early != null)
+            {
+                trackingData.AddRange(early);
+            }
             lastSync = (long)dataDict["lastSync"];
             localLastSync = (long)dataDict["localLastSync"];
 
@@ -484,10 +493,14 @@ public class Track : MonoBehaviour
         // The index is consumed even if the entry is later rejected.
         int trackingIndex = GetNextTrackingIndex();
 
-        // Covers calls made before Load has set versionCode.
+        // Covers calls made before Load has set versionCode and the queue.
         if (versionCode == 0)
         {
             versionCode = Util.GetVersionCode();
+        }
+        if (trackingData == null)
+        {
+            trackingData = new List<Tracking>();
         }
 
         Tracking track = new Tracking();

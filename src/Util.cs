@@ -79,7 +79,10 @@ public class Util
 
     public static int getCurrentVersionCode()
     {
-        float ver = Single.Parse(Application.version);
+        // Read with a dot whatever the phone's locale, from major.minor only, and exactly (1.057
+        // is 57).
+        string[] parts = Application.version.Split('.');
+        decimal ver = Decimal.Parse(parts.Length > 2 ? parts[0] + "." + parts[1] : Application.version, System.Globalization.CultureInfo.InvariantCulture);
         int versionCode = (int) (ver * 1000);
         versionCode %= 1000;
         return versionCode;
@@ -253,7 +256,7 @@ public class Util
     public static void WriteToFile(string filename, object obj)
     {
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream fs = File.Open(Application.persistentDataPath + "/" + filename, FileMode.OpenOrCreate);
+        FileStream fs = File.Open(Application.persistentDataPath + "/" + filename, FileMode.Create);
         bf.Serialize(fs, obj);
         fs.Close();
     }
@@ -270,8 +273,14 @@ public class Util
 
             BinaryFormatter bf = new BinaryFormatter();
             FileStream fs = File.Open(Application.persistentDataPath + "/" + filename, FileMode.Open);
-            obj = bf.Deserialize(fs);
-            fs.Close();
+            try
+            {
+                obj = bf.Deserialize(fs);
+            }
+            finally
+            {
+                fs.Close();
+            }
         }
         return obj;
     }
@@ -321,7 +330,7 @@ public class Util
         StringBuilder timeString = new StringBuilder();
         timeString.Append(dtDateTime.Hour);
         timeString.Append(":");
-        timeString.Append(dtDateTime.Minute);
+        timeString.Append(dtDateTime.Minute.ToString("00"));
         return timeString.ToString();
 
     }
@@ -407,6 +416,7 @@ public class Util
 
 			} 
 		}
+		request.Dispose ();
 	}
 
     public static string compressText(string txt)

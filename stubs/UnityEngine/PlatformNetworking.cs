@@ -47,6 +47,8 @@ namespace UnityEngine.Networking
             }
             return new AsyncOperation { progress = 1f, isDone = true };
         }
+
+        public void Dispose() { }
     }
 
     public class UploadHandler
