@@ -487,7 +487,7 @@ public class UIController : MonoBehaviour
     public void SaveFbImages()
     {
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream file = File.Open(Application.persistentDataPath + "/dummyPic.dat", FileMode.OpenOrCreate);
+        FileStream file = File.Open(Application.persistentDataPath + "/dummyPic.dat", FileMode.Create);
         bf.Serialize(file, imageDictionary);
         file.Close();
     }
@@ -1624,7 +1624,7 @@ public class UIController : MonoBehaviour
         // The open games are sorted before every save, so the file keeps a stable order.
         mlGameList.Sort();
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream file = File.Open(Application.persistentDataPath + "/openGames.dat", FileMode.OpenOrCreate);
+        FileStream file = File.Open(Application.persistentDataPath + "/openGames.dat", FileMode.Create);
         bf.Serialize(file, mlGameList);
         file.Close();
     }
@@ -1780,7 +1780,7 @@ public class UIController : MonoBehaviour
     void SaveAllCompletedGames()
     {
         BinaryFormatter bf = new BinaryFormatter();
-        FileStream file = File.Open(Application.persistentDataPath + "/completedGames.dat", FileMode.OpenOrCreate);
+        FileStream file = File.Open(Application.persistentDataPath + "/completedGames.dat", FileMode.Create);
         bf.Serialize(file, compGameList);
         file.Close();
     }
