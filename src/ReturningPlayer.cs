@@ -60,7 +60,7 @@ public class ReturningPlayer : MonoBehaviour
         // Stops early when the list holds fewer than three players.
         while (i < 3 && tempList.list.Count > 0)
         {
-          randomPlayer = GetRandomPlayerRange(tempList.list.ToArray());
+          randomPlayer = GetRandomPlayerRange(jArr);
           Debug.Log("Range value is: " + randomPlayer);
           // Refreshed because GetRandomPlayerRange may have removed the local player from
           // tempList.
@@ -84,6 +84,7 @@ public class ReturningPlayer : MonoBehaviour
           panelCreationCount++;
           // Removed so the same player cannot be picked twice for the three panels.
           tempList.list.RemoveRange(randomPlayer, 1);        
+          jArr = tempList.list.ToArray();
           i++;
         }
 
