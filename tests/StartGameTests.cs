@@ -32,7 +32,7 @@ namespace Tests
 
         static int RackTiles(string screen) => Regex.Matches(screen, @"Board/Rack/Tile\d/letterString: \S").Count;
 
-        // ---- job 1: solo game against the trainer bot ----
+        // ---- solo game against the trainer bot ----
 
         [Theory]
         [InlineData("tap UIController.CreateScreenButtonClicked", "tap CreateScreen.SoloBotClicked")]
@@ -52,7 +52,7 @@ namespace Tests
             Assert.Equal("%BOT%", G(game, "oid"));
             Assert.Equal("g1", F(s.Get("GameController", "currentGame"), "GameId"));
         }
-            // ---- job 2: random opponent ----
+        // ---- random opponent ----
 
         [Fact]
         public void RandomGameForANewUserIsABotGame()
@@ -99,7 +99,7 @@ namespace Tests
             Assert.Equal(G(mine.Last(), "id"), F(s.Get("GameController", "currentGame"), "GameId"));
         }
 
-        // ---- job 3: best match and Facebook friend ----
+        // ---- best match and Facebook friend ----
 
         [Fact]
         public void BestMatchPanelStartsGameWithThatPlayer()
@@ -136,7 +136,7 @@ namespace Tests
             Assert.Equal("u1", G(bob.Games().GetProperty("g1"), "oid"));
         }
 
-        // ---- job 9: a challenge from another player ----
+        // ---- a challenge from another player ----
 
         [Theory]
         [InlineData("Accept", "screens: GameController", "3", "False")]
@@ -164,7 +164,7 @@ namespace Tests
             Assert.Equal(over, G(game, "go"));
         }
 
-        // ---- job 10: board extras ----
+        // ---- board extras ----
 
         [Theory]
         [InlineData(null, true)]
