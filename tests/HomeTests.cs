@@ -1,5 +1,5 @@
-// Start, sign-in and the home list, run through the start program's scene (issue 10; with the
-// checks of issues 5 and 6). Time-dependent jobs age the saved data or the server's games between runs.
+// Start, sign-in and the home list, run through the start program's scene. Time-dependent tests
+// age the saved data or the server's games between runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,8 +39,8 @@ namespace Tests
             File.WriteAllText(Path.Combine(servers, "server-games.json"), json);
         }
 
-        // 1. Start: the first launch goes from the splash to the login screen; a later launch
-        // loads the saved user and game data and shows the home list (issue 5: second start).
+        // Start: the first launch goes from the splash to the login screen; a later launch
+        // loads the saved user and game data and shows the home list.
         [Fact]
         public void FirstLaunchShowsLoginAndLaterLaunchLoadsSavedDataToHome()
         {
@@ -58,8 +58,8 @@ namespace Tests
             Assert.Equal("Ann", later.Get("Game", "Name"));
         }
 
-        // 2. Play as guest: the field is prefilled with the server's guest id; a good name is
-        // stored, the server gives the refid, and the home list shows (issue 5).
+        // Play as guest: the field is prefilled with the server's guest id; a good name is
+        // stored, the server gives the refid, and the home list shows.
         [Fact]
         public void GuestLoginSetsNameGetsRefidAndShowsHome()
         {
@@ -88,7 +88,7 @@ namespace Tests
             Assert.NotEqual("Shit", s.Get("Game", "Name"));
         }
 
-        // 3. Facebook: login, /me, the user sync and the next syncs lead to the home list with
+        // Facebook: login, /me, the user sync and the next syncs lead to the home list with
         // the friends button.
         [Fact]
         public void FacebookLoginSyncsUserAndShowsHome()
@@ -111,7 +111,7 @@ namespace Tests
             Assert.DoesNotContain("[disabled]", screen);
         }
 
-        // 4. Home list: the sections from the stored games, the best-match row, and a row that
+        // Home list: the sections from the stored games, the best-match row, and a row that
         // opens its game.
         [Fact]
         public void HomeListShowsSectionsAndBestMatchAndOpensGame()
@@ -167,7 +167,7 @@ namespace Tests
             Assert.Contains("BestMatchPanel(Clone)/Name: Eve", looks[1]);
         }
 
-        // 5. Automatic forfeit: a game idle past the days-to-forfeit (14 here) is closed when the
+        // Automatic forfeit: a game idle past the days-to-forfeit (14 here) is closed when the
         // lists are made, counted as a loss and synced; one idle for 13 days stays open.
         [Fact]
         public void IdleGameIsForfeitedCountedAndSynced()
@@ -186,7 +186,7 @@ namespace Tests
             Assert.Equal(1, JsonDocument.Parse(s.File("server-users.json")).RootElement.GetProperty("u1").GetProperty("game").GetProperty("lgc").GetInt32());
         }
 
-        // 6. Returning player: after four days away the popup offers three of the players the
+        // Returning player: after four days away the popup offers three of the players the
         // server gave; with one unticked, start opens the first game and starts the other on the server.
         [Fact]
         public void ReturningPlayerPopupStartsChosenGames()
@@ -219,7 +219,7 @@ namespace Tests
             Assert.Contains("ReturningPlayer/startGameButton [disabled]", looks[1]);
         }
 
-        // 7. Rate popup: shown on the second home view of an even session; Later puts it on
+        // Rate popup: shown on the second home view of an even session; Later puts it on
         // cool-down, Rate marks the game rated; both close it.
         [Theory]
         [InlineData("LaterButtonPressed", false, true)]
@@ -238,7 +238,7 @@ namespace Tests
             Assert.Equal(coolDown, s.Get("Game", "RateCoolDown"));
         }
 
-        // 8. Quit prompt: Escape on the home list shows it, Back closes it and returns to the
+        // Quit prompt: Escape on the home list shows it, Back closes it and returns to the
         // home screen, Quit saves the game data.
         [Fact]
         public void EscapeShowsQuitScreenBackClosesQuitSaves()
