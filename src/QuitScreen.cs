@@ -16,12 +16,12 @@ public class QuitScreen : MonoBehaviour {
     }
 
     /// <summary>
-    /// An argument of -1 falls back to screen 2. Back restores the stored screen.
+    /// An argument of -1 falls back to the home screen. Back restores the stored screen.
     /// </summary>
     public void PostShow(int lastScreen = -1) {
         Track.TrackCounter("dialog", string.Empty, string.Empty, "exit_confirm", "view");
         if(lastScreen == -1) {
-            lastScreen = 2;
+            lastScreen = Util.SCREEN_MULTIPLAYER_HOME;
         }
         this.lastScreen = lastScreen;
     }

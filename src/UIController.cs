@@ -2053,9 +2053,9 @@ public class UIController : MonoBehaviour
     {
         Debug.Log("Playing In-Play Notif");
         notifCanvas.SetActive(true);
-        // A lower drop position is used on screen 3, while loading, or with ads variant 0.
+        // A lower drop position is used on the board, while loading, or with ads variant 0.
         // Otherwise the banner drops further.
-        if (Util.curScreen == 3 || loadingAnimationPanel.activeSelf)
+        if (Util.curScreen == Util.SCREEN_BOARD || loadingAnimationPanel.activeSelf)
         {
             notifCanvas.GetComponent<RectTransform>().DOAnchorPosY(-81f, 0.3f);
         }
@@ -2457,7 +2457,7 @@ public class UIController : MonoBehaviour
         // move right away. All other bot moves are delivered later through a local notification.
         if (currentGame.GetOpponentRefId() == "%BOT%" && Game.BotAnimShown <= Runtime.BotAnimToShow)
         {
-            if (Util.curScreen == Util.SCREEN_BOARD || Util.curScreen == 12)
+            if (Util.curScreen == Util.SCREEN_BOARD || Util.curScreen == Util.POSSIBLEWORDS)
             {
                 // If that game is open on the board, the board plays the move itself. Otherwise
                 // the move is applied to the stored copy.
