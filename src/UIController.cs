@@ -1276,7 +1276,7 @@ public class UIController : MonoBehaviour
         {
             // Cell ids are encoded as 15*row+col (see PerformBotMove), so id 112 maps to row 7,
             // column 7.
-            newLetterList[i] = obj.GridMatrix[obj.NewLetterIds[i] / 15, obj.NewLetterIds[i] % 15].ToString();
+            newLetterList[i] = obj.GridMatrix[obj.NewLetterIds[i] / Runtime.TileCount, obj.NewLetterIds[i] % Runtime.TileCount].ToString();
             Debug.Log("New Letter id is: " + newLetterList[i]);
         }
 
@@ -2631,7 +2631,7 @@ public class UIController : MonoBehaviour
                     }
                     tempGame.GridMatrix[x, y] = m.Word[ind];
                     // Placed cells are recorded as 15*row+col.
-                    newIds.Add(15 * x + y);
+                    newIds.Add(Runtime.TileCount * x + y);
                 }
                 if (m.IsAcross)
                 {
