@@ -2355,7 +2355,7 @@ public class UIController : MonoBehaviour
             finalMove.Score = 0;
             finalMove.X = -1;
             finalMove.Y = -1;
-            finalMove.Word = ((int)Util.PASS_MOVE_CODE).ToString();
+            finalMove.Word = Util.PASS_MOVE_CODE.ToString();
         }
         else
         {
@@ -2377,8 +2377,8 @@ public class UIController : MonoBehaviour
 
             // These are converted to move-score bounds by subtracting the bot's current score. For
             // the example that gives 10 to 40, so the bot finishes the turn between 90 and 120.
-            int minWinScore =maxDefeatScore- (int)botScore;
-            int maxWinScore = maxDefeatLimit - (int)botScore;
+            int minWinScore =maxDefeatScore- botScore;
+            int maxWinScore = maxDefeatLimit - botScore;
             // When the bot is already ahead, it takes the lowest-scoring qualifying move below
             // maxDefeatScore, which keeps it from pulling further ahead.
             if(playerScore<botScore)
