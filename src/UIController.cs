@@ -2717,7 +2717,6 @@ public class UIController : MonoBehaviour
             word = wordListIndex.ToString();
         }
         {
-            Dictionary<string, string> dict;
             if (User.RefId == tempGame.Player1RefId)
             {
                 tempGame.LastPlayedBy = tempGame.Player2RefId;
@@ -2725,22 +2724,22 @@ public class UIController : MonoBehaviour
                 {
                     // Word and score lists are comma-separated. A comma is added only when the
                     // list already has an entry.
-                    dict = tempGame.Player2Info; dict["wl"] = dict["wl"] + ",";
-                    dict = tempGame.Player2Info; dict["sl"] = dict["sl"] + ",";
+                    tempGame.Player2Info["wl"] += ",";
+                    tempGame.Player2Info["sl"] += ",";
                 }
-                dict = tempGame.Player2Info; dict["wl"] = dict["wl"] + word;
-                dict = tempGame.Player2Info; dict["sl"] = dict["sl"] + m.Score.ToString();
+                tempGame.Player2Info["wl"] += word;
+                tempGame.Player2Info["sl"] += m.Score.ToString();
             }
             else
             {
                 tempGame.LastPlayedBy = tempGame.Player1RefId;
                 if (tempGame.Player1Info["wl"] != string.Empty)
                 {
-                    dict = tempGame.Player1Info; dict["wl"] = dict["wl"] + ",";
-                    dict = tempGame.Player1Info; dict["sl"] = dict["sl"] + ",";
+                    tempGame.Player1Info["wl"] += ",";
+                    tempGame.Player1Info["sl"] += ",";
                 }
-                dict = tempGame.Player1Info; dict["wl"] = dict["wl"] + word;
-                dict = tempGame.Player1Info; dict["sl"] = dict["sl"] + m.Score.ToString();
+                tempGame.Player1Info["wl"] += word;
+                tempGame.Player1Info["sl"] += m.Score.ToString();
             }
             tempGame.incrementTurnCount();
             // Only the exact "%BOT%" game is updated in the local list here. The shared state is
@@ -2892,9 +2891,8 @@ public class UIController : MonoBehaviour
         indexs.Add(indexs[indexs.Count - 1]);
         int wordIndex = GameController.GetWordId(wordToPlay);
         score = score * multiplier;
-        Dictionary<string, string> dict;
-        dict = botGame.Player1Info; dict["wl"] = dict["wl"] + wordIndex.ToString();
-        dict = botGame.Player1Info; dict["sl"] = dict["sl"] + score.ToString();
+        botGame.Player1Info["wl"] += wordIndex.ToString();
+        botGame.Player1Info["sl"] += score.ToString();
         botGame.Player1Info["sc"] = score.ToString();
         botGame.NewLetterIds = indexs.ToArray();
         botGame.LastPlayedBy = botGame.Player1RefId;
@@ -2908,7 +2906,6 @@ public class UIController : MonoBehaviour
         obj.AddField("d", mpObj);
         obj.AddField("c", "mpgame");
         obj.AddField("a", "start");
-        string url = Connection.Conn.GetRequestURL("https://game-server.example:13010/rest", obj);
-        return url;
+        return Connection.Conn.GetRequestURL("https://game-server.example:13010/rest", obj);
     }
 }
