@@ -24,13 +24,13 @@ public class Timer : MonoBehaviour
         curTime += Time.deltaTime;
         if (finalTime > curTime)
         {
-            long hours = (long)(finalTime - curTime) / 60;            
-            long mins = (long)(finalTime - curTime) % 60;            
+            long minutes = (long)(finalTime - curTime) / 60;            
+            long seconds = (long)(finalTime - curTime) % 60;            
             string text = "Next move in ";
-            if (hours > 0)
-                text += hours + "min ";
+            if (minutes > 0)
+                text += minutes + "min ";
 
-            text += mins + " sec";
+            text += seconds + " sec";
 
             timerLabel.text = text;
         }

@@ -255,17 +255,17 @@ public class UIController : MonoBehaviour
     public void CheckAndLoadLocalData(bool showScreen = true)
     {
         Util.curScreen = Util.SCREEN_MULTIPLAYER_FB_LOGIN_SCREEN;
-        bool isNumber = User.LoadUserData();
+        bool loaded = User.LoadUserData();
         // LoadUserData reports whether local user data was found. Game data is synced from the
         // server only when its local copy is missing.
-        if (isNumber)
+        if (loaded)
         {
             // Records that local data exists, which OnApplicationPause checks before clearing
             // FIRST_LAUNCH.
             PlayerPrefs.SetInt("INITIAL_DATA", 1);
             PlayerPrefs.Save();
-            isNumber = Game.LoadGameData();
-            if (!isNumber)
+            loaded = Game.LoadGameData();
+            if (!loaded)
             {
                 Game.SyncGameData();
             }
@@ -2549,16 +2549,16 @@ public class UIController : MonoBehaviour
         {
             return 0;
         }
-        int minScore = moveList[0].Score;
+        int maxScore = moveList[0].Score;
         foreach (var move in moveList)
         {
-            if (minScore <= move.Score)
+            if (maxScore <= move.Score)
             {
-                minScore = move.Score;
+                maxScore = move.Score;
             }
         }
-        Debug.LogWarning("Player was ahead so selecting a max word score which is: "+minScore);
-        return minScore;
+        Debug.LogWarning("Player was ahead so selecting a max word score which is: "+maxScore);
+        return maxScore;
     }
 
     public void PerformBotMove(string gameId, Move m)
