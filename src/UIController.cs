@@ -339,7 +339,7 @@ public class UIController : MonoBehaviour
     public void ShowGameStartScreen(MultiPlayerGame obj, int screenNo = 0, Boolean fromBestMatch = false, Boolean rematch = false)
     {
         bottomPanel.SetActive(false);
-        var ss = Util.CheckTrackingScreen(screenNo);
+        var trackingScreen = Util.CheckTrackingScreen(screenNo);
         if (GameStartScreen.instance == null)
         {
             gameStartScreen.SetActive(true);
@@ -349,11 +349,11 @@ public class UIController : MonoBehaviour
             GameStartScreen.instance.Show();
         }
         if (fromBestMatch) {
-            Track.TrackCounter("game", obj.GameId, "start", "best_match", ss, Friends.typeOfFriend(obj.GetOpponentRefId()), obj.GetOpponentRefId(), "", "");
+            Track.TrackCounter("game", obj.GameId, "start", "best_match", trackingScreen, Friends.typeOfFriend(obj.GetOpponentRefId()), obj.GetOpponentRefId(), "", "");
         } else if (rematch) {
             Track.TrackCounter("game", obj.GameId, "start", "rematch", "rematch", Friends.typeOfFriend(obj.GetOpponentRefId()), obj.GetOpponentRefId(), "", "");
         } else {
-            Track.TrackCounter("game", obj.GameId, "start", Friends.typeOfFriend(obj.GetOpponentRefId()), ss, Friends.typeOfFriend(obj.GetOpponentRefId()), obj.GetOpponentRefId(), "","");
+            Track.TrackCounter("game", obj.GameId, "start", Friends.typeOfFriend(obj.GetOpponentRefId()), trackingScreen, Friends.typeOfFriend(obj.GetOpponentRefId()), obj.GetOpponentRefId(), "","");
         }
         StartCoroutine(GameStartScreen.instance.PrepareShowStartGame(obj));
         AdNetwork.instance.HideBannerAd();
@@ -648,10 +648,10 @@ public class UIController : MonoBehaviour
                 }
             }
 
-            string str = "first_random_move_id";
-            if (!PlayerPrefs.HasKey(str))
+            string firstRandomMoveKey = "first_random_move_id";
+            if (!PlayerPrefs.HasKey(firstRandomMoveKey))
             {
-                PlayerPrefs.SetString(str, game.GameId);
+                PlayerPrefs.SetString(firstRandomMoveKey, game.GameId);
                 PlayerPrefs.Save();
             }
         }
@@ -1235,14 +1235,14 @@ public class UIController : MonoBehaviour
         
     }
 
-    public void GetLastWordScrore(string str, string score, MultiPlayerGame obj)
+    public void GetLastWordScrore(string wordList, string score, MultiPlayerGame obj)
     {
-        if (str == string.Empty)
+        if (wordList == string.Empty)
         {
             this.letterText = string.Empty;
             return;
         }
-        string[] sArray = str.Split(',');
+        string[] sArray = wordList.Split(',');
         string[] scoreArray = score.Split(',');
         string lastWord = sArray[sArray.Length-1];
         string[] wListCode = lastWord.Split(':');
@@ -1286,15 +1286,15 @@ public class UIController : MonoBehaviour
         foreach (var item in actLWord)
         {
             Debug.Log("wd is: " + item);
-            int score2 = 0;
+            int newLetterCount = 0;
             for (int j = 0; j < newLetterList.Length; j++)
             {
                 if (item.Contains(newLetterList[j].ToLower()))
                 {
-                    score2 = score2 + 1;
+                    newLetterCount = newLetterCount + 1;
                 }
             }
-            wordScoreList.Add(score2);
+            wordScoreList.Add(newLetterCount);
         }
 
         // Assume max score index is 0
@@ -1952,9 +1952,9 @@ public class UIController : MonoBehaviour
 
     public bool CheckForInternet()
     {
-        StartCoroutine(CheckInternet((abc) =>
+        StartCoroutine(CheckInternet((connected) =>
         {
-            if (abc)
+            if (connected)
             {
                 internetAvailable = true;
             }
@@ -2490,12 +2490,12 @@ public class UIController : MonoBehaviour
                 LocalNotifHandler.instance.RequestCodeCounter += 1;
             }
 
-            string title1 = currentGame.GetOpponentName();
+            string opponentName = currentGame.GetOpponentName();
             JSONObject data = finalMove.GetJsonObj();
             data.AddField("gameId", currentGame.GameId);
             data.AddField("notifType", Util.BOT_MOVE_NOTIF);
             data.AddField("title", "WordWars");
-            data.AddField("message", title1 + " played their turn!");
+            data.AddField("message", opponentName + " played their turn!");
             TimeSpan ts;
             if(currentGame.GetOpponentRefId() != "%BOT%")
             {
@@ -2508,8 +2508,8 @@ public class UIController : MonoBehaviour
                 // already passed, the span is zero or negative.
                 ts = new TimeSpan(0, 0, (int)(currentGame.timeForMove - Util.GetCurrentTimestamp()));
             }
-            Debug.Log("Setting notif for multiplayer bot " + title1 + " after " + ts.Seconds);
-            LocalNotification.SendNotification(requestCode, ts, "WordWars", title1 + " played their turn!", new Color32(0xff, 0xff, 0xff, 255), true, true, true, "app_icon", data.Print());
+            Debug.Log("Setting notif for multiplayer bot " + opponentName + " after " + ts.Seconds);
+            LocalNotification.SendNotification(requestCode, ts, "WordWars", opponentName + " played their turn!", new Color32(0xff, 0xff, 0xff, 255), true, true, true, "app_icon", data.Print());
         }
     }
 
@@ -2588,7 +2588,7 @@ public class UIController : MonoBehaviour
         else
         {
             tempGame.DecodeGrid();
-            int x = m.X, y = m.Y, ind=0, fakeIndex;
+            int x = m.X, y = m.Y, ind=0, bagIndex;
             m.Word = m.Word.ToUpper();
             Debug.Log("Word chosen " + m.Word + " " + m.Score);
             Debug.Log("Bot rack " + tempGame.BotRack);
@@ -2672,13 +2672,13 @@ public class UIController : MonoBehaviour
                 // A=2 and B=1, bagCount is 3, and index 2 picks B.
                 int randomIndex = (int)Math.Floor(bagCount * random.NextDouble());
                 char letter = 'A';
-                fakeIndex = 0;
+                bagIndex = 0;
                 // Subtracts each letter's count until the index goes negative, which gives the
                 // bucket the index falls in. For the example, 2-2=0 is not below 0, so the loop
                 // moves on, then 0-1=-1 stops at B.
-                for (; fakeIndex < tempGame.LetterBag.Length; fakeIndex++) 
+                for (; bagIndex < tempGame.LetterBag.Length; bagIndex++) 
                 {
-                    randomIndex -= tempGame.LetterBag[fakeIndex];
+                    randomIndex -= tempGame.LetterBag[bagIndex];
                     if (randomIndex < 0)
                     {
                         break;
@@ -2690,14 +2690,14 @@ public class UIController : MonoBehaviour
                     letter = '*';
                 }
                 
-                if (fakeIndex >= tempGame.LetterBag.Length)
+                if (bagIndex >= tempGame.LetterBag.Length)
                 {
                     Util.ThrowException("Index in Letter bag out of range");
                     continue;
                 }
                 // The bag count and bagCount both drop by one per draw, so the loop ends when the
                 // bag is empty even if the rack is still short.
-                tempGame.LetterBag[fakeIndex]--;
+                tempGame.LetterBag[bagIndex]--;
                 tempGame.BotRack = tempGame.BotRack + letter;
                 bagCount--;
             }
