@@ -919,7 +919,7 @@ public class GameController : MonoBehaviour
 
 	void Update () {
 		if (Input.GetKeyDown (KeyCode.Escape)) {
-			if (Util.curScreen == 12) {
+			if (Util.curScreen == Util.POSSIBLEWORDS) {
 				ChatScreen.instance.Back ();
 			} else if (fbPopupScreen.activeSelf) {
 				fbPopupScreen.SetActive (false);
@@ -3590,7 +3590,7 @@ public class GameController : MonoBehaviour
             currentGame.Results = true;
         }
         // Sets the current screen to 3 before GameOver runs.
-        Util.curScreen = 3;
+        Util.curScreen = Util.SCREEN_BOARD;
         GameOver(currentGame);
         TogglePlayButton();
         playButton.GetComponent<Button>().enabled = true;
@@ -3618,7 +3618,7 @@ public class GameController : MonoBehaviour
             ChatScreen.instance.Show();
         }
         // Screen 12 marks chat as open, so the Escape key closes chat first.
-        Util.curScreen = 12;
+        Util.curScreen = Util.POSSIBLEWORDS;
         ChatScreen.instance.PostShow();
     }
 
