@@ -1957,19 +1957,19 @@ public class GameController : MonoBehaviour
             int tempInt = obj.GameStatus;
             switch (tempInt)
             {
-                case -1:
+                case Util.NOT_INITIALIZED_STATE_1:
                     return "YOU DECLINED";
-                case -2:
+                case Util.NOT_INITIALIZED_STATE_2:
                     return "THEY DECLINED";
-                case 1:
+                case Util.WIN_STATE:
                     return "YOU WON";
-                case 2:
+                case Util.LOSS_STATE:
                     return "YOU LOST";
-                case -3:
+                case Util.RESIGN_STATE_1:
                     return "YOU RESIGNED";
-                case -4:
+                case Util.RESIGN_STATE_2:
                     return "THEY RESIGNED";
-                case 4:
+                case Util.DRAW_STATE:
                     return "IT'S A DRAW";
             }
         }
@@ -1979,19 +1979,19 @@ public class GameController : MonoBehaviour
             Debug.Log("Inside gr panel maker2" + tempInt);
             switch (tempInt)
             {
-                case -1:
+                case Util.NOT_INITIALIZED_STATE_1:
                     return "THEY DECLINED";
-                case -2:
+                case Util.NOT_INITIALIZED_STATE_2:
                     return "YOU DECLINED";
-                case 1:
+                case Util.WIN_STATE:
                     return "YOU LOST";
-                case 2:
+                case Util.LOSS_STATE:
                     return "YOU WON";
-                case -3:
+                case Util.RESIGN_STATE_1:
                     return "THEY RESIGNED";
-                case -4:
+                case Util.RESIGN_STATE_2:
                     return "YOU RESIGNED";
-                case 4:
+                case Util.DRAW_STATE:
                     return "IT'S A DRAW";
             }
         }
@@ -3033,7 +3033,7 @@ public class GameController : MonoBehaviour
     {
         if (int.Parse(currentGame.Player1Info["sc"]) == int.Parse(currentGame.Player2Info["sc"]))
         {
-            currentGame.GameStatus = 4;
+            currentGame.GameStatus = Util.DRAW_STATE;
         }
         else
         {
@@ -3041,22 +3041,22 @@ public class GameController : MonoBehaviour
             {
                 if (int.Parse(currentGame.Player1Info["sc"]) > int.Parse(currentGame.Player2Info["sc"]))
                 {
-                    currentGame.GameStatus = 1;
+                    currentGame.GameStatus = Util.WIN_STATE;
                 }
                 else if (int.Parse(currentGame.Player1Info["sc"]) < int.Parse(currentGame.Player2Info["sc"]))
                 {
-                    currentGame.GameStatus = 2;
+                    currentGame.GameStatus = Util.LOSS_STATE;
                 }
             }
             else
             {
                 if (int.Parse(currentGame.Player1Info["sc"]) > int.Parse(currentGame.Player2Info["sc"]))
                 {
-                    currentGame.GameStatus = 1;
+                    currentGame.GameStatus = Util.WIN_STATE;
                 }
                 else if (int.Parse(currentGame.Player1Info["sc"]) < int.Parse(currentGame.Player2Info["sc"]))
                 {
-                    currentGame.GameStatus = 2;
+                    currentGame.GameStatus = Util.LOSS_STATE;
                 }
             }
         }
@@ -3099,16 +3099,16 @@ public class GameController : MonoBehaviour
                     if (currentGame.Player1Info["sc"] == currentGame.Player2Info["sc"])
                     {
                         Debug.Log("Checking for tie situation");
-                        currentGame.GameStatus = 4;
+                        currentGame.GameStatus = Util.DRAW_STATE;
                         return true;
                     }
                     else if (int.Parse(currentGame.Player1Info["sc"]) > int.Parse(currentGame.Player2Info["sc"]))
                     {
-                        currentGame.GameStatus = 1;
+                        currentGame.GameStatus = Util.WIN_STATE;
                     }
                     else if (int.Parse(currentGame.Player1Info["sc"]) < int.Parse(currentGame.Player2Info["sc"]))
                     {
-                        currentGame.GameStatus = 2;
+                        currentGame.GameStatus = Util.LOSS_STATE;
                     }
                     return true;
                 }
@@ -3119,16 +3119,16 @@ public class GameController : MonoBehaviour
                     if (currentGame.Player1Info["sc"] == currentGame.Player2Info["sc"])
                     {
                         Debug.Log("Checking for tie situation");
-                        currentGame.GameStatus = 4;
+                        currentGame.GameStatus = Util.DRAW_STATE;
                         return true;
                     }
                     else if (int.Parse(currentGame.Player1Info["sc"]) > int.Parse(currentGame.Player2Info["sc"]))
                     {
-                        currentGame.GameStatus = 1;
+                        currentGame.GameStatus = Util.WIN_STATE;
                     }
                     else if (int.Parse(currentGame.Player1Info["sc"]) < int.Parse(currentGame.Player2Info["sc"]))
                     {
-                        currentGame.GameStatus = 2;
+                        currentGame.GameStatus = Util.LOSS_STATE;
                     }
                     
                     return true;
@@ -3580,13 +3580,13 @@ public class GameController : MonoBehaviour
         if (User.RefId == currentGame.Player1RefId)
         {
             Debug.Log("PLayer1 is: " + currentGame.Player1Info["nm"]);
-            currentGame.GameStatus = -3;
+            currentGame.GameStatus = Util.RESIGN_STATE_1;
             currentGame.Results = true;
         }
         else
         {
             Debug.Log("PLayer2 is: " + currentGame.Player2Info["nm"]);
-            currentGame.GameStatus = -4;
+            currentGame.GameStatus = Util.RESIGN_STATE_2;
             currentGame.Results = true;
         }
         // Sets the current screen to 3 before GameOver runs.
