@@ -2606,7 +2606,7 @@ public class GameController : MonoBehaviour
         Invoke("SwitchPlayer", 0.5f);
         currentGame.ResetTileColor();
         currentGame.NewLetterIds = null;
-        currentGame.PlayTurn(-2);
+        currentGame.PlayTurn(Util.SWAP_MOVE_CODE);
         Game.FbPopupMoveIndex++;
         if (!Util.IsFbLoggedIn() && PlayerPrefs.HasKey("first_initiate_id"))
         {
@@ -2694,7 +2694,7 @@ public class GameController : MonoBehaviour
         Invoke("SwitchPlayer", 0.35f);
 		currentGame.ResetTileColor ();
 		currentGame.NewLetterIds = null;
-		currentGame.PlayTurn (-1);
+		currentGame.PlayTurn (Util.PASS_MOVE_CODE);
         if (CheckForGameOver(currentGame))
         {
             Debug.Log("Game is Over Checked at Start..");
@@ -3315,11 +3315,11 @@ public class GameController : MonoBehaviour
         CancelLetters();
         Debug.Log("Playing word " + m.Word + " " + m.X + " " + m.Y + " " + m.IsAcross + " score: " + m.Score);
         // A word of "-1" is how a bot pass is represented.
-        if (m.Word == (-1).ToString())
+        if (m.Word == Util.PASS_MOVE_CODE.ToString())
         {
             currentGame.ResetTileColor();
             currentGame.NewLetterIds = null;
-            currentGame.PlayTurn(-1);
+            currentGame.PlayTurn(Util.PASS_MOVE_CODE);
             return;
         }
         m.Word = m.Word.ToUpper();
@@ -3446,7 +3446,7 @@ public class GameController : MonoBehaviour
         currentGame.BotRack = origBotRack;
         currentGame.ResetTileColor();
         currentGame.NewLetterIds = null;
-        currentGame.PlayTurn(-1);
+        currentGame.PlayTurn(Util.PASS_MOVE_CODE);
     }
 
     public void MoreButtonClicked()
