@@ -525,7 +525,7 @@ public class GameController : MonoBehaviour
     GameObject CreateNewBoardTile(string letter, int score)
     {
         GameObject go;
-        go = Instantiate(boardTilePrefab, new Vector3(99f, 0f, 0f), Quaternion.identity) as GameObject;
+        go = Instantiate(boardTilePrefab, new Vector3(99f, 0f, 0f), Quaternion.identity);
         go.tag = "BoardTile";
         data.BoardTiles.Add(go);
         go.GetComponent<BoardTile>().letter = letter;
