@@ -649,8 +649,7 @@ public class GameController : MonoBehaviour
                 if (!UITiles[i + 1].GetComponent<UITile>().finished)
                 {
                     UITiles[i + 1].SetActive(true);
-                    Tween tw;
-                    tw = UITiles[i + 1].transform.DOScale(new Vector3(1.3f, 1.3f, 1f), 0.04f);
+                    UITiles[i + 1].transform.DOScale(new Vector3(1.3f, 1.3f, 1f), 0.04f);
                 }
                 tween = UITiles[i].transform.DOScale(new Vector3(0.95f, 0.95f, 1f), 0.07f);
             }
@@ -3282,8 +3281,7 @@ public class GameController : MonoBehaviour
         // Linear scan over the whole map. The default KeyValuePair has a null key, so an unknown
         // index returns null.
         System.Collections.Generic.KeyValuePair<string, int> kp = wordIndexDictMap.FirstOrDefault(x => x.Value == index);
-        string val = kp.Key;
-        return val;
+        return kp.Key;
     }
     public static bool CheckIfWordExists(string word)
     {
