@@ -959,11 +959,11 @@ public class GameController : MonoBehaviour
 			if (hit.collider != null) {
                 targetBoardSlot = hit.collider.gameObject;
 				if (FTUE.FtueStarted) {
-				    int column3 = targetBoardSlot.GetComponent<BoardSlot>().X;
-				    int row3 = targetBoardSlot.GetComponent<BoardSlot>().Y;
+				    int row = targetBoardSlot.GetComponent<BoardSlot>().X;
+				    int column = targetBoardSlot.GetComponent<BoardSlot>().Y;
 				    // Board index is X * 15 + Y, matching DisplayGridMatrix. During the tutorial,
 				    // any hit inside TileRange is redirected to the scripted slot FTUE.boardId.
-				    int boardId = column3 * 15 + row3;
+				    int boardId = row * 15 + column;
                     if (FTUE.instance != null && FTUE.FtueStarted && FTUE.instance.TileRange.Contains(boardId))
                     {
                         targetBoardSlot = BoardSlots[FTUE.boardId];
