@@ -1736,22 +1736,22 @@ public class GameController : MonoBehaviour
         if (FTUE.Ftue && FTUE.GameIndex == 1 && FTUE.MoveIndex == 1)
         {
             currentGame.Rack = "ITRIPLE";
-            int i2 = 0;
+            int rackIndex = 0;
             foreach (GameObject uiTiles in UITiles)
             {
 
                 UITile tileComp = uiTiles.GetComponent<UITile>();
-                if (i2 < currentGame.Rack.Length)
+                if (rackIndex < currentGame.Rack.Length)
                 {
                     if (uiTiles.activeSelf)
                     {
-                        i2++;
+                        rackIndex++;
                         continue;
                     }
                     uiTiles.SetActive(true);
-                    tileComp.LoadLetterFromRackInfo(currentGame.Rack.Substring(i2, 1));
+                    tileComp.LoadLetterFromRackInfo(currentGame.Rack.Substring(rackIndex, 1));
                     tileComp.GoToFreeSlot();
-                    i2++;
+                    rackIndex++;
                 }
                 else
                 {
@@ -1764,21 +1764,21 @@ public class GameController : MonoBehaviour
         else if (FTUE.Ftue && FTUE.GameIndex == 1 && FTUE.MoveIndex == 2)
         {
             currentGame.Rack = "ILUARTE";
-            int i3 = 0;
+            int rackIndex = 0;
             foreach (GameObject uiTiles in UITiles)
             {
                 UITile tileComp = uiTiles.GetComponent<UITile>();
-                if (i3 < currentGame.Rack.Length)
+                if (rackIndex < currentGame.Rack.Length)
                 {
                     if (uiTiles.activeSelf)
                     {
-                        i3++;
+                        rackIndex++;
                         continue;
                     }
                     uiTiles.SetActive(true);
-                    tileComp.LoadLetterFromRackInfo(currentGame.Rack.Substring(i3, 1));
+                    tileComp.LoadLetterFromRackInfo(currentGame.Rack.Substring(rackIndex, 1));
                     tileComp.GoToFreeSlot();
-                    i3++;
+                    rackIndex++;
                 }
                 else
                 {
