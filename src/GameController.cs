@@ -1737,65 +1737,65 @@ public class GameController : MonoBehaviour
         {
             currentGame.Rack = "ITRIPLE";
             int rackIndex = 0;
-            foreach (GameObject uiTiles in UITiles)
+            foreach (GameObject uiTile in UITiles)
             {
 
-                UITile tileComp = uiTiles.GetComponent<UITile>();
+                UITile tileComp = uiTile.GetComponent<UITile>();
                 if (rackIndex < currentGame.Rack.Length)
                 {
-                    if (uiTiles.activeSelf)
+                    if (uiTile.activeSelf)
                     {
                         rackIndex++;
                         continue;
                     }
-                    uiTiles.SetActive(true);
+                    uiTile.SetActive(true);
                     tileComp.LoadLetterFromRackInfo(currentGame.Rack.Substring(rackIndex, 1));
                     tileComp.GoToFreeSlot();
                     rackIndex++;
                 }
                 else
                 {
-                    uiTiles.GetComponent<UITile>().finished = true;
-                    uiTiles.SetActive(false);
+                    uiTile.GetComponent<UITile>().finished = true;
+                    uiTile.SetActive(false);
                 }
-                uiTiles.transform.localPosition = new Vector3(uiTiles.transform.localPosition.x, uiTiles.transform.localPosition.y, 0f);
+                uiTile.transform.localPosition = new Vector3(uiTile.transform.localPosition.x, uiTile.transform.localPosition.y, 0f);
             }
         }
         else if (FTUE.Ftue && FTUE.GameIndex == 1 && FTUE.MoveIndex == 2)
         {
             currentGame.Rack = "ILUARTE";
             int rackIndex = 0;
-            foreach (GameObject uiTiles in UITiles)
+            foreach (GameObject uiTile in UITiles)
             {
-                UITile tileComp = uiTiles.GetComponent<UITile>();
+                UITile tileComp = uiTile.GetComponent<UITile>();
                 if (rackIndex < currentGame.Rack.Length)
                 {
-                    if (uiTiles.activeSelf)
+                    if (uiTile.activeSelf)
                     {
                         rackIndex++;
                         continue;
                     }
-                    uiTiles.SetActive(true);
+                    uiTile.SetActive(true);
                     tileComp.LoadLetterFromRackInfo(currentGame.Rack.Substring(rackIndex, 1));
                     tileComp.GoToFreeSlot();
                     rackIndex++;
                 }
                 else
                 {
-                    uiTiles.GetComponent<UITile>().finished = true;
-                    uiTiles.SetActive(false);
+                    uiTile.GetComponent<UITile>().finished = true;
+                    uiTile.SetActive(false);
                 }
-                uiTiles.transform.localPosition = new Vector3(uiTiles.transform.localPosition.x, uiTiles.transform.localPosition.y, 0f);
+                uiTile.transform.localPosition = new Vector3(uiTile.transform.localPosition.x, uiTile.transform.localPosition.y, 0f);
             }
         }
         else
         {
-            foreach (GameObject uiTiles in UITiles)
+            foreach (GameObject uiTile in UITiles)
             {
-                if (!uiTiles.activeInHierarchy)
+                if (!uiTile.activeInHierarchy)
                 {
-                    uiTiles.SetActive(true);
-                    UITile tileComp = uiTiles.GetComponent<UITile>();
+                    uiTile.SetActive(true);
+                    UITile tileComp = uiTile.GetComponent<UITile>();
                     tileComp.letterString.enabled = true;
                     tileComp.letterScore.enabled = true;
                     tileComp.ReCreateTile();
@@ -1804,12 +1804,12 @@ public class GameController : MonoBehaviour
                 }
             }
         }
-        foreach (GameObject uiTiles in UITiles)
+        foreach (GameObject uiTile in UITiles)
         {
-            if (uiTiles.activeInHierarchy)
+            if (uiTile.activeInHierarchy)
             {
                 tilesLeft++;
-                tilesLeftScore += GetTilesLeftScore(uiTiles);
+                tilesLeftScore += GetTilesLeftScore(uiTile);
             }
         }
         // A bot move is applied on the user's device, so its score goes to the opponent display;
