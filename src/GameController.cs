@@ -1387,7 +1387,7 @@ public class GameController : MonoBehaviour
             while (id > 0)
             {
                 GameObject topObj;
-                topObj = GetАdjacentSlot(id, "top");
+                topObj = GetAdjacentSlot(id, "top");
                 if (!topObj || topObj.GetComponent<BoardSlot>().free)
                 {
                     break;
@@ -1404,7 +1404,7 @@ public class GameController : MonoBehaviour
             while (id2 > 0)
             {
                 GameObject leftObj;
-                leftObj = GetАdjacentSlot(id2, "left");
+                leftObj = GetAdjacentSlot(id2, "left");
                 if (!leftObj || leftObj.GetComponent<BoardSlot>().free)
                 {
                     break;
@@ -2053,7 +2053,7 @@ public class GameController : MonoBehaviour
     bool CheckIfNewTileConnected(int tileId)
     {
         GameObject imdObj;
-        imdObj = GetАdjacentSlot(tileId, "top");
+        imdObj = GetAdjacentSlot(tileId, "top");
         if (imdObj != null)
         {
             if (!imdObj.GetComponent<BoardSlot>().free)
@@ -2061,7 +2061,7 @@ public class GameController : MonoBehaviour
                 return true;
             }
         }
-        imdObj = GetАdjacentSlot(tileId, "right");
+        imdObj = GetAdjacentSlot(tileId, "right");
         if (imdObj != null)
         {
             if (!imdObj.GetComponent<BoardSlot>().free)
@@ -2069,7 +2069,7 @@ public class GameController : MonoBehaviour
                 return true;
             }
         }
-        imdObj = GetАdjacentSlot(tileId, "bottom");
+        imdObj = GetAdjacentSlot(tileId, "bottom");
         if (imdObj != null)
         {
             if (!imdObj.GetComponent<BoardSlot>().free)
@@ -2077,7 +2077,7 @@ public class GameController : MonoBehaviour
                 return true;
             }
         }
-        imdObj = GetАdjacentSlot(tileId, "left");
+        imdObj = GetAdjacentSlot(tileId, "left");
         if (imdObj != null)
         {
             if (!imdObj.GetComponent<BoardSlot>().free)
@@ -2091,7 +2091,7 @@ public class GameController : MonoBehaviour
     bool CheckIfNewTileConnectsOld(int tileId)
     {
         GameObject imdObj;
-        imdObj = GetАdjacentSlot(tileId, "top");
+        imdObj = GetAdjacentSlot(tileId, "top");
         if (imdObj != null)
         {
             if (imdObj.GetComponent<BoardSlot>().completed)
@@ -2099,7 +2099,7 @@ public class GameController : MonoBehaviour
                 return true;
             }
         }
-        imdObj = GetАdjacentSlot(tileId, "right");
+        imdObj = GetAdjacentSlot(tileId, "right");
         if (imdObj != null)
         {
             if (imdObj.GetComponent<BoardSlot>().completed)
@@ -2107,7 +2107,7 @@ public class GameController : MonoBehaviour
                 return true;
             }
         }
-        imdObj = GetАdjacentSlot(tileId, "bottom");
+        imdObj = GetAdjacentSlot(tileId, "bottom");
         if (imdObj != null)
         {
             if (imdObj.GetComponent<BoardSlot>().completed)
@@ -2115,7 +2115,7 @@ public class GameController : MonoBehaviour
                 return true;
             }
         }
-        imdObj = GetАdjacentSlot(tileId, "left");
+        imdObj = GetAdjacentSlot(tileId, "left");
         if (imdObj != null)
         {
             if (imdObj.GetComponent<BoardSlot>().completed)
@@ -2131,7 +2131,7 @@ public class GameController : MonoBehaviour
     /// and 15 % 15 == 0 means a wrap to the next row. Left of 15 gives (14 + 1) % 15 == 0 and is
     /// rejected. Top needs topId &gt;= 0 and bottom needs bottomId &lt;= 224.
     /// </summary>
-    public GameObject GetАdjacentSlot(int tileId, string pos)
+    public GameObject GetAdjacentSlot(int tileId, string pos)
     {
         switch (pos)
         {
