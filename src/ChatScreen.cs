@@ -68,7 +68,7 @@ public class ChatScreen : MonoBehaviour
     public void Back ()
     {
         Hide ();
-        Util.curScreen = 3;
+        Util.curScreen = Util.SCREEN_BOARD;
         // Unpauses the game on leaving chat; screen id 3 is the value the rest of the code reads
         // back.
         GameController.data.paused = false;

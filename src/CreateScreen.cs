@@ -124,14 +124,14 @@ public class CreateScreen : MonoBehaviour
                 Hide ();
                 UIController.instance.ShowFacebookFriendsList (false, false);
 
-                if (Util.curScreen == 2) {
+                if (Util.curScreen == Util.SCREEN_MULTIPLAYER_HOME) {
                     if (MpGameList.instance.floatingScreen.activeSelf) {
                         Track.TrackCounter ("friends", "view", "main", "fb_connected");
                     } else {
                         Track.TrackCounter ("friends", "view", "main", "fb_connected");
                     }
                 }
-                else if(Util.curScreen == 4)
+                else if(Util.curScreen == Util.SCREEN_MULTIPLAYER_CREATE)
                 {
                     Track.TrackCounter ("friends", "view", "main", "fb_connected");
                 }
@@ -140,14 +140,14 @@ public class CreateScreen : MonoBehaviour
             Hide ();
             UIController.instance.ShowFacebookFriendsList (false, false);
 
-            if (Util.curScreen == 2) {
+            if (Util.curScreen == Util.SCREEN_MULTIPLAYER_HOME) {
                 if (MpGameList.instance.floatingScreen.activeSelf) {
                     Track.TrackCounter ("friends", "view", "main", "not_connected");
                 } else {
                     Track.TrackCounter ("friends", "view", "main", "not_connected");
                 }
             }
-            else if(Util.curScreen == 4)
+            else if(Util.curScreen == Util.SCREEN_MULTIPLAYER_CREATE)
             {
                 Track.TrackCounter ("friends", "view", "main", "not_connected");
             }

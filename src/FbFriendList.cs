@@ -150,7 +150,7 @@ public class FbFriendList : MonoBehaviour
     public void Back ()
     {
         Hide ();
-        if (lastScreen == 2) {
+        if (lastScreen == Util.SCREEN_MULTIPLAYER_HOME) {
             UIController.instance.ShowMultipleGameScreen ();
         } else {
             UIController.instance.ShowCreateGameScreen ();

@@ -133,7 +133,7 @@ public class GameStartScreen : MonoBehaviour
             yield break;
         }
 
-        if (Util.curScreen == 8) {
+        if (Util.curScreen == Util.SCREEN_MULTIPLAYER_START_GAME) {
             UIController.instance.ShowGameScreen ();
         }
 
