@@ -56,11 +56,11 @@ public class GameStartScreen : MonoBehaviour
             Debug.Log ("PLayer1 is: " + GameController.currentGame.Player1Info ["nm"]);
             // -1 means player 1 declined and -2 means player 2 declined; Results marks the game as
             // finished.
-            GameController.currentGame.GameStatus = -1;
+            GameController.currentGame.GameStatus = Util.NOT_INITIALIZED_STATE_1;
             GameController.currentGame.Results = true;
         } else {
             Debug.Log ("PLayer2 is: " + GameController.currentGame.Player2Info ["nm"]);
-            GameController.currentGame.GameStatus = -2;
+            GameController.currentGame.GameStatus = Util.NOT_INITIALIZED_STATE_2;
             GameController.currentGame.Results = true;
         }
 
