@@ -49,12 +49,12 @@ namespace Firebase
         public string toJson()
         {
             // JsonUtility writes no dictionary, so the fields are written as a JSONObject.
-            JSONObject gun_data = new JSONObject();
-            gun_data.AddField("uid", refId);
-            gun_data.AddField("msg", msg);
-            gun_data.AddField("ts", ts);
+            JSONObject msgJson = new JSONObject();
+            msgJson.AddField("uid", refId);
+            msgJson.AddField("msg", msg);
+            msgJson.AddField("ts", ts);
 
-            string json_string = gun_data.Print();
+            string json_string = msgJson.Print();
             return json_string;
         }
 
