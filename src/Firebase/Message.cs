@@ -54,16 +54,13 @@ namespace Firebase
             msgJson.AddField("msg", msg);
             msgJson.AddField("ts", ts);
 
-            string json_string = msgJson.Print();
-            return json_string;
+            return msgJson.Print();
         }
 
         public string getMinimalMessage()
         {
-            string data = string.Empty;
             string delimiter = "%";
-            data = chatId + delimiter + msg + delimiter + refId + delimiter + ts;
-            return data;
+            return chatId + delimiter + msg + delimiter + refId + delimiter + ts;
         }
 
         public static Message decodeAndConstructMessage(string encodedMessage)
@@ -73,9 +70,7 @@ namespace Firebase
             int last = splits.Length - 1;
             // The sender's timestamp is kept: it is the message's own key, so a burst received in
             // one loop keeps every message and a repeat of the same message is still recognised.
-            Message newMessage = new Message(splits[last - 1], string.Join("%", splits, 1, last - 2), System.Convert.ToInt64(splits[last]), splits[0]);
-
-            return newMessage;
+            return new Message(splits[last - 1], string.Join("%", splits, 1, last - 2), System.Convert.ToInt64(splits[last]), splits[0]);
 
         }
     }
