@@ -45,7 +45,7 @@ public class ChatScreen : MonoBehaviour
     }
     private static Hashtable shownMessageHash = new Hashtable ();
 
-    Chat obj;
+    Chat chat;
 
 
     // Use this for initialization
@@ -98,15 +98,15 @@ public class ChatScreen : MonoBehaviour
         }
 
         if (User.RefId == curGame.Player1RefId) {
-            obj = UIController.instance.messenger.getChatForUser (curGame.Player2RefId);
+            chat = UIController.instance.messenger.getChatForUser (curGame.Player2RefId);
         } else {
-            obj = UIController.instance.messenger.getChatForUser (curGame.Player1RefId);
+            chat = UIController.instance.messenger.getChatForUser (curGame.Player1RefId);
         }
 
-        if (obj.MsgList.Count > 0) {
+        if (chat.MsgList.Count > 0) {
             // The stored list is walked in reverse so bubbles are added in the opposite order from
             // how MsgList holds them.
-            foreach (Message msg in obj.MsgList.Values.Reverse()) {
+            foreach (Message msg in chat.MsgList.Values.Reverse()) {
                 MakeChatMessage (msg);
             }
         } else {
@@ -121,7 +121,7 @@ public class ChatScreen : MonoBehaviour
             Track.TrackCounter ("game", GameController.currentGame.GameId, "chat", "send", chatInputfield.text.ToString(), string.Empty, GameController.currentGame.GetOpponentRefId());
             long timestamp = Util.GetCurrentTimestampInMs ();
             Message msg = new Message (chatInputfield.text, timestamp);
-            obj.addChatMessage (msg);
+            chat.addChatMessage (msg);
 
             // Marks our own message as shown so its echo from the server is skipped by
             // showRealTimeMessage. Hashtable.Add throws if the same refId and millisecond
@@ -142,9 +142,9 @@ public class ChatScreen : MonoBehaviour
             return;
         }
 
-        // Ignores messages for any chat other than the one open now; obj must be set by PostShow
+        // Ignores messages for any chat other than the one open now; chat must be set by PostShow
         // before this runs.
-        if (obj.ChatId != chatid) {
+        if (chat.ChatId != chatid) {
             return;
         }
 
