@@ -74,10 +74,10 @@ public class LoadImage : MonoBehaviour
         else if (dict.ContainsKey(id))
         {
             var bytes = Convert.FromBase64String(dict[id]);
-            var texna = new Texture2D(128, 128, TextureFormat.RGB565, false);
-            texna.LoadImage(bytes);
+            var tex = new Texture2D(128, 128, TextureFormat.RGB565, false);
+            tex.LoadImage(bytes);
             Debug.Log("id = " + id);
-            var sprite = Sprite.Create(texna, new Rect(0, 0, texna.width, texna.height), new Vector2(0.5f, 0.5f));
+            var sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
             GetComponent<Image>().sprite = sprite;
             gameObject.SetActive(true);
             if (this.transform.parent.childCount > 1)
