@@ -141,7 +141,7 @@ public class UITile : MonoBehaviour {
         int score = joker ? 0 : Alphabet.data.GetLetterScore(letter);
 
         // Made like GameController.CreateNewBoardTile.
-        GameObject go = Instantiate(gc.boardTilePrefab, new Vector3(99f, 0f, 0f), Quaternion.identity) as GameObject;
+        GameObject go = Instantiate(gc.boardTilePrefab, new Vector3(99f, 0f, 0f), Quaternion.identity);
         go.tag = "BoardTile";
         gc.BoardTiles.Add(go);
         BoardTile tile = go.GetComponent<BoardTile>();
