@@ -123,7 +123,7 @@ public class Connection : MonoBehaviour {
             UIController.instance.ShowInPlayNotif("", "noInternet");
             // On screens 1 and 11 a network failure also drops the loading animation and returns
             // to the Facebook login screen.
-            if (Util.curScreen == 1 || Util.curScreen == 11) {
+            if (Util.curScreen == Util.SCREEN_MULTIPLAYER_FB_LOGIN_SCREEN || Util.curScreen == Util.SCREEN_MULTIPLAYER_ANONYMOUS_LOGIN) {
                 UIController.instance.HideLoadingAnimation();
                 UIController.instance.ShowFbLoginScreen();
             }

@@ -117,9 +117,9 @@ public class FaceBookInitializer : MonoBehaviour {
                 PlayerPrefs.DeleteKey("INITIAL_DATA");
                 PlayerPrefs.Save();
 			}
-			if (Util.curScreen==1) {
+			if (Util.curScreen==Util.SCREEN_MULTIPLAYER_FB_LOGIN_SCREEN) {
 			   FbLogin.instance.Hide();
-			} else if (Util.curScreen==7) {
+			} else if (Util.curScreen==Util.SCREEN_MULTIPLAYER_FRIENDS3) {
 			   FbFriendList.instance.fbConnectButton.SetActive(false);
 			}
 			

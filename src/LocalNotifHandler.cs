@@ -297,7 +297,7 @@ public class LocalNotifHandler : MonoBehaviour
 
 				// Screen 3 showing this exact game means the move is played on the live board;
 				// otherwise it is applied through the UI controller.
-				if (Util.curScreen == 3 && GameController.currentGame.GameId == gid) {
+				if (Util.curScreen == Util.SCREEN_BOARD && GameController.currentGame.GameId == gid) {
 					GameController.data.PlayBotMove (move);
 				} else {
 					UIController.instance.PerformBotMove (gid, move);

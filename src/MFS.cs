@@ -47,7 +47,7 @@ public class MFS : MonoBehaviour
         Debug.Log("BAck button clicked from MFS");
         Track.TrackCounter("invite", "back", string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty);
         this.Hide();
-        Util.curScreen = 7;
+        Util.curScreen = Util.SCREEN_MULTIPLAYER_FRIENDS3;
         FbFriendList.instance.Show();
     }
 
