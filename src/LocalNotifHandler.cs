@@ -390,7 +390,7 @@ public class LocalNotifHandler : MonoBehaviour
 			notifJson.AddField ("message", opponentName);
 			// Integer division: for example, DaysToForfeit 7 gives 3 days, so reminder 1 fires at
 			// now + 259200 s and reminder 2 at now + 6 days.
-			long time = Util.GetCurrentTimestamp () + Runtime.DaysToForfeit / 2 * 86400;
+			long time = Util.GetCurrentTimestamp () + Runtime.DaysToForfeit / 2 * Util.ONE_DAY;
 			Debug.Log ("Reminder 1 after " + time);
 			instance.StoreNotifInfo (time, notifJson.ToString());
 
@@ -400,7 +400,7 @@ public class LocalNotifHandler : MonoBehaviour
 			notifJson.AddField ("notifType", "FORFEIT_REMINDER_2");
 			notifJson.AddField ("title", "WordWars");
 			notifJson.AddField ("message", opponentName);
-			time = Util.GetCurrentTimestamp () + (Runtime.DaysToForfeit - 1) * 86400;
+			time = Util.GetCurrentTimestamp () + (Runtime.DaysToForfeit - 1) * Util.ONE_DAY;
 			Debug.Log ("Reminder 2 after " + time);
 			instance.StoreNotifInfo (time, notifJson.ToString());
 

@@ -111,7 +111,7 @@ public class LocalNotification
 
 		Debug.Log ("Scheduling daily alarm for " + delayms);
 
-		long timeout = 86400;
+		long timeout = Util.ONE_DAY;
 
 		SendRepeatingNotification (0, delayms * 1000, timeout * 1000, "WordWars", string.Empty, new Color32 (255, 255, 255, 255), true, true, true, "app_icon", string.Empty);
 	}
@@ -133,7 +133,7 @@ public class LocalNotification
 		//start in 4 hrs, repeat after 24 hrs
 		SendNotification (-1, delayms * 1000,"WordWars", string.Empty, new Color32 (255, 255, 255, 255), true, true, true, "app_icon", notifInfo.Print(), false);
 
-		delayms = 86400;
+		delayms = Util.ONE_DAY;
 		long timeout = Runtime.NewBotGameRepeatInterval * 3600;
 
 		// Ids -1 and -2 sit outside the counter range, so CancelLocalNotifications never cancels

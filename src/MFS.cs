@@ -128,7 +128,7 @@ public class MFS : MonoBehaviour
                 // invitableTsList finds a friend by Facebook id, also after a restart. Timestamps are
                 // in seconds: 86400 is one day, so a friend stamped 3600 seconds ago is left out.
                 long tsDiff = Convert.ToInt64(Friends.invitableTsList[frnd]);
-                if ((curTimestamp - tsDiff) < 86400)
+                if ((curTimestamp - tsDiff) < Util.ONE_DAY)
                 {
                     Debug.Log("Dont show this entry in the scroll view");
                     continue;

@@ -237,7 +237,7 @@ public class ProfileManager
     long curTime = Util.GetCurrentTimestamp();
     foreach (string r in ridArr)
     {
-      if (profileMap.ContainsKey(r) && (profileMap[r].LastSync + 86400 > curTime))
+      if (profileMap.ContainsKey(r) && (profileMap[r].LastSync + Util.ONE_DAY > curTime))
       {
         // skip this guy, we already have his data and its not very old
         Debug.Log("omitting data for refid = " + r + "lastSync = " + profileMap[r].LastSync);
