@@ -110,8 +110,8 @@ public class Connection : MonoBehaviour {
         string bodyJsonString = "data=" + WWW.EscapeURL(jObj.Print());
         byte[] bodyRaw = new System.Text.UTF8Encoding().GetBytes(bodyJsonString);
         
-        request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyRaw);
-        request.downloadHandler = (DownloadHandler)new DownloadHandlerBuffer();
+        request.uploadHandler = new UploadHandlerRaw(bodyRaw);
+        request.downloadHandler = new DownloadHandlerBuffer();
         request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
         
         yield return request.Send();

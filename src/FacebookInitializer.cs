@@ -198,10 +198,9 @@ public class FaceBookInitializer : MonoBehaviour {
 			Debug.Log("token is: "+tempFriend.Token);
 		}
 		
-		IEnumerable<string> toList2 = toList as IEnumerable<string>;
 		FB.AppRequest(
 			"I just challenged you to a game of WordWars. Play your turn now! #Wordwars #Word.",
-			toList2,
+			toList,
 			null,
 			null,
 			50,

@@ -136,7 +136,7 @@ public class ProfileScreen : MonoBehaviour {
 
 		foreach(char c in word) {
 			//generate word tiles at runtime
-			GameObject tempLetterTile = Instantiate(tileImage, new Vector3(posX, -65, 0), Quaternion.identity) as GameObject;
+			GameObject tempLetterTile = Instantiate(tileImage, new Vector3(posX, -65, 0), Quaternion.identity);
 			tempLetterTile.transform.GetChild(0).GetComponent<Text>().text = c.ToString().ToUpper();
 			posX += 60;
 

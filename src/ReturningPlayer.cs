@@ -69,7 +69,7 @@ public class ReturningPlayer : MonoBehaviour
 
           FriendListInfo fObj = new FriendListInfo(jArr[randomPlayer].GetField("n").str, jArr[randomPlayer].GetField("fb").str, jArr[randomPlayer].GetField("r").str);
 
-          GameObject panel = Instantiate(returningPlayerPanel) as GameObject;
+          GameObject panel = Instantiate(returningPlayerPanel);
           int index = i;
 
           panel.GetComponent<Button>().onClick.AddListener(() => CheckBoxClicked(fObj, panel, index));
