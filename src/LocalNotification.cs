@@ -25,9 +25,7 @@ public class LocalNotification
 
 	public static int SendNotification(int id, long delayMs, string title, string message, Color32 bgColor, bool sound = true, bool vibrate = true, bool lights = true, string bigIcon = "", string dataString = "",bool reschedule = false)
     {
-		string s = ("firing notif after ");
-
-		Debug.Log (s+(delayMs/1000).ToString ());
+		Debug.Log ("firing notif after "+(delayMs/1000).ToString ());
 
 		// The stored entry is keyed in seconds so TriggerLocalNotif can compare it with the
 		// current timestamp.
