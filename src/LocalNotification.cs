@@ -88,7 +88,7 @@ public class LocalNotification
 
 	public static void ScheduleDailyForfeitAlarm()
 	{
-		long delayms = 0;
+		long delaySeconds = 0;
 
 		DateTime dt = DateTime.Now;
 
@@ -104,14 +104,14 @@ public class LocalNotification
 		long timestamp = Util.ConvertToTimestamp (scheduleTime);
 		long currentTime = Util.GetCurrentTimestamp ();
 
-		// This difference is in seconds despite the name; it is multiplied by 1000 when sent.
-		delayms = timestamp - currentTime;
+		// This difference is in seconds; it is multiplied by 1000 when sent.
+		delaySeconds = timestamp - currentTime;
 
-		Debug.Log ("Scheduling daily alarm for " + delayms);
+		Debug.Log ("Scheduling daily alarm for " + delaySeconds);
 
 		long timeout = Util.ONE_DAY;
 
-		SendRepeatingNotification (0, delayms * 1000, timeout * 1000, "WordWars", string.Empty, new Color32 (255, 255, 255, 255), true, true, true, "app_icon", string.Empty);
+		SendRepeatingNotification (0, delaySeconds * 1000, timeout * 1000, "WordWars", string.Empty, new Color32 (255, 255, 255, 255), true, true, true, "app_icon", string.Empty);
 	}
 
 	public static void ScheduleMpBotStartGame()
@@ -123,19 +123,19 @@ public class LocalNotification
 
 		Debug.Log ("scheduling auto start bot games");
 
-		long delayms = 14400;
+		long delaySeconds = 14400;
 
 		JSONObject notifInfo = new JSONObject ();
 		notifInfo.AddField ("notifType", "MP_BOT_GAME_START");
 
 		//start in 4 hrs, repeat after 24 hrs
-		SendNotification (-1, delayms * 1000,"WordWars", string.Empty, new Color32 (255, 255, 255, 255), true, true, true, "app_icon", notifInfo.Print(), false);
+		SendNotification (-1, delaySeconds * 1000,"WordWars", string.Empty, new Color32 (255, 255, 255, 255), true, true, true, "app_icon", notifInfo.Print(), false);
 
-		delayms = Util.ONE_DAY;
+		delaySeconds = Util.ONE_DAY;
 		long timeout = Runtime.NewBotGameRepeatInterval * 3600;
 
 		// Ids -1 and -2 sit outside the counter range, so CancelLocalNotifications never cancels
 		// them.
-		SendRepeatingNotification (-2, delayms * 1000, timeout * 1000, "WordWars", string.Empty, new Color32 (255, 255, 255, 255), true, true, true, "app_icon", notifInfo.Print());
+		SendRepeatingNotification (-2, delaySeconds * 1000, timeout * 1000, "WordWars", string.Empty, new Color32 (255, 255, 255, 255), true, true, true, "app_icon", notifInfo.Print());
 	}
 }
