@@ -127,8 +127,8 @@ public class MFS : MonoBehaviour
 
                 // invitableTsList finds a friend by Facebook id, also after a restart. Timestamps are
                 // in seconds: 86400 is one day, so a friend stamped 3600 seconds ago is left out.
-                long tsDiff = Convert.ToInt64(Friends.invitableTsList[frnd]);
-                if ((curTimestamp - tsDiff) < Util.ONE_DAY)
+                long invitedAt = Convert.ToInt64(Friends.invitableTsList[frnd]);
+                if ((curTimestamp - invitedAt) < Util.ONE_DAY)
                 {
                     Debug.Log("Dont show this entry in the scroll view");
                     continue;
@@ -185,7 +185,7 @@ public class MFS : MonoBehaviour
     /// Toggles one row. The tick child's active state is the source of truth, and checkedFriendList
     /// is kept in step with it.
     /// </summary>
-    public void CheckBoxClicked(Friend2 obj, GameObject panel)
+    public void CheckBoxClicked(Friend2 friend, GameObject panel)
     {
         GameObject tick = panel.transform.GetChild(0).GetChild(0).gameObject;
         GameObject checkbox = panel.transform.GetChild(0).gameObject;
@@ -193,18 +193,18 @@ public class MFS : MonoBehaviour
         {
             tick.SetActive(true);
             checkbox.GetComponent<Image>().color = Constants.COLOR_BUTTON_BLUE;
-            if (!checkedFriendList.ContainsKey(obj))
+            if (!checkedFriendList.ContainsKey(friend))
             {
-                checkedFriendList.Add(obj, panel);
+                checkedFriendList.Add(friend, panel);
             }
         }
         else
         {
             tick.SetActive(false);
             checkbox.GetComponent<Image>().color = Constants.COLOR_CHECKBOX_DISABLED;
-            if (checkedFriendList.ContainsKey(obj))
+            if (checkedFriendList.ContainsKey(friend))
             {
-                checkedFriendList.Remove(obj);
+                checkedFriendList.Remove(friend);
             }
         }
 
