@@ -73,8 +73,8 @@ public class Connection : MonoBehaviour {
         yield return www.Send();
         Debug.Log("inside wait for request2");
         if (www.error == null) {
-            byte[] results_virtualizer = www.downloadHandler.data;
-            results = System.Text.Encoding.UTF8.GetString(results_virtualizer);
+            byte[] resultBytes = www.downloadHandler.data;
+            results = System.Text.Encoding.UTF8.GetString(resultBytes);
 
             Debug.Log(results);
 
