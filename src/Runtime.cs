@@ -84,11 +84,11 @@ public class Runtime
                 return;
 
             lastUpdate = Util.GetCurrentTimestamp();
-            JSONObject json1 = json.GetField("d");
-            string dataString = json1.GetField("runtime").str;
+            JSONObject dataJson = json.GetField("d");
+            string dataString = dataJson.GetField("runtime").str;
             dataString = dataString.Replace("\\", "");
-            json1 = new JSONObject(dataString);
-            dataString = json1.GetField("r").str;
+            dataJson = new JSONObject(dataString);
+            dataString = dataJson.GetField("r").str;
             string[] runtimeStrings = dataString.Split(';');
             for (int i = 0; i < runtimeStrings.Length; i++)
             {
