@@ -207,9 +207,9 @@ public class LocalNotifHandler : MonoBehaviour
 		KeyValuePair<string, string> entry = new KeyValuePair<string, string>();
 		bool itemFound = false;
 
-		foreach (KeyValuePair<string,string> entry2 in localNotifInfo)
+		foreach (KeyValuePair<string,string> storedEntry in localNotifInfo)
 		{
-			JSONObject notifJson = new JSONObject (entry2.Value);
+			JSONObject notifJson = new JSONObject (storedEntry.Value);
 			string type = notifJson.GetField ("notifType").str;
 
 			if (d.ContainsKey ("notifType") && type == d["notifType"]) {
@@ -235,8 +235,8 @@ public class LocalNotifHandler : MonoBehaviour
 				}	
 
 				if (itemFound) {
-					HandleLocalNotifWithData (entry2.Value,true);
-					entry = entry2;
+					HandleLocalNotifWithData (storedEntry.Value,true);
+					entry = storedEntry;
 					break;
 				}
 			}
