@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
-using lite;
 
 /// <summary>
 /// Serialized to a local file which stores the experiments state for the current usre.
