@@ -664,7 +664,7 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
             //if start request from open game response is coming
             if(UIController.instance.ReturningPanelGameIds.Count > 0 && UIController.instance.ReturningPanelGameIds.Contains(mpGameObj1.Player2RefId)) {
                 UIController.instance.ReturningPanelGameIds.Remove(mpGameObj1.Player2RefId);
-            } else if (Util.curScreen == 3
+            } else if (Util.curScreen == Util.SCREEN_BOARD
                 && GameController.currentGame.GameId == string.Empty
                 && GameController.currentGame.Player2RefId == mpGameObj1.Player2RefId) {
                 //update the current game with the game id whenever we start a new game
@@ -703,7 +703,7 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
                 if(GameController.currentGame!=null && mpGameObj.GameId == GameController.currentGame.GameId && (GameController.currentGame.TurnCount != mpGameObj.TurnCount)) {
                     // Outside the game screens the stale current game is dropped rather than
                     // patched.
-                    if(Util.curScreen != 3 && Util.curScreen!=12) {
+                    if(Util.curScreen != Util.SCREEN_BOARD && Util.curScreen!=Util.POSSIBLEWORDS) {
                         GameController.currentGame = null;
                     } else {
                         if (jd.GetField("rj").b) {
@@ -767,7 +767,7 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
                     UIController.instance.UpdateGameAsCompleted(gameObj,true);
                 }
             }
-            if(Util.curScreen == 2) {
+            if(Util.curScreen == Util.SCREEN_MULTIPLAYER_HOME) {
                 MpGameList.instance.RepopulateMainList();
             }
             if(Util.IsFbLoggedIn()) {
@@ -838,7 +838,7 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
                 }
             }
 
-            if (Util.curScreen == 2) {
+            if (Util.curScreen == Util.SCREEN_MULTIPLAYER_HOME) {
                 MpGameList.instance.RepopulateMainList();
             }
 
