@@ -1253,9 +1253,9 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
         if (GameController.data != null) {
             // -1 and -2 are the pass and swap move types; anything else is shown as the last word
             // played.
-            if (moveType == -1) {
+            if (moveType == Util.PASS_MOVE_CODE) {
                 GameController.data.LastWordPlayed.text = "You Passed your turn";
-            } else if (moveType == -2) {
+            } else if (moveType == Util.SWAP_MOVE_CODE) {
                 GameController.data.LastWordPlayed.text = "You used Swap";
             } else {
                 UIController.instance.GetLastWordScrore(playerInfo["wl"], playerInfo["sl"], GameController.currentGame);
