@@ -829,21 +829,21 @@ public class MpGameList : MonoBehaviour
 			// in the other branch. Status 1 and 2 both show "SEE WHO WON" here, so the outcome is
 			// left for the game screen. Codes not listed leave the text as it was.
 			res=mObj.GameStatus;
-			if(res==-1){
+			if(res==Util.NOT_INITIALIZED_STATE_1){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU DECLINED";
 				panel.transform.GetChild (6).gameObject.SetActive (false);
-			}else if(res==-2){
+			}else if(res==Util.NOT_INITIALIZED_STATE_2){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY DECLINED";
 				panel.transform.GetChild (6).gameObject.SetActive (false);
-			}else if(res==1){
+			}else if(res==Util.WIN_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="SEE WHO WON";
-			}else if(res==2){
+			}else if(res==Util.LOSS_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="SEE WHO WON";
-			}else if(res==-3){
+			}else if(res==Util.RESIGN_STATE_1){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU RESIGNED";
-			}else if(res==-4){
+			}else if(res==Util.RESIGN_STATE_2){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY RESIGNED";
-			}else if(res==4){
+			}else if(res==Util.DRAW_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="GAME DRAWN";
 			}
 		} else { 
@@ -855,21 +855,21 @@ public class MpGameList : MonoBehaviour
 			UIController.instance.LoadImageToObject (panel.transform.GetChild (0).GetChild (0).GetChild (0).gameObject,mObj.Player1Info["fid"],mObj.Player1Info["nm"]);
 
 			res=mObj.GameStatus;
-			if(res==-1){
+			if(res==Util.NOT_INITIALIZED_STATE_1){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY DECLINED";
 				panel.transform.GetChild (6).gameObject.SetActive (false);
-			}else if(res==-2){
+			}else if(res==Util.NOT_INITIALIZED_STATE_2){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU DECLINED";
 				panel.transform.GetChild (6).gameObject.SetActive (false);
-			}else if(res==1){
+			}else if(res==Util.WIN_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="SEE WHO WON";
-			}else if(res==2){
+			}else if(res==Util.LOSS_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="SEE WHO WON";
-			}else if(res==-3){
+			}else if(res==Util.RESIGN_STATE_1){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY RESIGNED";
-			}else if(res==-4){
+			}else if(res==Util.RESIGN_STATE_2){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU RESIGNED";
-			}else if(res==4){
+			}else if(res==Util.DRAW_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="GAME DRAWN";
 			}
 		}
@@ -924,25 +924,25 @@ public class MpGameList : MonoBehaviour
 			// won, so the user's view flips between the branches. Status -5 and -6 are timeouts,
 			// shown only in this group.
 			res=mObj.GameStatus;
-			if(res==-1){
+			if(res==Util.NOT_INITIALIZED_STATE_1){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU DECLINED";
 				panel.transform.GetChild (6).gameObject.SetActive (false);
-			}else if(res==-2){
+			}else if(res==Util.NOT_INITIALIZED_STATE_2){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY DECLINED";
 				panel.transform.GetChild (6).gameObject.SetActive (false);
-			}else if(res==1){
+			}else if(res==Util.WIN_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU WON";
-			}else if(res==2){
+			}else if(res==Util.LOSS_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU LOST";
-			}else if(res==-3){
+			}else if(res==Util.RESIGN_STATE_1){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU RESIGNED";
-			}else if(res==-4){
+			}else if(res==Util.RESIGN_STATE_2){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY RESIGNED";
-			}else if(res==4){
+			}else if(res==Util.DRAW_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="GAME DRAWN";
-			}else if(res==-5){
+			}else if(res==Util.LOSS_FORFEIT){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU TIMED OUT";
-			}else if(res==-6){
+			}else if(res==Util.WIN_FORFEIT){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY TIMED OUT";
 			}
 		} else { 
@@ -954,25 +954,25 @@ public class MpGameList : MonoBehaviour
 			UIController.instance.LoadImageToObject (panel.transform.GetChild (0).GetChild (0).GetChild (0).gameObject,mObj.Player1Info["fid"],mObj.Player1Info["nm"]);
 
 			res=mObj.GameStatus;
-			if(res==-1){
+			if(res==Util.NOT_INITIALIZED_STATE_1){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY DECLINED";
 				panel.transform.GetChild (6).gameObject.SetActive (false);
-			}else if(res==-2){
+			}else if(res==Util.NOT_INITIALIZED_STATE_2){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU DECLINED";
 				panel.transform.GetChild (6).gameObject.SetActive (false);
-			}else if(res==1){
+			}else if(res==Util.WIN_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU LOST";
-			}else if(res==2){
+			}else if(res==Util.LOSS_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU WON";
-			}else if(res==-3){
+			}else if(res==Util.RESIGN_STATE_1){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY RESIGNED";
-			}else if(res==-4){
+			}else if(res==Util.RESIGN_STATE_2){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU RESIGNED";
-			}else if(res==4){
+			}else if(res==Util.DRAW_STATE){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="GAME DRAWN";
-			}else if(res==-5){
+			}else if(res==Util.LOSS_FORFEIT){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="THEY TIMED OUT";
-			}else if(res==-6){
+			}else if(res==Util.WIN_FORFEIT){
 				panel.transform.GetChild (7).GetComponent<Text> ().text="YOU TIMED OUT";
 			}
 		}
