@@ -547,11 +547,11 @@ public class MpGameList : MonoBehaviour
 				} else if (diffTime >= 60 && diffTime < 3600) {
 					diffTime = diffTime / 60;
 					obj.transform.GetChild(5).GetComponent<Text> ().text = "" + diffTime + "m";			
-				} else if (diffTime >= 3600 && diffTime < 86400) {
+				} else if (diffTime >= 3600 && diffTime < Util.ONE_DAY) {
 					diffTime = diffTime / 3600;
 					obj.transform.GetChild(5).GetComponent<Text> ().text = "" + diffTime + "h";			
-				} else if (diffTime >= 86400) {
-					diffTime = diffTime / 86400;
+				} else if (diffTime >= Util.ONE_DAY) {
+					diffTime = diffTime / Util.ONE_DAY;
 					obj.transform.GetChild(5).GetComponent<Text> ().text = "" + diffTime + "d";			
 				} 
 			}
