@@ -191,9 +191,7 @@ public class MpGameList : MonoBehaviour
 			screen.GetComponent<RectTransform> ().offsetMax = new Vector2 (0, 0);
 		} else {
 			screen.GetComponent<RectTransform> ().offsetMin = new Vector2 (0, 0);
-			float random = 0f;
-			random = -150f;
-			screen.GetComponent<RectTransform> ().offsetMax = new Vector2 (0, random);
+			screen.GetComponent<RectTransform> ().offsetMax = new Vector2 (0, -150f);
 		}
 	}
 
@@ -1079,7 +1077,7 @@ public class MpGameList : MonoBehaviour
 				foreach (char letter in targetWord) {
 					// Tiles are laid out left to right from x = 22 with a 60-unit step. A 4-letter
 					// word uses x = 22, 82, 142 and 202.
-					GameObject tileObj = Instantiate (tileImage,new Vector3(x_pos,-27.5f,0f),Quaternion.identity) as GameObject;
+					GameObject tileObj = Instantiate (tileImage,new Vector3(x_pos,-27.5f,0f),Quaternion.identity);
 					tileObj.transform.GetChild (0).GetComponent<Text> ().text = letter.ToString ().ToUpper ();
 					x_pos += 60;
 					tileObj.transform.SetParent (container.transform, false);
