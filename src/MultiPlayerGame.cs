@@ -1349,12 +1349,11 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
     private void CheckForBestWordAndScore(int score, int wordId)
     {
 
-        int temp_score = score;
         // Uses >=, so a later word with an equal score replaces the stored best word.
-        if(temp_score >= Game.BestWordScore)
+        if(score >= Game.BestWordScore)
         {
             Game.BestWordId = wordId;
-            Game.BestWordScore = temp_score;
+            Game.BestWordScore = score;
         }
     }
 
