@@ -657,25 +657,25 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
             // a backslash inside a value would be lost.
             string unescapedOpenJson = jobj.str.Replace(@"\", string.Empty);
             jd = new JSONObject(unescapedOpenJson);
-            MultiPlayerGame mpGameObj1 = new MultiPlayerGame();
-            mpGameObj1.LoadGameObjServer(jd);
+            MultiPlayerGame mpGameObj = new MultiPlayerGame();
+            mpGameObj.LoadGameObjServer(jd);
             
-            UIController.instance.UpdateMpGameList(mpGameObj1, false);
+            UIController.instance.UpdateMpGameList(mpGameObj, false);
             //if start request from open game response is coming
-            if(UIController.instance.ReturningPanelGameIds.Count > 0 && UIController.instance.ReturningPanelGameIds.Contains(mpGameObj1.Player2RefId)) {
-                UIController.instance.ReturningPanelGameIds.Remove(mpGameObj1.Player2RefId);
+            if(UIController.instance.ReturningPanelGameIds.Count > 0 && UIController.instance.ReturningPanelGameIds.Contains(mpGameObj.Player2RefId)) {
+                UIController.instance.ReturningPanelGameIds.Remove(mpGameObj.Player2RefId);
             } else if (Util.curScreen == Util.SCREEN_BOARD
                 && GameController.currentGame.GameId == string.Empty
-                && GameController.currentGame.Player2RefId == mpGameObj1.Player2RefId) {
+                && GameController.currentGame.Player2RefId == mpGameObj.Player2RefId) {
                 //update the current game with the game id whenever we start a new game
-                GameController.currentGame.GameId = mpGameObj1.GameId;
-                GameController.currentGame.GameStatus = mpGameObj1.GameStatus;
-                GameController.currentGame.LastPlayed = mpGameObj1.LastPlayed;
+                GameController.currentGame.GameId = mpGameObj.GameId;
+                GameController.currentGame.GameStatus = mpGameObj.GameStatus;
+                GameController.currentGame.LastPlayed = mpGameObj.LastPlayed;
             } else {
                 Debug.Log("game started by bot synced");
             }
             if(FTUE.FtueStarted && !MpGameList.instance.ftueRandomClicked) {
-                FTUE.instance.FtueGameId = mpGameObj1.GameId;
+                FTUE.instance.FtueGameId = mpGameObj.GameId;
                 Debug.Log("FTUE game id is : "+FTUE.instance.FtueGameId);
             }
 
