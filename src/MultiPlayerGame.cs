@@ -1025,35 +1025,35 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
     /// Returns false and changes nothing when the reply is older than what this instance holds, so
     /// late replies cannot roll a game back.
     /// </summary>
-    public bool LoadGameObjServer(JSONObject i) {
+    public bool LoadGameObjServer(JSONObject jObj) {
 
-        if (lastPlayed > i.GetField("lp").i) {
+        if (lastPlayed > jObj.GetField("lp").i) {
             return false;
         }
 
-        gameId = i.GetField("id").str;
-        bot = i.GetField("b").b;
+        gameId = jObj.GetField("id").str;
+        bot = jObj.GetField("b").b;
         
-        gameOver = i.GetField("go").b;
+        gameOver = jObj.GetField("go").b;
 
-        lastPlayed = i.GetField("lp").i;
-        turnCount = (int)i.GetField("tc").i;
-        lastPlayedBy = i.GetField("lpb").str;
+        lastPlayed = jObj.GetField("lp").i;
+        turnCount = (int)jObj.GetField("tc").i;
+        lastPlayedBy = jObj.GetField("lpb").str;
 
-        player1RefId = i.GetField("pid").str;
-        player2RefId = i.GetField("oid").str;
+        player1RefId = jObj.GetField("pid").str;
+        player2RefId = jObj.GetField("oid").str;
 
-        grid = i.GetField("gr").str;
-        gameStatus = (int)i.GetField("gs").f;
+        grid = jObj.GetField("gr").str;
+        gameStatus = (int)jObj.GetField("gs").f;
 
-        if (i.GetField("ni").str != string.Empty) {
-            newLetterIds = Util.StringToIntArray(i.GetField("ni").str);
+        if (jObj.GetField("ni").str != string.Empty) {
+            newLetterIds = Util.StringToIntArray(jObj.GetField("ni").str);
         }
 
-        letterBag = Util.StringToIntArray(i.GetField("lb").str);
+        letterBag = Util.StringToIntArray(jObj.GetField("lb").str);
 
         JSONObject room;
-        JSONObject player1Data = i.GetField("pm");
+        JSONObject player1Data = jObj.GetField("pm");
         room = new JSONObject(player1Data.Print());
         Dictionary<string, string> dict = new Dictionary<string, string>();
 
@@ -1070,7 +1070,7 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
             results = room.GetField("rs").b;
         }
 
-        JSONObject player2Data = i.GetField("opm");
+        JSONObject player2Data = jObj.GetField("opm");
         room = new JSONObject(player2Data.Print());
         dict = new Dictionary<string, string>();
 
