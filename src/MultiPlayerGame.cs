@@ -955,14 +955,14 @@ public class MultiPlayerGame : IComparable<MultiPlayerGame>
                 currentRow++;
                 currentCol = 0;
             } else if (Char.IsDigit(grid[x])) {
-                string numType = Convert.ToString(grid[x]);
+                string digits = Convert.ToString(grid[x]);
                 // Reading at most one extra digit means "14" is one skip of 14, not a skip of 1
                 // then 4.
                 if (x + 1 < l && Char.IsDigit(grid[x + 1])) {
-                    numType += Convert.ToString(grid[x + 1]);
+                    digits += Convert.ToString(grid[x + 1]);
                     x++;
                 }
-                int n = Convert.ToInt32(numType);
+                int n = Convert.ToInt32(digits);
                 currentCol += n;
             } else {
                 bool joker = false;
