@@ -1233,9 +1233,9 @@ public class MpGameList : MonoBehaviour
 
 		// 604800 s is 7 days. Only friends played within that window and without an open game
 		// count as recent.
-		long currTime = Util.GetCurrentTimestamp () - 604800;
+		long weekAgo = Util.GetCurrentTimestamp () - 604800;
 		foreach (Friend2 item in Friends.psFriends) {
-			if (!UIController.instance.openGameRidMap.Contains (item.RefId) && item.lastPlayed > currTime) {
+			if (!UIController.instance.openGameRidMap.Contains (item.RefId) && item.lastPlayed > weekAgo) {
 				JSONObject obj = new JSONObject ();
 				obj.AddField ("n", item.Name);
 				obj.AddField ("fb", item.FbId);
