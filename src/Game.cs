@@ -776,14 +776,14 @@ public static class Game
     {
         if (User.RefId == mObj.Player1RefId)
         {
-            if (mObj.GameStatus == 1 || mObj.GameStatus == -4 || mObj.GameStatus == -6)
+            if (mObj.GameStatus == Util.WIN_STATE || mObj.GameStatus == Util.RESIGN_STATE_2 || mObj.GameStatus == Util.WIN_FORFEIT)
             {
                 winValue++;
             }
         }
         if (User.RefId == mObj.Player2RefId)
         {
-            if (mObj.GameStatus == 2 || mObj.GameStatus == -3 || mObj.GameStatus == -5)
+            if (mObj.GameStatus == Util.LOSS_STATE || mObj.GameStatus == Util.RESIGN_STATE_1 || mObj.GameStatus == Util.LOSS_FORFEIT)
             {
                 winValue++;
             }
@@ -794,14 +794,14 @@ public static class Game
     {
         if (User.RefId == mObj.Player1RefId)
         {
-            if (mObj.GameStatus == 2 || mObj.GameStatus == -3 || mObj.GameStatus == -5)
+            if (mObj.GameStatus == Util.LOSS_STATE || mObj.GameStatus == Util.RESIGN_STATE_1 || mObj.GameStatus == Util.LOSS_FORFEIT)
             {
                 lossValue++;
             }
         }
         if (User.RefId == mObj.Player2RefId)
         {
-            if (mObj.GameStatus == 1 || mObj.GameStatus == -4 || mObj.GameStatus == -6)
+            if (mObj.GameStatus == Util.WIN_STATE || mObj.GameStatus == Util.RESIGN_STATE_2 || mObj.GameStatus == Util.WIN_FORFEIT)
             {
                 lossValue++;
             }
@@ -810,7 +810,7 @@ public static class Game
 
     public static void UpdateDrawParameters(MultiPlayerGame mObj)
     {
-        if (mObj.GameStatus == 4)
+        if (mObj.GameStatus == Util.DRAW_STATE)
         {
             drawValue++;
         }
