@@ -513,9 +513,9 @@ public class FTUE : MonoBehaviour
                 GameController.data.cameraScale.GetComponent<Camera>().transform.position = new Vector3(0f, 0f, -12.87f);
                 break;
             case 9:
-                // When the current screen is 3, step 9 is skipped: the index is bumped to 10, that
+                // On the board screen, step 9 is skipped: the index is bumped to 10, that
                 // screen is shown, and the game is paused.
-                if (Util.curScreen == 3)
+                if (Util.curScreen == Util.SCREEN_BOARD)
                 {
                     FTUE.screenIndex = FTUE.screenIndex + 1;
                     moveIndex = 3;
