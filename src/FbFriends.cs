@@ -564,7 +564,7 @@ public static class Friends
 				}
 			}
 		}
-		if(Util.curScreen == 7)
+		if(Util.curScreen == Util.SCREEN_MULTIPLAYER_FRIENDS3)
 		{
 			FbFriendList.instance.PostShow();
 		}
