@@ -309,7 +309,7 @@ public static class User
 			
 			// Routing depends on FTUE state and Util.curScreen. For any other screen value,
 			// nothing is shown here.
-			if(FTUE.Ftue || Util.curScreen == 1 || Util.curScreen == 11) 
+			if(FTUE.Ftue || Util.curScreen == Util.SCREEN_MULTIPLAYER_FB_LOGIN_SCREEN || Util.curScreen == Util.SCREEN_MULTIPLAYER_ANONYMOUS_LOGIN) 
 			{
                 CreateMpGameListInstance ();
 			}
@@ -317,7 +317,7 @@ public static class User
 			{
 				UIController.instance.ShowMultipleGameScreen();
 			}
-			else if(Util.curScreen == 2) 
+			else if(Util.curScreen == Util.SCREEN_MULTIPLAYER_HOME) 
 			{
 				MpGameList.instance.Hide ();
 				UIController.instance.ShowMultipleGameScreen();
