@@ -360,15 +360,15 @@ public class Util
 
     public static string CheckTrackingScreen(int number)
 	{
-		if (number == 2) {
+		if (number == SCREEN_MULTIPLAYER_HOME) {
 			return "main";
-		} else if (number == 4) {
+		} else if (number == SCREEN_MULTIPLAYER_CREATE) {
 			return "create_screen";
-		}else if (number == 7) {
+		}else if (number == SCREEN_MULTIPLAYER_FRIENDS3) {
 			return "friends";
-		}else if (number == 15) {
+		}else if (number == SCREEN_MULTIPLAYER_FLOATING) {
 			return "create_plus";
-		}else if (number == 10) {
+		}else if (number == SCREEN_MULTIPLAYER_GAMEOVER) {
 			return "game_over";
 		}else if (number == 9) {
 			return "accept";
