@@ -666,7 +666,7 @@ public static class Game
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             using System.IO.FileStream file = System.IO.File.Open(Application.persistentDataPath + "/gameInfo.dat", System.IO.FileMode.Open);
             Dictionary<string, string> toLoad = (Dictionary<string, string>)bf.Deserialize(file);
-            JSONObject jObj = new JSONObject((Dictionary<string, string>)toLoad);
+            JSONObject jObj = new JSONObject(toLoad);
             LoadLocal(jObj);
             file.Close();
             return true;
