@@ -409,7 +409,7 @@ public class Track : MonoBehaviour
                 // Batch-level rid, b and tid come from the head entry. The ack's trackId is
                 // checked against that tid.
                 sendData.AddField("rid", firstRid);
-                sendData.AddField("gid", "10".ToString());
+                sendData.AddField("gid", "10");
                 sendData.AddField("cli", trackClient.ToString());
                 sendData.AddField("ori", origin.ToString());
                 sendData.AddField("b", trackingData[0].B);
