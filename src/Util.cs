@@ -421,14 +421,12 @@ public class Util
 
     public static string compressText(string txt)
     {
-        string result = LZStringCSharp.LZString.CompressToUTF16(txt);
-        return result;
+        return LZStringCSharp.LZString.CompressToUTF16(txt);
     }
 
     public static string decompressText(string txt)
     {
-        string result = LZStringCSharp.LZString.DecompressFromUTF16(txt);
-        return result;
+        return LZStringCSharp.LZString.DecompressFromUTF16(txt);
     }
 
     public static string SanitizeStringForRest(string text)
