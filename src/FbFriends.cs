@@ -510,11 +510,11 @@ public static class Friends
 				// Each entry is "name,refId,fbId". An entry with fewer than three parts throws
 				// IndexOutOfRangeException.
 				var tempInfo = x.Split(',');
-				var data2 = new Friend2();
-				data2.Name = tempInfo[0];
-				data2.RefId = tempInfo[1];
-				data2.FbId = tempInfo[2];
-				psFriends.Add(data2);
+				var psFriend = new Friend2();
+				psFriend.Name = tempInfo[0];
+				psFriend.RefId = tempInfo[1];
+				psFriend.FbId = tempInfo[2];
+				psFriends.Add(psFriend);
 			}
 			// typeOfFriend rebuilds its map from the new list.
 			psFriendRefIdMap = null;
